@@ -1,0 +1,11 @@
+using QUAREVIA.Trader.Core.ComponentFramework;
+
+namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
+{
+    internal class AuthServiceWrapperHome : ComponentHome<IAuthServiceWrapper>
+    {
+        private AuthServiceWrapperHome()
+        {
+        }
+    }
+}

@@ -1,0 +1,2 @@
+namespace QUAREVIA.Trader.DataAccess.Gateway {
+}

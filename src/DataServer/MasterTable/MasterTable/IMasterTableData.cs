@@ -1,0 +1,7 @@
+namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable
+{
+	public interface IMasterTableData
+	{
+		void AcceptMasterTableDataVisitor(IMasterTableDataVisitor visitor);
+	}
+}

@@ -1,0 +1,7 @@
+namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable
+{
+	public interface IOptionContractInfo
+	{
+		OptionBatTime OptionBatTime { get; }
+	}
+}

@@ -1,0 +1,41 @@
+namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter
+{
+	public enum QUAREVIA2005MsgSubType : byte
+	{
+		MTClrMsg2005				= 0x30,
+		MTInvMsg2005				= 0x31,
+		LdOptMsg2005				= 0x32,
+		MT24BitOptMsg2005			= 0x33,
+		NWayMoveMsg2005				= 0x34,
+		MTDcmMsg2005				= 0x35,
+		MT24BitFutMsg2005			= 0x36,
+		MT24BitCashMsg2005			= 0x37,
+		MT24BitVolCashMsg2005		= 0x38,
+		MT24BitStudyMsg2005			= 0x39,
+		MT24BitBondObjMsg2005       = 0x3A,
+		MT24BitEquityMsg2005		= 0x3B,
+		MT24BitSesFutMsg2005		= 0x3C,
+		MT24BitSesCashMsg2005		= 0x3D,
+		MT24BitSesVolCashMsg2005	= 0x3E,
+		MT24BitSesBondMsg2005       = 0x3F,
+		MT24BitSesEquityMsg2005		= 0x40,
+		MT24BitSesOptMsg2005		= 0x41,
+		MT24BitSettleFutMsg2005		= 0x42,
+		MT24BitSettleCashMsg2005	= 0x43,
+		MT24BitSettleVolCashMsg2005 = 0x44,
+		MT24BitSettleBondMsg2005    = 0x45,
+		MT24BitSettleEquityMsg2005	= 0x46,		
+		MT24BitSettleOptMsg2005		= 0x47,
+		MTIndicativeOpen			= 0x48,
+		MTContractFutMsg2013		= 0x4c,
+		MTContractCashMsg2013       = 0x4d,
+		MTContractVolCashMsg2013    = 0x4e,
+		MTContractStudyMsg2013      = 0x4f,
+		MTContractBondMsg2013       = 0x50,
+		MTContractEquityMsg2013     = 0x51,
+		MTContractOptMsg2013        = 0x52,
+		MTContractLdOptMsg2013      = 0x53,
+		MTContractDynamic			= 0x54,
+		MTContractSession           = 0x59
+	}
+}

@@ -1,0 +1,11 @@
+using QUAREVIA.Trader.Core.ComponentFramework;
+
+namespace QUAREVIA.Trader.Domain.OrderRouting.Order.NotificationPreferences
+{
+    public sealed class OrderNotificationMonitorHome : ComponentHome<IOrderNotificationMonitor>
+    {
+        private OrderNotificationMonitorHome()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace QUAREVIA.Framework.Core.Utility
+{
+	public enum ObjectEqualityMode
+	{
+		ByPublicProperties
+	}
+}

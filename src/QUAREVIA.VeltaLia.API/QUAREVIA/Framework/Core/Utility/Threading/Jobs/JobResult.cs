@@ -1,0 +1,8 @@
+namespace QUAREVIA.Framework.Core.Utility.Threading.Jobs
+{
+	public enum JobResult : byte
+	{
+		Success,
+		Failure,
+	}
+}

@@ -1,0 +1,9 @@
+namespace QUAREVIA.Framework.Core.Utility.Threading.Jobs
+{
+	public enum JobStatus : byte
+	{
+		Idle,
+		InProgress,
+		Stopping,
+	}	
+}

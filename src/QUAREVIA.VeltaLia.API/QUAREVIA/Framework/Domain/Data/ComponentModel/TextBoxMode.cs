@@ -1,0 +1,9 @@
+namespace QUAREVIA.Framework.Domain.Data.ComponentModel
+{
+	public enum TextBoxMode
+	{
+		SingleLine,
+		MultiLine,
+		Password
+	}
+}

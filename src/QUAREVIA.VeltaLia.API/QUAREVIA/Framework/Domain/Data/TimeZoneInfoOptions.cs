@@ -1,0 +1,11 @@
+using System;
+
+namespace QUAREVIA.Framework.Domain.Data
+{
+	[Flags]
+	internal enum TimeZoneInfoOptions
+	{
+		None = 1,
+		NoThrowOnInvalidTime = 2,
+	}
+}

@@ -1,0 +1,9 @@
+namespace QUAREVIA.Framework.Domain.DataContract.Observers
+{
+	public enum ObserverStatus
+	{
+		DataRequestInProgress,
+		DataAvailable,
+		DataUnavailable,
+	}
+}

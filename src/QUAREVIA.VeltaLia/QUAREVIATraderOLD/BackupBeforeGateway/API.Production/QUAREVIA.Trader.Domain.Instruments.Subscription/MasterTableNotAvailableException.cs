@@ -1,0 +1,7 @@
+using QUAREVIA.Trader.Core.Exceptions;
+
+namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
+	internal sealed class MasterTableNotAvailableException : QUAREVIAException {
+		public MasterTableNotAvailableException() : base( "MasterTableNotAvailable response is received" ){}
+	}
+}

@@ -1,0 +1,7 @@
+using QUAREVIA.Trader.Core.ComponentFramework;
+
+namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
+	public sealed class SubscriptionManagerHome : ComponentHome< ISubscriptionManager > {
+		private SubscriptionManagerHome(){}
+	}
+}

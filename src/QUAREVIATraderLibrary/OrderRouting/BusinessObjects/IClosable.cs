@@ -1,0 +1,7 @@
+namespace QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects
+{
+    internal interface IClosable
+    {
+        void DetachFromEvents();
+    }
+}

@@ -1,0 +1,7 @@
+namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
+{
+    internal interface IMarginDataListener
+    {
+        void ProcessMarginDataResponse(int accountId, decimal? totalMargin, decimal? purchasingPower, decimal? profitLoss, string currency);
+    }
+}

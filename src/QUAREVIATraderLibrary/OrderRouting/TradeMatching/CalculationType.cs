@@ -1,0 +1,11 @@
+using System;
+
+namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
+{
+    [Serializable]
+    public enum CalculationType
+    {
+        LastTrade = 0,
+        BestBidAsk = 1,
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
+{
+    [Serializable]
+    public enum TradesMatchingType
+    {
+        FIFO = 0,
+        FIFOIntradayFirst = 1,
+    }
+}

@@ -1,0 +1,11 @@
+namespace QUAREVIA.Market.Domain.Data.Quote
+{
+  public enum CorrectionOperationType
+  {
+    ExchangeDelete,
+    FilterDelete,
+    InsertAtBegining,
+    InsertAtEnd,
+    InsertUpdateAtEnd
+  }
+}

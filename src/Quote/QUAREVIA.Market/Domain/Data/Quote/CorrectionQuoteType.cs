@@ -1,0 +1,8 @@
+namespace QUAREVIA.Market.Domain.Data.Quote
+{
+  public enum CorrectionQuoteType
+  {
+    Bba,
+    Trade
+  }
+}

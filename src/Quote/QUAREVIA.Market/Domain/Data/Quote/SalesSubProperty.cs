@@ -1,0 +1,10 @@
+namespace QUAREVIA.Market.Domain.Data.Quote
+{
+  public enum SalesSubProperty: byte
+  {
+    Regular = 0,
+    Spread = 1,
+    ExchangeForPhysical = 2,
+    StrategyLeg = 4,
+  }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace QUAREVIA.Market.Domain.Data
+{
+  public enum ScaleType
+  {
+    Decimal,
+    Binary,
+    Fractional
+  }
+}

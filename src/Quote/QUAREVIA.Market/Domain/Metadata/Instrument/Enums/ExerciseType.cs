@@ -1,0 +1,11 @@
+namespace QUAREVIA.Market.Domain.Metadata.Instrument.Enums
+{
+  /// <summary>
+  /// Summary.
+  /// </summary>
+  public enum ExerciseType
+  {
+    American, 
+    European
+  }
+}

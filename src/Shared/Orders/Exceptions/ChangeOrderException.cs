@@ -1,0 +1,12 @@
+using QUAREVIA.Trader.Core.Exceptions;
+
+namespace QUAREVIA.Trader.Domain.OrderRouting.Order
+{
+    public class ChangeOrderException : QUAREVIAException
+    {
+        public ChangeOrderException(string message)
+			: base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace QUAREVIA.Trader.Core.Utility {
+  public static class DoubleUtil {
+    public const double ValueNotSet = -1e+28;
+
+    public static bool IsValueSet(double valueToCheck) {
+      return valueToCheck != DoubleUtil.ValueNotSet && valueToCheck != double.MinValue
+          && !double.IsNaN(valueToCheck);
+    }
+  }
+}
