@@ -14,7 +14,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
   using QUAREVIA.Trader.Domain.Instruments.Data;
   using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
   using QUAREVIA.Trader.Domain.Instruments.Subscription;
-  using Microsoft.Practices.Unity;
+  using Unity;
 
   /// <summary>
   /// Default implementation of <see cref="IInstrumentManager"/>

@@ -4,7 +4,7 @@ using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.EventArgs;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -24,7 +24,7 @@ using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session.LoginModule;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway
 {

@@ -7,7 +7,7 @@ using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers;
 using QUAREVIA.Trader.InstrumentsCache.Service.InstrumentParser;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.GatewayAuthentificationManager
 {

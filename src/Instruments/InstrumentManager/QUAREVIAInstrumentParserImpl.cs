@@ -4,7 +4,7 @@ using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
 {

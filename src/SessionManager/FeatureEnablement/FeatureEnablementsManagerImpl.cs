@@ -7,7 +7,7 @@ using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientwebService;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement
 {

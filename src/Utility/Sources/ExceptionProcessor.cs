@@ -63,6 +63,10 @@ namespace QUAREVIA.Trader.Core.Utility {
       }       
     }
 
+    public void ReportException(Exception e, string message) {
+      ExceptionOccurred(e, message);
+    }
+
     public void AbnormalApplicationStateOccured(
         string userExplanation, string developerExplanation) {
       AbnormalApplicationStateOccured(userExplanation, developerExplanation, true);

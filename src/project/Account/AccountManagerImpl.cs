@@ -29,7 +29,7 @@ using Core = QUAREVIA.Trader.Core;
 using SessionInternal = QUAREVIA.Trader.DataAccess.SessionManager.Session.BaseLogicalSession;
 using InstrumentPositionCollection = QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects.ActiveCollectionBase<QUAREVIA.Trader.Domain.OrderRouting.Position.IRealtimeInstrumentPosition, string>;
 using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
+using Unity;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.Core.ComponentFramework;
 

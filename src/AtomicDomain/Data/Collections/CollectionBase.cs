@@ -5,6 +5,8 @@ using QUAREVIA.Framework.Domain.DataContract.Collections;
 
 namespace QUAREVIA.Framework.Domain.Data.Collections
 {
+    using QUAREVIA.Framework.Domain.DataContract.Collections;
+
     /// <summary>
     /// Most generic implementation of the IReadOnlyCollection interface.
     /// For the most concrete classes this collection should be an option to implement advanced features (such as fast searching, sorting).

@@ -157,7 +157,7 @@ namespace QUAREVIA.Framework.Core.Utility
         /// 	<c>true</c> if specified enumerable contains no elements;
         /// otherwise, <c>false</c>.
         /// </returns>
-        public static bool IsEmpty(IEnumerable enumerable)
+        public static bool IsEmpty(this IEnumerable enumerable)
         {
             if (enumerable == null) return true;
 
@@ -216,7 +216,7 @@ namespace QUAREVIA.Framework.Core.Utility
         /// </remarks>
         /// <param name="collection">The enumerable collection of elements.</param>
         /// <returns>The actual number of elements in the specified collection.</returns>
-        public static int GetCount(IEnumerable collection)
+        public static int GetCount(this IEnumerable collection)
         {
             if (collection == null)
             {
@@ -608,7 +608,7 @@ namespace QUAREVIA.Framework.Core.Utility
         /// <summary>
         /// Performs action on collection items.
         /// </summary>
-        public static void ForEach<TItem>(IEnumerable<TItem> items, Action<TItem> action)
+        public static void ForEach<TItem>(this IEnumerable<TItem> items, Action<TItem> action)
         {
             if ((items == null) || (action == null))
             {

@@ -1,6 +1,6 @@
 using System;
 
-namespace QUAREVIA.Trader.Domain.Instruments.TimeManager
+namespace QUAREVIA.Framework.Domain.DataContract
 {
     /// <summary>
     /// Converts between <see cref="DateTime"/> and QUAREVIA protocol time representation.

@@ -12,7 +12,7 @@ using QUAREVIA.Trader.Domain.OrderRouting.Order;
 using QUAREVIA.Trader.Domain.OrderRouting.TradeMatching;
 using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
-using Microsoft.Practices.Unity;
+using Unity;
 using QUAREVIA.Trader.Core.ComponentFramework;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Position

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
-using Microsoft.Practices.Unity;
-using QUAREVIA.Trader.Core.Exceptions;
+using Unity;
+using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 using QUAREVIA.Trader.Core.Logger;
 
 namespace QUAREVIA.Trader.Core.ComponentFramework

@@ -1,7 +1,9 @@
 using System;
 using QUAREVIA.Trader.Core.Logger;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using InjectionParameterValue = Unity.Injection.ParameterValue;
 using Microsoft.Practices.Unity.Configuration;
 using System.IO;
 using QUAREVIA.Trader.Core.Utility;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager.Session
 {

@@ -19,7 +19,7 @@ using QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement;
 using QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService;
 using QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientwebService;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session;
-using Microsoft.Practices.Unity;
+using Unity;
 
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager

@@ -13,7 +13,7 @@ using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Domain.Instruments.SymbolEnablement;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
+using Unity;
 using QUAREVIA.Trader.Domain.OrderRouting.OrderEnablement.EnablementController;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.OrderEnablement

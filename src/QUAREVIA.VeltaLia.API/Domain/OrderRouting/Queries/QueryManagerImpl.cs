@@ -9,7 +9,7 @@ using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Queries
 {

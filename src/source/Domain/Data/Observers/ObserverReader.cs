@@ -5,6 +5,25 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
 {
     public class ObserverReader<T>: Component
     {
+        public ObserverReader(IObserver<T> observer)
+        {
+            _observer = observer;
+            _observer.StateChanged += onObserverStateChanged;
+            _observer.LastChanged += onObserverLastChanged;
+            updateValue();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && !_disposed)
+            {
+                _disposed = true;
+                _observer.StateChanged -= onObserverStateChanged;
+                _observer.LastChanged -= onObserverLastChanged;
+            }
+            base.Dispose(disposing);
+        }
+
         public T Value { get; private set; }
 
         private void onObserverStateChanged(object sender, DataEventArgs<ObserverState> e)

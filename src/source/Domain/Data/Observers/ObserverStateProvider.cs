@@ -18,6 +18,12 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
             return _observer.GetState();
         }
 
+        public event DataEventHandler<ObserverState> StateChanged
+        {
+            add { _observer.StateChanged += value; }
+            remove { _observer.StateChanged -= value; }
+        }
+
         public override string ToString()
         {
             ToStringUtility toStringUtility = new ToStringUtility(GetType());

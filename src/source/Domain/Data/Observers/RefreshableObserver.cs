@@ -5,6 +5,8 @@ using QUAREVIA.Framework.Domain.DataContract.Observers;
 
 namespace QUAREVIA.Framework.Domain.Data.Observers
 {
+    using QUAREVIA.Framework.Domain.DataContract.Observers;
+
     public sealed partial class RefreshableObserver<TData> : IRefreshable, IObserver<TData>, IReleasable, IUnsubscribable
     {
         public event EventHandler Invalidated;

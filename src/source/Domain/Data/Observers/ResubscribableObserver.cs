@@ -4,6 +4,8 @@ using QUAREVIA.Framework.Domain.DataContract.Observers;
 
 namespace QUAREVIA.Framework.Domain.Data.Observers
 {
+    using QUAREVIA.Framework.Domain.DataContract.Observers;
+
     public sealed partial class ResubscribableObserver<T>: IObserver<T>, IReleasable
     {
         private ResubscribableObserver(IObserver<T> observer)

@@ -10,6 +10,8 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
         private const string DATA_UNAVAILABLE = "Data is unavailable.";
         private const string DATA_REQUEST_IN_PROGRESS = "Data is being requested.";
         
+        private readonly MethodUtil.Func<IEnumerable<IObserverStateProvider>, ObserverState> _findoutCompositeStateDelegate;
+
         private StateAggregator(MethodUtil.Func<IEnumerable<IObserverStateProvider>, ObserverState> findoutCompositeStateDelegate)
         {
             _findoutCompositeStateDelegate = QUAREVIAUtils.EnsureArgumentNotNull(findoutCompositeStateDelegate, "findoutCompositeStateDelegate");

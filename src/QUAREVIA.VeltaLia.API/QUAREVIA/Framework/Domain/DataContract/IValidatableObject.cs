@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 
 namespace QUAREVIA.Framework.Domain.DataContract
 {

@@ -22,7 +22,7 @@ using QUAREVIA.Trader.Domain.OrderRouting.Order.Chain;
 using QUAREVIA.Trader.Domain.OrderRouting.Order.NotificationPreferences;
 using QUAREVIA.Trader.Domain.OrderRouting.Queries;
 using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {

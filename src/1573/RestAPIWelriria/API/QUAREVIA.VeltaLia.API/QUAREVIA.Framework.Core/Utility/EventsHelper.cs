@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Reflection;
 using System.ComponentModel;
-using QUAREVIA.Framework.Core.Utility.Exceptions;
+using QUAREVIA.Trader.Core.Utility;
 
 namespace QUAREVIA.Framework.Core.Utility
 {
@@ -184,13 +184,13 @@ namespace QUAREVIA.Framework.Core.Utility
 		/// <param name="sender">Event sender.</param>
 		/// <param name="args">Event arguments.</param>
 		[System.Diagnostics.DebuggerStepThrough]
-		public static void InvokeEventHandler<T>(EventHandler<T> handler, object sender, T args) where T : EventArgs
+		public static void InvokeEventHandler<T>(this EventHandler<T> handler, object sender, T args) where T : EventArgs
 		{
 			if (handler != null) handler(sender, args);
 		}
 
 		[System.Diagnostics.DebuggerStepThrough]
-		public static void InvokeEventHandler(EventHandler handler, object sender, EventArgs args)
+		public static void InvokeEventHandler(this EventHandler handler, object sender, EventArgs args)
 		{
 			if (handler != null) handler(sender, args);
 		}

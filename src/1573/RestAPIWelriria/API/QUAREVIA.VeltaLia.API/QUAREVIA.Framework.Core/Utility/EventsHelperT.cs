@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
-using QUAREVIA.Framework.Core.Utility.Exceptions;
+using QUAREVIA.Trader.Core.Utility;
 
 namespace QUAREVIA.Framework.Core.Utility
 {

@@ -1,0 +1,318 @@
+// Stand-in for Microsoft.Practices.Unity.Configuration (not served by any registry):
+// reads the <unity> configuration section onto a Unity 5 container.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Configuration;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
+
+namespace Microsoft.Practices.Unity.Configuration
+{
+    /// <summary>
+    /// Interprets the XML of a &lt;unity&gt; section and registers its contents in a container.
+    /// </summary>
+    internal sealed class SectionConfigurator
+    {
+        private static readonly Dictionary<string, Type> BuiltInAliases = new Dictionary<string, Type>
+        {
+            { "object", typeof(object) }, { "string", typeof(string) }, { "bool", typeof(bool) },
+            { "char", typeof(char) }, { "byte", typeof(byte) }, { "short", typeof(short) },
+            { "int", typeof(int) }, { "long", typeof(long) }, { "float", typeof(float) },
+            { "double", typeof(double) }, { "decimal", typeof(decimal) }, { "DateTime", typeof(DateTime) },
+            { "TimeSpan", typeof(TimeSpan) }, { "Guid", typeof(Guid) }, { "Uri", typeof(Uri) },
+            { "singleton", typeof(ContainerControlledLifetimeManager) },
+            { "transient", typeof(TransientLifetimeManager) },
+            { "hierarchical", typeof(HierarchicalLifetimeManager) },
+            { "external", typeof(ExternallyControlledLifetimeManager) },
+            { "perthread", typeof(PerThreadLifetimeManager) },
+            { "perresolve", typeof(PerResolveLifetimeManager) },
+        };
+
+        private readonly XmlElement _root;
+        private readonly Dictionary<string, string> _aliases = new Dictionary<string, string>();
+        private readonly List<string> _namespaces = new List<string>();
+        private readonly List<string> _assemblies = new List<string>();
+        private readonly Dictionary<string, Type> _elements = new Dictionary<string, Type>();
+        private IUnityContainer _container;
+
+        public SectionConfigurator(XmlElement root)
+        {
+            _root = root;
+        }
+
+        public void Configure(IUnityContainer container, string containerName)
+        {
+            _container = container;
+            var extensions = new List<XmlElement>();
+            var containers = new List<XmlElement>();
+            foreach (var element in Children(_root))
+            {
+                switch (element.LocalName)
+                {
+                    case "alias": _aliases[Required(element, "alias")] = Required(element, "type"); break;
+                    case "namespace": _namespaces.Add(Required(element, "name")); break;
+                    case "assembly": _assemblies.Add(Required(element, "name")); break;
+                    case "sectionExtension": extensions.Add(element); break;
+                    case "container": containers.Add(element); break;
+                    default: throw Unsupported(element);
+                }
+            }
+
+            foreach (var element in extensions)
+            {
+                var type = ResolveType(Required(element, "type"));
+                if (!typeof(SectionExtension).IsAssignableFrom(type))
+                    throw new ConfigurationErrorsException("The section extension type '" + type.AssemblyQualifiedName + "' does not derive from SectionExtension.");
+                var extension = (SectionExtension)Activator.CreateInstance(type, nonPublic: true);
+                extension.AddExtensions(new ExtensionContext(_elements));
+            }
+
+            var target = string.IsNullOrEmpty(containerName)
+                ? containers.FirstOrDefault(c => string.IsNullOrEmpty(Attribute(c, "name"))) ?? containers.FirstOrDefault()
+                : containers.FirstOrDefault(c => Attribute(c, "name") == containerName);
+            if (target == null)
+                throw new ConfigurationErrorsException("The '" + UnityConfigurationSection.SectionName + "' section has no <container> element" +
+                                                       (string.IsNullOrEmpty(containerName) ? "." : " named '" + containerName + "'."));
+
+            foreach (var element in Children(target))
+            {
+                switch (element.LocalName)
+                {
+                    case "register": Register(element); break;
+                    case "instance": RegisterInstance(element); break;
+                    default: throw Unsupported(element);
+                }
+            }
+        }
+
+        private void Register(XmlElement element)
+        {
+            var from = ResolveType(Required(element, "type"));
+            var mapTo = Attribute(element, "mapTo");
+            var to = mapTo == null ? from : ResolveType(mapTo);
+            var name = NullIfEmpty(Attribute(element, "name"));
+
+            ITypeLifetimeManager lifetime = null;
+            var members = new List<InjectionMember>();
+            foreach (var child in Children(element))
+            {
+                switch (child.LocalName)
+                {
+                    case "lifetime": lifetime = CreateLifetime(Required(child, "type")); break;
+                    case "constructor": members.Add(CreateConstructor(child, to)); break;
+                    case "property": members.Add(CreateProperty(child, to)); break;
+                    default: throw Unsupported(child);
+                }
+            }
+
+            _container.RegisterType(from, to, name, lifetime, members.ToArray());
+        }
+
+        private void RegisterInstance(XmlElement element)
+        {
+            var typeName = Attribute(element, "type");
+            var type = typeName == null ? typeof(string) : ResolveType(typeName);
+            var value = ConvertValue(Required(element, "value"), type);
+            _container.RegisterInstance(type, NullIfEmpty(Attribute(element, "name")), value);
+        }
+
+        private ITypeLifetimeManager CreateLifetime(string typeName)
+        {
+            var type = FindType(typeName);
+            if (type == null)
+            {
+                // Also accept Unity 2 style names such as "Microsoft.Practices.Unity.ContainerControlledLifetimeManager, ...".
+                var shortName = typeName.Split(',')[0].Trim();
+                shortName = shortName.Substring(shortName.LastIndexOf('.') + 1);
+                type = typeof(LifetimeManager).Assembly.GetType("Unity.Lifetime." + shortName, false);
+            }
+            if (type == null || !typeof(ITypeLifetimeManager).IsAssignableFrom(type) || type.IsAbstract)
+                throw new ConfigurationErrorsException("The lifetime manager type '" + typeName + "' could not be resolved to a Unity type lifetime manager.");
+            return (ITypeLifetimeManager)Activator.CreateInstance(type, nonPublic: true);
+        }
+
+        private InjectionMember CreateConstructor(XmlElement element, Type type)
+        {
+            var parameters = Children(element).ToList();
+            var unexpected = parameters.FirstOrDefault(p => p.LocalName != "param");
+            if (unexpected != null)
+                throw Unsupported(unexpected);
+
+            var byName = new Dictionary<string, XmlElement>();
+            foreach (var p in parameters)
+                byName[Required(p, "name")] = p;
+
+            var candidates = type.GetConstructors()
+                .Where(c => c.GetParameters().Length == parameters.Count &&
+                            c.GetParameters().All(pi => byName.TryGetValue(pi.Name, out var p) && ParameterTypeMatches(p, pi.ParameterType)))
+                .ToList();
+            if (candidates.Count != 1)
+                throw new ConfigurationErrorsException(
+                    (candidates.Count == 0 ? "No" : "More than one") + " public constructor of '" + type.FullName +
+                    "' takes exactly the parameters (" + string.Join(", ", byName.Keys) + ").");
+
+            var ctor = candidates[0];
+            var values = ctor.GetParameters()
+                .Select(pi => (object)CreateParameterValue(byName[pi.Name], pi.ParameterType))
+                .ToArray();
+            return new InjectionConstructor(ctor, values);
+        }
+
+        private bool ParameterTypeMatches(XmlElement param, Type parameterType)
+        {
+            var typeName = Attribute(param, "type");
+            return typeName == null || ResolveType(typeName) == parameterType;
+        }
+
+        private InjectionMember CreateProperty(XmlElement element, Type type)
+        {
+            var name = Required(element, "name");
+            var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+            if (property == null || !property.CanWrite)
+                throw new ConfigurationErrorsException("The type '" + type.FullName + "' has no settable public property '" + name + "'.");
+            return new InjectionProperty(name, CreateParameterValue(element, property.PropertyType));
+        }
+
+        /// <summary>
+        /// Reads the value of a &lt;param&gt; or &lt;property&gt; element: a value attribute,
+        /// dependency attributes, or one child element (value, dependency, optional or an extension element).
+        /// </summary>
+        private ParameterValue CreateParameterValue(XmlElement element, Type targetType)
+        {
+            var value = Attribute(element, "value");
+            var dependencyName = Attribute(element, "dependencyName");
+            var dependencyType = Attribute(element, "dependencyType");
+            var children = Children(element).ToList();
+            var forms = (value != null ? 1 : 0) + (dependencyName != null || dependencyType != null ? 1 : 0) + children.Count;
+            if (forms > 1)
+                throw new ConfigurationErrorsException("The element '" + element.LocalName + "' named '" + Attribute(element, "name") + "' specifies more than one value.");
+
+            if (value != null)
+                return new InjectionParameter(targetType, ConvertValue(value, targetType));
+            if (children.Count == 0)
+                return new ResolvedParameter(dependencyType == null ? targetType : ResolveType(dependencyType), NullIfEmpty(dependencyName));
+
+            var child = children[0];
+            switch (child.LocalName)
+            {
+                case "value":
+                    return new InjectionParameter(targetType, ConvertValue(Required(child, "value"), targetType));
+                case "dependency":
+                case "optional":
+                    var typeName = Attribute(child, "type");
+                    var name = NullIfEmpty(Attribute(child, "name"));
+                    if (child.LocalName == "optional" || typeName == "optional")
+                        return new OptionalParameter(typeName == null || typeName == "optional" ? targetType : ResolveType(typeName), name);
+                    return new ResolvedParameter(typeName == null ? targetType : ResolveType(typeName), name);
+            }
+
+            if (!_elements.TryGetValue(child.LocalName, out var elementType))
+                throw Unsupported(child);
+            var custom = (ParameterValueElement)Activator.CreateInstance(elementType, nonPublic: true);
+            using (var reader = new XmlNodeReader(child))
+            {
+                reader.MoveToContent();
+                custom.Deserialize(reader);
+            }
+            return custom.GetInjectionParameterValue(_container, targetType);
+        }
+
+        private static object ConvertValue(string value, Type type)
+        {
+            if (type == typeof(string) || type == typeof(object))
+                return value;
+            try
+            {
+                return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(value);
+            }
+            catch (Exception ex)
+            {
+                throw new ConfigurationErrorsException("The value '" + value + "' cannot be converted to '" + type.FullName + "'.", ex);
+            }
+        }
+
+        private Type ResolveType(string name)
+        {
+            var type = FindType(name);
+            if (type == null)
+                throw new ConfigurationErrorsException("The type name or alias '" + name + "' could not be resolved. " +
+                                                       "Check the <alias>, <namespace> and <assembly> elements of the '" +
+                                                       UnityConfigurationSection.SectionName + "' section.");
+            return type;
+        }
+
+        private Type FindType(string name)
+        {
+            if (_aliases.TryGetValue(name, out var aliased))
+                name = aliased;
+            else if (BuiltInAliases.TryGetValue(name, out var builtIn))
+                return builtIn;
+
+            var type = GetType(name);
+            foreach (var ns in _namespaces)
+                foreach (var assembly in _assemblies)
+                    type = type ?? GetType(ns + "." + name + ", " + assembly);
+            foreach (var assembly in _assemblies)
+                type = type ?? GetType(name + ", " + assembly);
+            if (type != null)
+                return type;
+
+            var candidates = new[] { name }.Concat(_namespaces.Select(ns => ns + "." + name)).ToList();
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                foreach (var candidate in candidates)
+                {
+                    type = SafeGet(() => assembly.GetType(candidate, false));
+                    if (type != null)
+                        return type;
+                }
+            return null;
+        }
+
+        private static Type GetType(string name)
+        {
+            return SafeGet(() => Type.GetType(name, false));
+        }
+
+        private static Type SafeGet(Func<Type> lookup)
+        {
+            // Malformed names or unloadable assemblies just mean "not found here".
+            try { return lookup(); }
+            catch (Exception) { return null; }
+        }
+
+        private static IEnumerable<XmlElement> Children(XmlElement element)
+        {
+            return element.ChildNodes.OfType<XmlElement>();
+        }
+
+        private static string Attribute(XmlElement element, string name)
+        {
+            var attribute = element.GetAttributeNode(name);
+            return attribute?.Value;
+        }
+
+        private static string Required(XmlElement element, string name)
+        {
+            var value = Attribute(element, name);
+            if (string.IsNullOrEmpty(value))
+                throw new ConfigurationErrorsException("The <" + element.LocalName + "> element requires a '" + name + "' attribute.");
+            return value;
+        }
+
+        private static string NullIfEmpty(string value)
+        {
+            return string.IsNullOrEmpty(value) ? null : value;
+        }
+
+        private static ConfigurationErrorsException Unsupported(XmlElement element)
+        {
+            return new ConfigurationErrorsException("The element <" + element.LocalName + "> is not supported inside <" +
+                                                    ((XmlElement)element.ParentNode).LocalName + "> by this stand-in of Microsoft.Practices.Unity.Configuration.");
+        }
+    }
+}
