@@ -146,7 +146,7 @@ namespace QUAREVIA.Framework.Domain.Data {
         _registeredTypes.Add( messageType, regInfo );
       }
 
-      _registeredTypesByObjectType.Add( objectType, new ObjectTypeMap( messageType, subtype ) );
+      _registeredTypesByObjectType[ objectType ] = new ObjectTypeMap( messageType, subtype );
     }
 
     /// <summary>

@@ -239,13 +239,13 @@ namespace QUAREVIA.Framework.Domain.Data.TimeSeries
 		{
 			// 'DD', 'WW', 'MM', 'QQ', 'SS', 'YY'
 			var result = new Dictionary<TimeIntervalCode, string>(7);
-			result.Add(TimeIntervalCode.None, string.Empty);
-			result.Add(TimeIntervalCode.D, "DD");
-			result.Add(TimeIntervalCode.W, "WW");
-			result.Add(TimeIntervalCode.M, "MM");
-			result.Add(TimeIntervalCode.Q, "QQ");
-			result.Add(TimeIntervalCode.S, "SS");
-			result.Add(TimeIntervalCode.Y, "YY");
+			result.Add(TimeIntervalCode.Minutely, string.Empty);
+			result.Add(TimeIntervalCode.Daily, "DD");
+			result.Add(TimeIntervalCode.Weekly, "WW");
+			result.Add(TimeIntervalCode.Monthly, "MM");
+			result.Add(TimeIntervalCode.Quarterly, "QQ");
+			result.Add(TimeIntervalCode.Semiannual, "SS");
+			result.Add(TimeIntervalCode.Yearly, "YY");
 			return result;
 		}
 
@@ -253,13 +253,13 @@ namespace QUAREVIA.Framework.Domain.Data.TimeSeries
 		{
 			// 'C', 'DC', 'W', 'M', 'Q', 'S', 'Y'
 			var result = new Dictionary<TimeIntervalCode, string>(7);
-			result.Add(TimeIntervalCode.None, "C");
-			result.Add(TimeIntervalCode.D, "DC");
-			result.Add(TimeIntervalCode.W, "W");
-			result.Add(TimeIntervalCode.M, "M");
-			result.Add(TimeIntervalCode.Q, "Q");
-			result.Add(TimeIntervalCode.S, "S");
-			result.Add(TimeIntervalCode.Y, "Y");
+			result.Add(TimeIntervalCode.Minutely, "C");
+			result.Add(TimeIntervalCode.Daily, "DC");
+			result.Add(TimeIntervalCode.Weekly, "W");
+			result.Add(TimeIntervalCode.Monthly, "M");
+			result.Add(TimeIntervalCode.Quarterly, "Q");
+			result.Add(TimeIntervalCode.Semiannual, "S");
+			result.Add(TimeIntervalCode.Yearly, "Y");
 			return result;
 		}
 
@@ -267,13 +267,13 @@ namespace QUAREVIA.Framework.Domain.Data.TimeSeries
 		{
 			// 'CC', 'DDC', 'WWC', 'MMC', 'QQC', 'SSC', 'YYC'
 			var result = new Dictionary<TimeIntervalCode, string>(7);
-			result.Add(TimeIntervalCode.None, "CC");
-			result.Add(TimeIntervalCode.D, "DDC");
-			result.Add(TimeIntervalCode.W, "WWC");
-			result.Add(TimeIntervalCode.M, "MMC");
-			result.Add(TimeIntervalCode.Q, "QQC");
-			result.Add(TimeIntervalCode.S, "SSC");
-			result.Add(TimeIntervalCode.Y, "YYC");
+			result.Add(TimeIntervalCode.Minutely, "CC");
+			result.Add(TimeIntervalCode.Daily, "DDC");
+			result.Add(TimeIntervalCode.Weekly, "WWC");
+			result.Add(TimeIntervalCode.Monthly, "MMC");
+			result.Add(TimeIntervalCode.Quarterly, "QQC");
+			result.Add(TimeIntervalCode.Semiannual, "SSC");
+			result.Add(TimeIntervalCode.Yearly, "YYC");
 			return result;
 		}
 

@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using QUAREVIA.Framework.Core.Utility;
+using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Core.Utility;
+using Xunit;
+
+namespace QUAREVIA.Trader.Api.Tests
+{
+    public class TimeCounterTests
+    {
+        [Fact]
+        public void ThrottleTimerCallsAtOnceThenWaitsOutTheInterval()
+        {
+            Synchronizer.Context = new SynchronizationContext();
+            int calls = 0;
+            var second = new ManualResetEventSlim();
+            using (var timer = new ThrottleTimer(() => { if (Interlocked.Increment(ref calls) == 2) second.Set(); }, 200))
+            {
+                timer.TryStart();
+                Assert.Equal(1, calls);
+
+                var counter = new TimeCounter(true);
+                timer.TryStart();
+                Assert.Equal(1, calls);
+                Assert.True(second.Wait(5000));
+                Assert.InRange(counter.Interval.TotalMilliseconds, 150, 5000);
+            }
+        }
+
+        [Fact]
+        public void ThreadTimesCountTheProcessorTimeOfTheThread()
+        {
+            var times = new ThreadTimes();
+            long before = times.ProcessorTicks;
+            var counter = new TimeCounter(true);
+            while (counter.Interval < TimeSpan.FromMilliseconds(100))
+            {
+            }
+            TimeSpan elapsed = counter.Interval;
+            times.Refresh();
+
+            Assert.InRange(times.ProcessorTicks - before, 1, (elapsed + TimeSpan.FromMilliseconds(10)).Ticks);
+            Assert.InRange(times.CreationTicks, Process.GetCurrentProcess().StartTime.AddSeconds(-1).ToFileTime(), DateTime.Now.ToFileTime());
+            Assert.Equal(0, times.ExitTicks);
+        }
+    }
+}
