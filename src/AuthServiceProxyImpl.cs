@@ -3,7 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using QUAREVIA.Trader.Core.Config;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
-using QUAREVIA.Trader.Core.Utility.Security;
 using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;
 using QUAREVIA.Trader.Core.ComponentFramework;
 

@@ -32,6 +32,25 @@ namespace QUAREVIA.Trader.Core.Config
         public static bool ImsLoggingEnabled { get; set; }
 
         /// <summary>
+        /// Version of the data feed that the client uses, as the login information from SmartClient gives it.
+        /// </summary>
+        public static int DataFeedVersion { get; private set; }
+
+        public static void SetDataFeedVersionProvidedByGateway(int dataFeedVersion)
+        {
+            DataFeedVersion = dataFeedVersion;
+        }
+
+        /// <summary>
+        /// Times the failover strategy of a Unicaster channel waits for a connection to the current
+        /// address before it moves the channel to the next one.
+        /// </summary>
+        public static int FailoverToCurrentChannelAttempts
+        {
+            get { return 3; }
+        }
+
+        /// <summary>
         /// Folder that holds the library assembly and the files shipped beside it
         /// (where it was loaded from, also when the host shadow-copies it).
         /// </summary>
