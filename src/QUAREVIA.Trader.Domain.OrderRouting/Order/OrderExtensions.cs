@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
+using GatewayOrderState = QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order

@@ -1,10 +1,10 @@
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.GatewayResponseMessage;
+using static QUAREVIA.Trader.DataAccess.Gateway.Protocol.GatewayResponseMessage;
 using System;
 using System.Collections.Generic;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
 {
-    public sealed class CMessageMessage : GatewayResponseMessage.GatewayResponseMessage
+    public sealed class CMessageMessage : GatewayResponseMessage
     {
         private readonly ClientMessageData _data;
 
@@ -34,7 +34,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
 
         private class MessageFactory : GatewayResponseMessageFactoryBase<GatewayClientMessage>
         {
-            protected override GatewayResponseMessage.GatewayResponseMessage GetMessage(GatewayClientMessage data)
+            protected override GatewayResponseMessage GetMessage(GatewayClientMessage data)
             {
                 return new CMessageMessage(data);
             }

@@ -7,7 +7,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
     {
         private readonly int _accountId;
         private readonly string _symbol = string.Empty;
-        private readonly GatewayOrderState _state;
+        private readonly QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState _state;
         private readonly bool _includeTransactions;
 
         private DateTime? _tradingDate;
@@ -46,7 +46,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         ///<param name="state"></param>
         ///<param name="includeTransaction"></param>
         ///<param name="orderSide"></param>
-        public HistoricalOrderQueryMessage(int accountId, DateTime lastStatementDate, DateTime? tradingDate, string symbol, GatewayOrderState state, bool includeTransaction, OrderSide? orderSide)
+        public HistoricalOrderQueryMessage(int accountId, DateTime lastStatementDate, DateTime? tradingDate, string symbol, QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState state, bool includeTransaction, OrderSide? orderSide)
         {
             _accountId = accountId;
             _tradingDate = tradingDate;
@@ -72,7 +72,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
 
             gwFilter.OrderStatus = GatewayUtilities.ConvertOrderFilterToGWFormat(_state);
 
-            if (_state != GatewayOrderState.NotFinal && _state != GatewayOrderState.Parked)
+            if (_state != QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState.NotFinal && _state != QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState.Parked)
             {
                 if (!_tradingDate.HasValue)
                 {

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.GatewayResponseMessage;
+using static QUAREVIA.Trader.DataAccess.Gateway.Protocol.GatewayResponseMessage;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway
 {

@@ -5,11 +5,11 @@ using System.Collections.Generic;
 
 namespace QUAREVIA.Trader.Core.Utility {
   public static class EnumerableUtility {
-    public static bool IsNullOrEmpty(IEnumerable value) {
+    public static bool IsNullOrEmpty(this IEnumerable value) {
       return value == null || !value.GetEnumerator().MoveNext();
     }
 
-    public static bool IsNullOrEmpty<T>(T[] value) {
+    public static bool IsNullOrEmpty<T>(this T[] value) {
       return value == null || value.Length == 0;
     }
 

@@ -1,5 +1,6 @@
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
+using GatewayOrderState = QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState;
 using QUAREVIA.Trader.Domain.OrderRouting.Queries;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order

@@ -5,7 +5,7 @@ using System.Diagnostics;
 namespace QUAREVIA.Trader.DataAccess.Gateway {
     public struct GatewayId: IEquatable<GatewayId> {
 
-        public static explicit operator GatewayId(string gatewayId) {
+        public static implicit operator GatewayId(string gatewayId) {
             return new GatewayId(gatewayId);
         }
 
