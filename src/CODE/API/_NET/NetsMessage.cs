@@ -255,6 +255,12 @@ namespace QUAREVIA.DotNets
         private sealed class NetsMessageStream : UnmanagedMemoryStream
         {
             private readonly NetsMessage _message;
+
+            public unsafe NetsMessageStream(NetsMessage message)
+                : base((byte*)message._nativeData.ToPointer(), message._nativeDataSize)
+            {
+                _message = message;
+            }
            
             protected override void Dispose(bool disposing)
             {

@@ -5,10 +5,8 @@ using System.Linq;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Config;
 using QUAREVIA.Trader.Core.Logger;
-using QUAREVIA.Trader.Core.Net.Socket;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration;
-using E2EENET;
 
 namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
 {

@@ -17,6 +17,13 @@ namespace QUAREVIA.DotNets.Payload
 
         NETS_ConnectedData _nativeData;
 
+        public unsafe SessionAcceptedMessagePayload(NetsMessage msg)
+        {
+            NETS_ConnectedData data;
+            msg.UnsafeFillPayload(sizeof(NETS_ConnectedData), &data);
+            _nativeData = data;
+        }
+
         /// <summary>
         /// Is true if client is IPC, else false if client is TCPIP.
         /// </summary>
