@@ -1,13 +1,40 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
+using QUAREVIA.Trader.Domain.OrderRouting.Account;
+using QUAREVIA.Trader.DataAccess.SessionManager;
+using QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState;
 
 namespace QUAREVIA.Example
 {
     internal static class Program
     {
-        private static void Main()
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+        // Usage: Example [user [password]]; the users are those of the stand-in servers (stubs/QUAREVIA.StandInServers/traders.txt).
+        private static int Main(string[] args)
+        {
+            string user = args.Length > 0 ? args[0] : "trader1";
+            string password = args.Length > 1 ? args[1] : "secret1";
+
+            // The broker's servers: the stand-in servers program, on the 127.0.0.1 ports of the shipped configuration.
+            using (Process servers = startStandInServers())
+            {
+                try
+                {
+                    return logonAndLogoff(user, password);
+                }
+                finally
+                {
+                    servers.Kill();
+                }
+            }
+        }
+
+        private static int logonAndLogoff(string user, string password)
         {
             // A console host has no synchronization context of its own.
             Synchronizer.Context = new SynchronizationContext();
@@ -17,9 +44,67 @@ namespace QUAREVIA.Example
             logger.Info("The example has started the QUAREVIA framework.");
             Console.WriteLine("Framework started; log folder: " + logger.LogFilesFolder);
 
+            ComponentHome<IConnectionStatusMonitor>.GetComponent().ConnectionStatusChanged += (sender, e) =>
+                Console.WriteLine("Connection status: {0} at {1} is {2}", e.Info.ServiceName, e.Info.HostName, e.Info.Quality);
+
+            ISessionManager sessionManager = SessionManagerHome.GetComponent();
+            var loggedOn = new ManualResetEventSlim();
+            SessionManagerResponseArgs logon = null;
+            Console.WriteLine("Logging on as " + user + "...");
+            sessionManager.Logon(user, password, false, result => { logon = result; loggedOn.Set(); });
+
+            int exitCode = 1;
+            if (!loggedOn.Wait(Wait))
+            {
+                Console.WriteLine("The logon did not end in time.");
+            }
+            else if (logon.Exception != null)
+            {
+                Console.WriteLine("The logon failed: " + logon.Exception.Message);
+            }
+            else
+            {
+                Console.WriteLine("Logged on as {0} (gateway trader {1}) at {2}.", sessionManager.UserName, sessionManager.GatewayTraderId,
+                                  logon.TraderLoginInfo.Location);
+                foreach (IAccount account in ComponentHome<IAccountManager>.GetComponent().GetAccountList())
+                {
+                    Console.WriteLine("Account {0}: {1}", account.AccountId, account.AccountDisplayName);
+                }
+
+                var loggedOff = new ManualResetEventSlim();
+                sessionManager.Logoff(loggedOff.Set);
+                Console.WriteLine(loggedOff.Wait(Wait) ? "Logged off." : "The logoff did not end in time.");
+                exitCode = 0;
+            }
+
             ComponentManager.Stop();
             ComponentManager.Shutdown();
             Console.WriteLine("Framework stopped.");
+            return exitCode;
+        }
+
+        /// <summary>
+        /// Starts the stand-in servers program built beside the example and waits until it listens (its last line names the IMS).
+        /// </summary>
+        private static Process startStandInServers()
+        {
+            string program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QUAREVIA.StandInServers.exe");
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            var servers = Process.Start(new ProcessStartInfo(mono ? "mono" : program, mono ? "\"" + program + "\"" : "")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            string line;
+            while ((line = servers.StandardOutput.ReadLine()) != null)
+            {
+                Console.WriteLine("Stand-in servers: " + line);
+                if (line.StartsWith("IMS:", StringComparison.Ordinal))
+                {
+                    break;
+                }
+            }
+            return servers;
         }
     }
 }

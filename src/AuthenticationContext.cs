@@ -27,7 +27,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
         {
             try
             {
-                int usedHistoryFeedVersionValue = Configuration.DataFeedVersion;
+                int usedHistoryFeedVersionValue = Core.Config.Configuration.DataFeedVersion;
 
                 string usedHistoryFeedVersionString = usedHistoryFeedVersionValue.ToString(CultureInfo.InvariantCulture);
 

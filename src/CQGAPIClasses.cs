@@ -374,6 +374,7 @@ public enum QueryManagerErrors
 }
 namespace QUAREVIA.Trader.DataAccess.Gateway {
 namespace Protocol.OrderAction {
+#if CQGAPICLASSES_DUPLICATES // built from the fuller copy, QUAREVIA.Trader.CoreComponents/Gateway.Protocol/OrderAction/AllOrdersFilter.cs
 public enum AllOrderFilterSide
 {
 	Buy,
@@ -385,6 +386,7 @@ public enum AllOrderFilterWhich
 	Mine,
 	All,
 }
+#endif
 public interface ICompoundOrderMessage
 {
 	System.Guid CompoundGuidFromClient
@@ -766,7 +768,8 @@ public enum OrderDuration
 	FillOrKill,
 	GoodTillTime, 
 	AtTheOpen, 
-	AtTheClose 
+	AtTheClose,
+	DayOrSession
 }
 public enum OrderSide
 {
@@ -811,6 +814,8 @@ public enum OrderState
 	Busted,
 	ActiveAt,
 	ParkedBracketOrder,
+	None,
+	Unknown,
 }
 /// <summary>
 /// Used to categorize and identify information

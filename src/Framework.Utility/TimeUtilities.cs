@@ -226,7 +226,7 @@ namespace QUAREVIA.Framework.Core.Utility
         /// <param name="time">Time to convert.</param>
         /// <returns>Number of days.</returns>
         /// <exception cref="ArgumentException">If the time is too far in the past or future to be represented in the CQGAPI.</exception>
-        public static long ToDays(DateTime time)
+        public static long ToDays(this DateTime time)
         {
             if (time < QUAREVIAEpoch.EARLIEST_TIME || time > QUAREVIAEpoch.LATEST_TIME)
             {
@@ -345,7 +345,7 @@ namespace QUAREVIA.Framework.Core.Utility
         /// </summary>
         /// <param name="time">Time</param>
         /// <returns>Time truncated to milliseconds</returns>
-        public static DateTime Truncate(DateTime time)
+        public static DateTime Truncate(this DateTime time)
         {
             if (time == QUAREVIAEpoch.INVALID_TIME)
             {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using QUAREVIA.e2ee;
-using QUAREVIA.FromCore.Logger;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using QUAREVIA.FromCore.Logger;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 

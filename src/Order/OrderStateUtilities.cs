@@ -79,8 +79,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
     public static EnablementsOrderModifier ConvertOrderModifier(OrderModifier modifier)
     {
       return ByIntFlags(modifier.HasAllOrNoneFlag, EnablementsOrderModifier.AON) |
-             ByIntFlags(modifier.HasIcebergOrderFlag, EnablementsOrderModifier.ICEBERG) |
-             ByIntFlags(modifier.HasQuantityTriggeredFlag, EnablementsOrderModifier.QT) |
+             ByIntFlags(modifier.HasIcebergOrderFlag, EnablementsOrderModifier.ICBRG) |
+             ByIntFlags(modifier.HasQuantityTriggeredFlag, EnablementsOrderModifier.QTS) |
              ByIntFlags(modifier.HasTrailingPriceFlag, EnablementsOrderModifier.TRAIL) |
              ByIntFlags(modifier.HasFunariOrderFlag, EnablementsOrderModifier.FUNARI) |
              ByIntFlags(modifier.HasMarketIfTouchOrderFlag, EnablementsOrderModifier.MIT);
@@ -88,7 +88,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 
     private static EnablementsOrderModifier ByIntFlags(bool boolFlag, EnablementsOrderModifier flag)
     {
-      return boolFlag ? flag : EnablementsOrderModifier.NONE;
+      return boolFlag ? flag : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
     }
   }
 

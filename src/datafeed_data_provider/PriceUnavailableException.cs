@@ -1,4 +1,5 @@
 using QUAREVIA.Trader.Core.Exceptions;
+using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 using System;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.InstrumentPosition

@@ -1,4 +1,4 @@
-// Stand-in for the ForEach extension of Microsoft.Practices.ObjectBuilder2 (Unity 2's builder library, not served
+// Stand-in for the ForEach and JoinStrings extensions of Microsoft.Practices.ObjectBuilder2 (Unity 2's builder library, not served
 // by any registry); Unity 5 no longer has it. Compiled into the library.
 using System;
 using System.Collections.Generic;
@@ -13,6 +13,11 @@ namespace Microsoft.Practices.ObjectBuilder2
             {
                 action(item);
             }
+        }
+
+        public static string JoinStrings<TItem>(this IEnumerable<TItem> sequence, string separator)
+        {
+            return string.Join(separator, sequence);
         }
     }
 }

@@ -180,7 +180,7 @@ namespace Microsoft.Practices.Unity.Configuration
 
         /// <summary>
         /// Reads the value of a &lt;param&gt; or &lt;property&gt; element: a value attribute,
-        /// dependency attributes, or one child element (value, dependency, optional or an extension element).
+        /// dependency attributes, or one child element (value, dependency, optional, array or an extension element).
         /// </summary>
         private ParameterValue CreateParameterValue(XmlElement element, Type targetType)
         {
@@ -209,6 +209,8 @@ namespace Microsoft.Practices.Unity.Configuration
                     if (child.LocalName == "optional" || typeName == "optional")
                         return new OptionalParameter(typeName == null || typeName == "optional" ? targetType : ResolveType(typeName), name);
                     return new ResolvedParameter(typeName == null ? targetType : ResolveType(typeName), name);
+                case "array":
+                    return new InjectionParameter(targetType, CreateArray(child, targetType));
             }
 
             if (!_elements.TryGetValue(child.LocalName, out var elementType))
@@ -220,6 +222,26 @@ namespace Microsoft.Practices.Unity.Configuration
                 custom.Deserialize(reader);
             }
             return custom.GetInjectionParameterValue(_container, targetType);
+        }
+
+        /// <summary>
+        /// Reads an &lt;array&gt; element: one &lt;value value="..."/&gt; child an item.
+        /// </summary>
+        private static Array CreateArray(XmlElement element, Type arrayType)
+        {
+            if (!arrayType.IsArray)
+                throw new ConfigurationErrorsException("The <array> element gives an array, but the parameter '" + Attribute((XmlElement)element.ParentNode, "name") +
+                                                       "' is of type '" + arrayType.FullName + "'.");
+            var items = Children(element).ToList();
+            var unexpected = items.FirstOrDefault(i => i.LocalName != "value");
+            if (unexpected != null)
+                throw Unsupported(unexpected);
+
+            var elementType = arrayType.GetElementType();
+            var array = Array.CreateInstance(elementType, items.Count);
+            for (var i = 0; i < items.Count; i++)
+                array.SetValue(ConvertValue(Required(items[i], "value"), elementType), i);
+            return array;
         }
 
         private static object ConvertValue(string value, Type type)

@@ -19,7 +19,7 @@ namespace QUAREVIA.Trader.DataAccess.IMS
     using SessionManager.Session;
     using SessionManager.Session.LoginModule;
 
-    internal sealed class ImsSessionImpl : BaseLogicalSession, IImsSession
+    internal sealed class ImsSessionImpl : BaseLogicalSession, IImsSession, IConfigurableSession
     {
         private const string SYSTEM_NAME_RESOURCE_ID = "LoginModule.ImsSystemName";
         private const ServiceTypes SESSION_SERVICE_TYPE = ServiceTypes.MetadataServer;

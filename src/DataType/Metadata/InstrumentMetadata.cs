@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Framework.Domain.Data;
 using System.Diagnostics.CodeAnalysis;
 using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;

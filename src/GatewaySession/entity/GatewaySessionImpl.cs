@@ -297,7 +297,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
         {
             if (message is CMessageMessage)
             {
-                if (message.SessionId == NULL_SESSION_ID && State == ConnectedState.ConnectionOpened)
+                if (message.SessionId == NULL_SESSION_ID && State == LogicalSessionStates.Connecting)
                 {
                     // This case handles NOT_ACCEPTING_NEW_ORDERS during logon sending
                     var cMessage = message as CMessageMessage;

@@ -5,7 +5,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.ClientSideOrderUtility
 {
     public static class ClientSideOrderUtilities
     {
-        public static void UpdateClientOnlyOrderState(IOrder order, OrderState orderState)
+        public static void UpdateClientOnlyOrderState(this IOrder order, OrderState orderState)
         {
             var orderLocal = order as OrderImpl;
             if (orderLocal == null || order.Sent)
@@ -13,7 +13,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.ClientSideOrderUtility
             orderLocal.State = orderState;
         }
 
-        public static void ApplyClientOnlyOrder(IOrder order, 
+        public static void ApplyClientOnlyOrder(this IOrder order, 
             ScaledPrice limitPrice,
             ScaledPrice stopPrice,
             int size,

@@ -2,6 +2,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Transaction
 {
     using System;
     using QUAREVIA.Trader.Core.Utility;
+    using QUAREVIA.Framework.Domain.Data;
     using QUAREVIA.Trader.DataAccess.Gateway;
 
     /// <summary>

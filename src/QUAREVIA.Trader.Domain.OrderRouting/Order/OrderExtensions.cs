@@ -70,12 +70,12 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             return OrderStateUtilities.OrderMatchesFilter(QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState.NotFinal, order);
         }
 
-        public static bool MatchFilters(this IOrder order, IEnumerable<AllOrdersFilter> filters)
+        public static bool MatchFilters(this IOrder order, IEnumerable<DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter> filters)
         {
             if (!order.IsWorkingOrder() && order.State != OrderState.ParkedByGateway)
                 return false;
 
-            foreach (AllOrdersFilter filter in filters)
+            foreach (DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter filter in filters)
             {
                 if (filter.AccountID == order.AccountId &&
                     filter.Symbol == order.Symbol &&

@@ -1,5 +1,6 @@
 using System;
 using QUAREVIA.Trader.Core.Utility;
+using QUAREVIA.Framework.Domain.Data;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {

@@ -402,8 +402,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
             {
                 _realtimeData.BbaChanged += processBbaChanged;
             }
-            if (_orderRoutingSettings.OteCalculationType == CalculationType.LastTradedPrice ||
-                _orderRoutingSettings.MvoCalculationType == CalculationType.LastTradedPrice)
+            if (_orderRoutingSettings.OteCalculationType == CalculationType.LastTrade ||
+                _orderRoutingSettings.MvoCalculationType == CalculationType.LastTrade)
             {
                 _realtimeData.LastTradeChanged += processLastTradeChnaged;
             }

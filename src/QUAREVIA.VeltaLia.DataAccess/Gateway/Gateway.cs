@@ -33,6 +33,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
 		OPOCompound  ,
 		SpreadCompound, 
 		BatchCompound, 
+		WaitUntilFilledOnce,
 	}
 
 	public enum GatewayOrderState

@@ -189,7 +189,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
             DateTime statementDate, bool isAPS, SpeculationType? speculationType)
             : this(when, fullNameInGatewayFormat, longValue, shortValue, tradePrice, accountId, GatewayId.Empty, GatewayId.Empty, GatewayId.Empty, tradeType, currencySymbol, displayPrice, DEFAULT_LEG_NUMBER, string.Empty, string.Empty, statementDate, speculationType)
         {
-            if (TradeType == TradeType.Order)
+            if (TradeType == TradeType.Today)
             {
                 throw new System.ArgumentException("This constructor is for historical trades only!", "tradeType");
             }

@@ -84,11 +84,11 @@ namespace QUAREVIA.Trader.Core.Utility {
       return result;
     }
 
-    public static bool IsEmpty(ICollection collection) {
+    public static bool IsEmpty(this ICollection collection) {
       return collection == null || collection.Count == 0;
     }
 
-    public static bool IsEmpty(IEnumerable collection) {
+    public static bool IsEmpty(this IEnumerable collection) {
       return collection == null || !collection.GetEnumerator().MoveNext();
     }
 

@@ -8,7 +8,7 @@ namespace QUAREVIA.Trader.Core.Utility {
       }
     }
 
-    public static bool IsNull(decimal number) {
+    public static bool IsNull(this decimal number) {
       return number == _nullValue;
     }
 

@@ -473,7 +473,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
                 else
                 {
                     _displayPrice = _tradePrice.HasValue
-                        ? DisplayUtilities.ToDisplayPrice(_instrument.FullNameInGatewayFormat, ScaledPrice.CreateScaledPriceSafe(_tradePrice.Value))
+                        ? Instruments.Utility.DisplayUtilities.ToDisplayPrice(_instrument.FullNameInGatewayFormat, ScaledPrice.CreateScaledPriceSafe(_tradePrice.Value))
                         : null;
                 }
             }
@@ -506,7 +506,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
                 return null;
             }
             
-            var instrumentPrice = oteCalculationType == CalculationType.Last
+            var instrumentPrice = oteCalculationType == CalculationType.LastTrade
                 ? instrument.LastTrade
                 : isShortPosition ? instrument.BestAsk : instrument.BestBid;
             

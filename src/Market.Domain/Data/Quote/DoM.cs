@@ -11,7 +11,7 @@ using QUAREVIA.Market.Domain.Data.Basic;
 
 namespace QUAREVIA.Market.Domain.Data.Quote
 {
-    public sealed class DoM : QuoteBase
+    public class DoM : QuoteBase
     {
         #region Constants
 

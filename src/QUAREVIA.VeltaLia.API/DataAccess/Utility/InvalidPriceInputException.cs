@@ -3,6 +3,7 @@ namespace QUAREVIA.Trader.DataAccess.Utility
     using System;
 
     using Core.Exceptions;
+    using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 
     /// <summary>
     /// The <see cref="InvalidPriceInputException"/> class defines wrongly given price for current instrument

@@ -946,7 +946,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 				_doubleQuotesFromInstruments.AddRange(obj._doubleQuotesFromInstruments);
 			else
 				foreach (IInstrumentMetadata instrument in obj._doubleQuotesFromInstruments)
-					_doubleQuotesFromInstruments.Add((IInstrumentMetadata) instrument.Clone());
+					_doubleQuotesFromInstruments.Add((IInstrumentMetadata) ((ICloneable) instrument).Clone());
 
 			_sourceInstrumentInCache = obj.SourceInstrumentInCache;
 			_listId = obj._listId;

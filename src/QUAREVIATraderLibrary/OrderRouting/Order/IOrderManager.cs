@@ -7,7 +7,6 @@ using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.PlaceOrder;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {

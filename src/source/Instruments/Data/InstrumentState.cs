@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Framework.Domain.Data;
 using System.Diagnostics;
 using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Market.Domain.Data.Basic;
@@ -6,7 +7,7 @@ using QUAREVIA.Market.Domain.Data.Quote;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Performance;
-using QUAREVIA.Trader.Core.Performance.Counters;
+using static QUAREVIA.Trader.Core.Performance.Counters;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;

@@ -51,6 +51,98 @@ namespace QUAREVIA.Trader.Core.Config
         }
 
         /// <summary>
+        /// Keeps the AuthService addresses that the "AuthServiceWrapper" component was configured with,
+        /// instead of the login servers that the SmartClient login information gives.
+        /// </summary>
+        public static bool AuthServiceOverride { get; set; }
+
+        /// <summary>
+        /// Keeps the Gateway channel of the Unicaster configuration, instead of the gateway servers
+        /// that the SmartClient login information gives.
+        /// </summary>
+        public static bool GatewayOverride { get; set; }
+
+        /// <summary>
+        /// Keeps the InstrumentMetadataServer channel of the Unicaster configuration: the AuthService
+        /// does not balance the IMS session.
+        /// </summary>
+        public static bool IMSOverride { get; set; }
+
+        /// <summary>
+        /// Keeps the data server channel of the Unicaster configuration: the AuthService does not balance
+        /// the data server session.
+        /// </summary>
+        public static bool DataServerOverride { get; set; }
+
+        /// <summary>
+        /// Logs on even when the login information says that an update of the application is required.
+        /// </summary>
+        public static bool SkipAutoUpgrade { get; set; }
+
+        /// <summary>
+        /// Number of authorized accounts from which the account list counts as too long to show in full.
+        /// </summary>
+        public static int AccountQuantityLimit
+        {
+            get { return 1000; }
+        }
+
+        /// <summary>
+        /// Seconds the account manager waits, after the balances, before it asks the positions and fills of the accounts.
+        /// </summary>
+        public static int PositionRequestDelay
+        {
+            get { return 1; }
+        }
+
+        /// <summary>
+        /// Order actions the session may send in <see cref="OrderActionsLimitInterval"/>; 0 for no limit.
+        /// </summary>
+        public static int OrderActionsLimitPerSession { get; set; }
+
+        /// <summary>
+        /// Order actions an account may send in <see cref="OrderActionsLimitInterval"/>; 0 for no limit.
+        /// </summary>
+        public static int OrderActionsLimitPerAccount { get; set; }
+
+        /// <summary>
+        /// Milliseconds over which the order actions are counted against their limits.
+        /// </summary>
+        public static int OrderActionsLimitInterval
+        {
+            get { return 1000; }
+        }
+
+        /// <summary>
+        /// Raises the alerts of the legs of synthetic orders too.
+        /// </summary>
+        public static bool DisplayLegOfExceptionOrders { get; set; }
+
+        /// <summary>
+        /// Seconds a collateral inquiry waits for its report before it is sent again.
+        /// </summary>
+        public static double CollateralInquiryRequestTimeout
+        {
+            get { return 10.0; }
+        }
+
+        /// <summary>
+        /// Longest wait, in seconds, between the repetitions of a collateral inquiry.
+        /// </summary>
+        public static int CollateralInquiryMaxRequestTimeout
+        {
+            get { return 60; }
+        }
+
+        /// <summary>
+        /// Collateral inquiries sent at once.
+        /// </summary>
+        public static int CollateralInquiryParallelRequestCount
+        {
+            get { return 10; }
+        }
+
+        /// <summary>
         /// Folder that holds the library assembly and the files shipped beside it
         /// (where it was loaded from, also when the host shadow-copies it).
         /// </summary>

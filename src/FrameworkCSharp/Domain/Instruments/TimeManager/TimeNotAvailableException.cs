@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 
 using QUAREVIA.Trader.Core.Exceptions;
+using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 
 namespace QUAREVIA.Trader.Domain.Instruments.TimeManager
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using QUAREVIA.Trader.DataAccess.Gateway;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {

@@ -29,7 +29,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching {
 		protected override void AddTradeWithoutRematch(ITradeInternal tradeBiz) {
 			_allTrades.Add(tradeBiz, tradeBiz.UniqueIdentifier);
 
-			if (tradeBiz.TradeType == TradeType.Unknown) {
+			if (tradeBiz.TradeType == TradeType.Today) {
 				try {
 					_allTradeIDs.Add(tradeBiz.TradeId, null);
 				} catch (System.ArgumentException ex) {
@@ -53,7 +53,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching {
 		}
 
 		public override void ModifyTrade(ITrade tradeBiz) {
-			if (tradeBiz.TradeType != TradeType.Unknown) {
+			if (tradeBiz.TradeType != TradeType.Today) {
 				throw new System.ApplicationException("Cannot modify a historical trade");
 			}
 			deleteTradeInternal(tradeBiz.TransactionId);

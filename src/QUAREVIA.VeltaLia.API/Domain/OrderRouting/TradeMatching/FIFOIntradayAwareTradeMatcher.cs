@@ -30,7 +30,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching {
 		}
 
 		protected override void AddTradeWithoutRematch(ITradeInternal tradeBiz) {
-			if (tradeBiz.TradeType == TradeType.Unknown) {
+			if (tradeBiz.TradeType == TradeType.Today) {
 				_tradesSinceLastStatement.Add(tradeBiz, tradeBiz.UniqueIdentifier);
 				try {
 					_allTradeIDs.Add(tradeBiz.TradeId, null);
@@ -61,7 +61,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching {
 		}
 
 		public override void ModifyTrade(ITrade tradeBiz) {
-			if (tradeBiz.TradeType != TradeType.Unknown) {
+			if (tradeBiz.TradeType != TradeType.Today) {
 				throw new System.ApplicationException("Cannot modify a historical trade");
 			}
 			deleteTradeInternal(tradeBiz.TransactionId);

@@ -3,6 +3,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
   using System.Collections.Generic;
   using System.Linq;
   using QUAREVIA.Trader.Core.ComponentFramework;
+  using QUAREVIA.Trader.Core.Exceptions;
   using QUAREVIA.Trader.Core.Logger;
   using QUAREVIA.Trader.Core.Utility;
   using QUAREVIA.Trader.DataAccess.DataServer.Price;
@@ -336,7 +337,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
 
     private bool addTrade(ITrade trade, bool match)
     {
-      if (trade.TradeType == TradeType.Normal && _tradeMatcher.ContainsTrade(trade))
+      if (trade.TradeType == TradeType.Today && _tradeMatcher.ContainsTrade(trade))
       {
         var logger = ComponentHome<ILogger>.GetComponent();
         if (logger.IsGWLoggingEnabled)

@@ -1,3 +1,4 @@
+using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 using QUAREVIA.Trader.Core.Exceptions;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 

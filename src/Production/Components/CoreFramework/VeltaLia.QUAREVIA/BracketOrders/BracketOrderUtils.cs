@@ -11,6 +11,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
     using QUAREVIA.Trader.Domain.Instruments.InstrumentManager;
     using QUAREVIA.Trader.Domain.Instruments.TimeManager;
     using QUAREVIA.Trader.Domain.OrderRouting.OrderEnablement;
+    using Enablements = QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements;
     
     /// <summary>
     /// Bracket Order Utilities routuine

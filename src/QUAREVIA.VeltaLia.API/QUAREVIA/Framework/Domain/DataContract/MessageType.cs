@@ -86,5 +86,20 @@ namespace QUAREVIA.Framework.Domain.DataContract
 
 		ForceFlushNewsServersCache = 54,
 		ForceFlushImsSymbolResolutionCache = 55,
+
+		/// <summary>
+		/// Instrument metadata dialogue with the IMS (subtypes: MessageTypeProtocol, EntityMetadataType)
+		/// </summary>
+		EntityMetadata = 56,
+
+		/// <summary>
+		/// Metadata updates that the IMS pushes (subtypes: EntityMetadataUpdateType)
+		/// </summary>
+		EntityMetadataUpdate = 57,
+
+		/// <summary>
+		/// Login session messages (subtypes: ConnectivityMessageTypeProtocol)
+		/// </summary>
+		Session = 58,
 	}
 }

@@ -344,7 +344,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             }
         }
 
-        private void startActionForGroupOrderMessage(AllOrdersFilter[] filters, Guid orderActionGuid)
+        private void startActionForGroupOrderMessage(DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter[] filters, Guid orderActionGuid)
         {
             foreach (IOrderInternal order in _allOrdersByKey.Values)
             {
@@ -887,12 +887,12 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             foreach (IOrderChain child in chainItem.ChildCollection)
             {
                 rejectInClientStateChainItems(child);
-                if (child.State == RootOrderState.InClientOnly)
+                if (child.State == CompoundItemState.InClient)
                 {
                     itemsForRemove.Add(child);
                     itemsForDestruction.Add(child);
                 }
-                else if (chainItem.State == RootOrderState.InClientOnly && child.CanBeRoot)
+                else if (chainItem.State == CompoundItemState.InClient && child.CanBeRoot)
                 {
                     child.Parent = null;
                     child.Position = 0;
@@ -908,7 +908,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             {
                 chain.DestroyItem();
             }
-            if (chainItem.State == RootOrderState.InClientOnly && chainItem.CanBeRoot && _allOrderChainRootsByGuid.ContainsKey(chainItem.GuidFromClient))
+            if (chainItem.State == CompoundItemState.InClient && chainItem.CanBeRoot && _allOrderChainRootsByGuid.ContainsKey(chainItem.GuidFromClient))
             {
                 _allOrderChainRootsByGuid.Remove(chainItem.GuidFromClient);
             }
@@ -1072,8 +1072,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
                 return;
             }
             OrderActionOptions options = orderActionOptions ?? OrderActionOptions.Default;
-            AllOrdersFilter[] filters = accountIds.Select(accountId =>
-                new AllOrdersFilter(accountId, false, AllOrderFilterSide.All, null,
+            DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter[] filters = accountIds.Select(accountId =>
+                new DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter(accountId, false, AllOrderFilterSide.All, null,
                 AllOrderFilterWhich.All, true)).ToArray();
             CancelAllOrdersMessage message = new CancelAllOrdersMessage(filters, _timeManager.GetUtcTime(), OrderMetrics.Empty)
             {
@@ -1240,7 +1240,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         #region Reconnection routine
         private void processGatewaySessionStateChanged(object sender, StateChangedEventArgs stateChangedEventArgs)
         {
-            if (stateChangedEventArgs.State == SessionState.Connected)
+            if (stateChangedEventArgs.State == LogicalSessionStates.Connected)
             {
                 reconnect();
             }
@@ -1381,7 +1381,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         {
             return data.AccountId == order.AccountId &&
                 order.FirstTransactionTimeFromGateway < data.CutoffTimestamp &&
-                !ordersToExclude.Contains(order.OriginalIdFromGateway);
+                !ordersToExclude.Contains((string)order.OriginalIdFromGateway);
         }
         #endregion
     }

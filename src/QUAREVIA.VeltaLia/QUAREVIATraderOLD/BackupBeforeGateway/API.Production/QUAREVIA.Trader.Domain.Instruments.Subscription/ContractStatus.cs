@@ -1,12 +1,9 @@
 using System.Diagnostics;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Core.Configuration;
-using QUAREVIA.Trader.Core.Diagnostics;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess;
 using QUAREVIA.Trader.Domain.Instruments.Data.Communication;
-using QUAREVIA.Trader.Domain.Instruments.Subscription.Data;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 	public sealed class ContractStatus {

@@ -3,6 +3,7 @@ namespace QUAREVIA.Market.Domain.Data.Quote
   public enum CorrectionQuoteType
   {
     Bba,
+    BestBidAsk = Bba,
     Trade
   }
 }

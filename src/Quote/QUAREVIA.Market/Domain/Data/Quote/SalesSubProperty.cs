@@ -3,6 +3,7 @@ namespace QUAREVIA.Market.Domain.Data.Quote
   public enum SalesSubProperty: byte
   {
     Regular = 0,
+    Undefined = Regular,
     Spread = 1,
     ExchangeForPhysical = 2,
     StrategyLeg = 4,

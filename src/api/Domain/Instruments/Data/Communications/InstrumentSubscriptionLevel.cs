@@ -30,6 +30,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data.Communication
         /// Indicates the status of <see cref="IInstrument"/> subscription is unknown
         /// </summary>
         Unknown = 0,
+        None = Unknown,
 
         /// <summary>
         /// Indicates new subscription request of TICK level was requested by the user.

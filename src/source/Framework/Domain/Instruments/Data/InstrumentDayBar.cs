@@ -1,4 +1,6 @@
 using System;
+using QUAREVIA.Framework.Domain.Data;
+using QUAREVIA.Framework.Domain.DataContract;
 using System.Diagnostics;
 using QUAREVIA.Market.Domain.Data.Quote;
 using QUAREVIA.Trader.Core.ComponentFramework;
@@ -8,7 +10,6 @@ using QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Session;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
-using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Request.Data;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Domain.Instruments.TimeManager;
 using Quote = QUAREVIA.Market.Domain.Data.Quote;

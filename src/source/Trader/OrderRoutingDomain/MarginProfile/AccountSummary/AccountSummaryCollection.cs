@@ -1,7 +1,5 @@
 using System;
-using QUAREVIA.Common;
 using QUAREVIA.Trader.DataAccess.Gateway;
-using QUAREVIA.Trader.DataAccess.Gateway.Gateway;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 

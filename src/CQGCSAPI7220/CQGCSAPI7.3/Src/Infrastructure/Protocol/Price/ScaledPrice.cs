@@ -3,6 +3,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Price
     using global::System;
     using global::System.Diagnostics;
 
+    using QUAREVIA.Framework.Domain.Data;
     using QUAREVIA.Trader.Core.Utility;
 
     /// <summary>

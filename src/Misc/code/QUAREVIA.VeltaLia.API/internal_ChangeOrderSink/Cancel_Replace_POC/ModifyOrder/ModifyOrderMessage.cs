@@ -251,7 +251,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction
     /// <summary>
     /// OrderModifierException.
     /// </summary>
-    public sealed class OrderModifierException : Core.Exceptions.QUAREVIAException
+    public sealed class OrderModifierException : QUAREVIA.Framework.Domain.DataContract.Exceptions.QUAREVIAException
     {
         /// <summary>
         /// Constructor OrderModifierException.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Core.Extensions;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements;

@@ -1,0 +1,380 @@
+// Stand-in for the trading platform's order-routing gateway: logs the listed traders on and off over NETS with the
+// gateway XML messages (password requests for the password and, when the trader has them, a one-time and a text
+// password; the trader agreement; password change; logoff), gives their FCMs and accounts from gateway.txt, answers the
+// data list queries with empty lists, and sends forced logoffs and environment changes on demand.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+using QUAREVIA.DotNets;
+using QUAREVIA.e2ee;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
+using QUAREVIA.Trader.DataAccess.Network;
+
+namespace QUAREVIA.StandInServers
+{
+    public sealed class GatewayStandIn : NetsStandIn
+    {
+        /// <summary>Failure message of a logon with a user name or password that is not listed.</summary>
+        public const string LogonFailedMessage = "Invalid user name or password.";
+        public const string PasswordChangeFailedMessage = "Old password is incorrect.";
+        public const string PasswordNotChangedMessage = "New password must differ from the old one.";
+        public const string Version = "5.0";
+
+        private const int LOCATION_ID = 1;
+        private const string STATIC_REQUEST = "1";
+        private const string ONETIME_REQUEST = "2";
+        private const string TEXT_REQUEST = "3";
+        private const string OLD_REQUEST = "4";
+        private const string NEW_REQUEST = "5";
+
+        private static readonly XmlSerializer _serializer = new XmlSerializer(typeof(GatewayXmlRoot));
+        private static readonly XmlSerializerNamespaces _noNamespaces = new XmlSerializerNamespaces(new[] { new XmlQualifiedName(string.Empty, string.Empty) });
+
+        private enum Stage
+        {
+            None,
+            Passwords,
+            Agreement,
+            LoggedOn,
+            ChangingPassword,
+        }
+
+        private sealed class Session
+        {
+            public NetsSession Nets;
+            public GatewayTrader Trader;
+            public Stage Stage;
+            public int SessionId;
+            public string Key;
+        }
+
+        private readonly IList<GatewayTrader> _traders;
+        private readonly Dictionary<NetsSession, Session> _sessions = new Dictionary<NetsSession, Session>();
+        private int _lastSessionId;
+
+        public GatewayStandIn(int port, int subsystemId, IList<GatewayTrader> traders)
+            : base(port, subsystemId)
+        {
+            _traders = traders;
+        }
+
+        public IList<GatewayTrader> Traders
+        {
+            get { return _traders; }
+        }
+
+        /// <summary>Names of the traders of the logged-on sessions (one for each session).</summary>
+        public string[] LoggedOnTraders
+        {
+            get { lock (_sessions) { return loggedOn(null).Select(s => s.Trader.Listed.Name).ToArray(); } }
+        }
+
+        /// <summary>
+        /// Logs the trader's sessions off with a FORCEDLOGOFF; returns how many there were.
+        /// </summary>
+        public int ForceLogoff(string traderName, string message)
+        {
+            lock (_sessions)
+            {
+                Session[] sessions = loggedOn(traderName).ToArray();
+                foreach (Session session in sessions)
+                {
+                    send(session, new GatewayForcedLogOff { Message = message });
+                    session.Stage = Stage.None;
+                }
+                return sessions.Length;
+            }
+        }
+
+        /// <summary>
+        /// Sends an environment change of the type (e.g. "account_authorization") with the trader's FCMs and accounts to its
+        /// logged-on sessions; returns how many there were.
+        /// </summary>
+        public int SendEnvironmentChange(string traderName, string changeType)
+        {
+            lock (_sessions)
+            {
+                Session[] sessions = loggedOn(traderName).ToArray();
+                foreach (Session session in sessions)
+                {
+                    send(session, new GatewayEnvironmentChange
+                    {
+                        ChangeType = changeType,
+                        MessageId = Guid.NewGuid().ToString(),
+                        IsLastChunk = GatewayBoolean.Item1,
+                        FCMs = session.Trader.FCMs.ToArray()
+                    });
+                }
+                return sessions.Length;
+            }
+        }
+
+        protected override void OnPayload(NetsSession nets, short payloadType, byte[] data)
+        {
+            if (payloadType != (short)PayloadDataType.Gateway)
+            {
+                return;
+            }
+            var request = deserialize(data).Item as GatewayClientToServer;
+            if (request == null)
+            {
+                return;
+            }
+
+            lock (_sessions)
+            {
+                Session session;
+                if (!_sessions.TryGetValue(nets, out session))
+                {
+                    session = new Session { Nets = nets };
+                    _sessions.Add(nets, session);
+                }
+
+                var logon = request.Item as GatewayLogonClient;
+                if (logon != null)
+                {
+                    processLogon(session, logon);
+                }
+                else if (request.Item is GatewayLogOff && session.Stage != Stage.None)
+                {
+                    send(session, new GatewayLogOffAck { Success = GatewayBoolean.Item1 });
+                    session.Stage = Stage.None;
+                }
+                else if (request.Item is GatewayQuery && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired)
+                {
+                    send(session, emptyAnswer((GatewayQuery)request.Item));
+                }
+            }
+        }
+
+        protected override void OnSessionClosed(NetsSession nets)
+        {
+            lock (_sessions)
+            {
+                _sessions.Remove(nets);
+            }
+        }
+
+        protected override void OnStopped()
+        {
+            lock (_sessions)
+            {
+                _sessions.Clear();
+            }
+        }
+
+        private void processLogon(Session session, GatewayLogonClient logon)
+        {
+            if (logon.LogonInit != null)
+            {
+                session.Trader = logon.LogonInit.Source == null ? null : GatewayTrader.Find(_traders, logon.LogonInit.Source.UserName);
+                session.Stage = Stage.Passwords;
+                session.SessionId = 0;
+                session.Key = Guid.NewGuid().ToString("N");
+                send(session, new GatewayLogonServer { PasswordRequest = logonPasswordRequests(session) });
+            }
+            else if (logon.LogonAbort != null || logon.PasswordChangeAbort != null)
+            {
+                session.Stage = session.Stage == Stage.ChangingPassword ? Stage.LoggedOn : Stage.None;
+            }
+            else if (logon.PasswordResponse != null && session.Stage == Stage.Passwords)
+            {
+                checkLogonPasswords(session, logon.PasswordResponse);
+            }
+            else if (logon.TraderAgreementAcceptance != null && session.Stage == Stage.Agreement)
+            {
+                session.Trader.AgreementAccepted = true;
+                logOn(session);
+            }
+            else if (logon.PasswordChangeInit != null && session.Stage == Stage.LoggedOn)
+            {
+                session.Stage = Stage.ChangingPassword;
+                session.Key = Guid.NewGuid().ToString("N");
+                send(session, new GatewayLogonServer
+                {
+                    PasswordRequest = new[] { passwordRequest(session, OLD_REQUEST, GatewayPasswordType.Old, "Old password"), passwordRequest(session, NEW_REQUEST, GatewayPasswordType.New, "New password") }
+                });
+            }
+            else if (logon.PasswordResponse != null && session.Stage == Stage.ChangingPassword)
+            {
+                changePassword(session, logon.PasswordResponse);
+            }
+        }
+
+        private static GatewayPasswordRequest[] logonPasswordRequests(Session session)
+        {
+            GatewayTrader trader = session.Trader;
+            var requests = new List<GatewayPasswordRequest> { passwordRequest(session, STATIC_REQUEST, GatewayPasswordType.Static, "Password") };
+            if (trader != null && trader.OneTimePassword != null)
+            {
+                requests.Add(passwordRequest(session, ONETIME_REQUEST, GatewayPasswordType.OneTime, "One-time password"));
+            }
+            if (trader != null && trader.TextPrompt != null)
+            {
+                requests.Add(passwordRequest(session, TEXT_REQUEST, GatewayPasswordType.Text, trader.TextPrompt));
+            }
+            return requests.ToArray();
+        }
+
+        /// <summary>
+        /// A password request that offers the e2ee stand-in's keyed encoding with the key of the session.
+        /// </summary>
+        private static GatewayPasswordRequest passwordRequest(Session session, string requestId, GatewayPasswordType type, string prompt)
+        {
+            return new GatewayPasswordRequest
+            {
+                RequestId = requestId,
+                PasswordType = type,
+                UserPromptType = prompt,
+                UserPromptTypeAlt = prompt,
+                UserPrompt = prompt,
+                GatewayEncodings = new[]
+                {
+                    new GatewayEncoding
+                    {
+                        EncodingType = PasswordEncryptorFactory.KeyedEncoding,
+                        PriorityRank = "1",
+                        GatewayEncodingParameters = new[] { new GatewayEncodingParameter { Name = PasswordEncryptorFactory.KeyParameter, Value = session.Key } }
+                    }
+                }
+            };
+        }
+
+        private void checkLogonPasswords(Session session, GatewayPasswordResponse[] responses)
+        {
+            GatewayTrader trader = session.Trader;
+            bool valid = trader != null
+                         && password(session, responses, STATIC_REQUEST) == trader.Listed.Password
+                         && (trader.OneTimePassword == null || password(session, responses, ONETIME_REQUEST) == trader.OneTimePassword)
+                         && (trader.TextPrompt == null || password(session, responses, TEXT_REQUEST) == trader.TextPassword);
+            if (!valid)
+            {
+                session.Stage = Stage.None;
+                send(session, new GatewayLogonServer
+                {
+                    LogonResult = new GatewayLogonResult { Status = GatewayLogonStatus.Item1, TraderId = "0", IsLastChunk = GatewayBoolean.Item1, Message = LogonFailedMessage }
+                });
+            }
+            else if (trader.AgreementUrl != null && !trader.AgreementAccepted)
+            {
+                session.Stage = Stage.Agreement;
+                send(session, new GatewayLogonServer { TraderAgreementRequest = new GatewayTraderAgreementRequest { Url = trader.AgreementUrl } });
+            }
+            else
+            {
+                logOn(session);
+            }
+        }
+
+        private void logOn(Session session)
+        {
+            GatewayTrader trader = session.Trader;
+            session.SessionId = ++_lastSessionId;
+            session.Stage = Stage.LoggedOn;
+            send(session, new GatewayLogonServer
+            {
+                LogonResult = new GatewayLogonResult
+                {
+                    Status = trader.PasswordExpired ? GatewayLogonStatus.LogonSuccessInHoldMode : GatewayLogonStatus.GatewayLogonSuccess,
+                    TraderId = trader.Listed.Id.ToString(CultureInfo.InvariantCulture),
+                    GatewayVersion = Version,
+                    SessionToken = Guid.NewGuid().ToString("N"),
+                    LocationId = LOCATION_ID,
+                    InactivityTimeout = trader.InactivityTimeout,
+                    IsLastChunk = GatewayBoolean.Item1,
+                    FCMs = trader.FCMs.ToArray()
+                }
+            });
+        }
+
+        private void changePassword(Session session, GatewayPasswordResponse[] responses)
+        {
+            ListedTrader trader = session.Trader.Listed;
+            string newPassword = password(session, responses, NEW_REQUEST);
+            string failure = password(session, responses, OLD_REQUEST) != trader.Password ? PasswordChangeFailedMessage
+                : string.IsNullOrEmpty(newPassword) || newPassword == trader.Password ? PasswordNotChangedMessage
+                : null;
+            if (failure == null)
+            {
+                trader.Password = newPassword;
+                session.Trader.PasswordExpired = false;
+            }
+            session.Stage = Stage.LoggedOn;
+            send(session, new GatewayLogonServer
+            {
+                PasswordChangeResult = new GatewayPasswordChangeResult { Success = (failure == null).ToGatewayBoolean(), Message = failure }
+            });
+        }
+
+        /// <summary>
+        /// The password of the response to a request, decrypted with the session's key; null when there is none.
+        /// </summary>
+        private static string password(Session session, GatewayPasswordResponse[] responses, string requestId)
+        {
+            GatewayPasswordResponse response = responses.FirstOrDefault(r => r.RequestId == requestId);
+            if (response == null || response.EncodingType != PasswordEncryptorFactory.KeyedEncoding || response.Password == null)
+            {
+                return null;
+            }
+            try
+            {
+                return PasswordEncryptorFactory.Decrypt(response.Password, session.Key)[0];
+            }
+            catch (FormatException)
+            {
+                return null; // not a text of the encoding: no password
+            }
+        }
+
+        private static GatewayQueryResponse emptyAnswer(GatewayQuery query)
+        {
+            var list = query.Item as QLISTType;
+            return new GatewayQueryResponse
+            {
+                QueryId = query.QueryId,
+                IsLastChunk = GatewayBoolean.Item1,
+                Items = list == null ? new object[0] : new object[] { new GatewayDataList { ListType = list.qtype, Columns = list.QCOLUMN, Rows = new GatewayDataRow[0] } }
+            };
+        }
+
+        private IEnumerable<Session> loggedOn(string traderName)
+        {
+            return _sessions.Values.Where(s => s.Stage == Stage.LoggedOn || s.Stage == Stage.ChangingPassword)
+                .Where(s => traderName == null || string.Equals(s.Trader.Listed.Name, traderName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static void send(Session session, GatewayServerToClient.ResponseBase message)
+        {
+            var root = new GatewayXmlRoot(new GatewayServerToClient { SessionId = session.SessionId.ToString(CultureInfo.InvariantCulture), Item = message });
+            Send(session.Nets, (short)PayloadDataType.Gateway, serialize(root));
+        }
+
+        /// <summary>
+        /// The XML of a message as the client writes it (XmlTransformerImpl): declaration, DOCTYPE O order5_0.dtd, no namespaces.
+        /// </summary>
+        private static byte[] serialize(GatewayXmlRoot message)
+        {
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = false }))
+            {
+                writer.WriteProcessingInstruction("xml", "version='1.0'");
+                writer.WriteDocType("O", null, "order5_0.dtd", null);
+                _serializer.Serialize(writer, message, _noNamespaces);
+            }
+            return Encoding.UTF8.GetBytes(text.ToString());
+        }
+
+        private static GatewayXmlRoot deserialize(byte[] data)
+        {
+            using (XmlReader reader = XmlReader.Create(new MemoryStream(data), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
+            {
+                return (GatewayXmlRoot)_serializer.Deserialize(reader);
+            }
+        }
+    }
+}

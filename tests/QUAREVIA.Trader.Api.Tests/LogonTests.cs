@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using QUAREVIA.StandInServers;
+using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Core.Exceptions;
+using QUAREVIA.Trader.DataAccess.Gateway;
+using QUAREVIA.Trader.DataAccess.IMS;
+using QUAREVIA.Trader.DataAccess.SessionManager;
+using QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState;
+using QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientwebService;
+using QUAREVIA.Trader.DataAccess.SessionManager.Session;
+using Xunit;
+
+namespace QUAREVIA.Trader.Api.Tests
+{
+    /// <summary>
+    /// J10 and J12: the session manager logs on to and off the stand-in servers (hosted in-process) as a caller asks it,
+    /// through the SmartClient, the gateway, the AuthService and the IMS; the logon completes when the account manager
+    /// reports the accounts ready to the gateway session.
+    /// </summary>
+    public sealed class LogonTests : IDisposable
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+        private readonly StandInHost _servers = new StandInHost(dataServerPort: StandInHost.FreePort());
+        private readonly List<ConnectionQualityInfo> _statusEvents = new List<ConnectionQualityInfo>();
+        private AccountData[] _accounts;
+        private readonly ISessionManager _sessionManager;
+
+        public LogonTests()
+        {
+            Synchronizer.Context = new SynchronizationContext();
+            _servers.Start();
+            ComponentManager.LoadDefault();
+            _sessionManager = SessionManagerHome.GetComponent();
+            _sessionManager.SetSCWebService(new[] { _servers.Soap.SmartClientUrl }, new[] { _servers.Soap.SmartClientUrl });
+            IGatewaySession gateway = GatewaySessionHome.GetComponent();
+            gateway.AccountsReceived += accounts => _accounts = accounts;
+            ComponentHome<IConnectionStatusMonitor>.GetComponent().ConnectionStatusChanged += (sender, e) =>
+            {
+                lock (_statusEvents)
+                {
+                    _statusEvents.Add(e.Info);
+                }
+            };
+        }
+
+        public void Dispose()
+        {
+            ComponentManager.Stop();
+            ComponentManager.Shutdown();
+            _servers.Dispose();
+        }
+
+        [Fact]
+        public void LogonReachesEveryServerAndLogoffLeavesThem()
+        {
+            SessionManagerResponseArgs result = logon("trader1", "secret1");
+
+            Assert.Null(result.Exception);
+            Assert.True(result.Success);
+            Assert.Equal("CHICAGO", result.TraderLoginInfo.Location);
+            Assert.Equal(1001, _sessionManager.GatewayTraderId);
+            Assert.True(_sessionManager.IsAuthenticated);
+            Assert.Equal(new[] { 500101, 500102 }, _accounts.Select(a => a.AccountID));
+            Assert.Equal(new[] { "trader1" }, _servers.Gateway.LoggedOnTraders);
+            Assert.Equal(new[] { 1001 }, _servers.Ims.LoggedInTraders);
+            Assert.Contains(statusEvents(), e => e.Quality == ConnectionQuality.Normal && e.ServiceName == GatewaySessionHome.GetComponent().SystemName);
+            Assert.Contains(statusEvents(), e => e.Quality == ConnectionQuality.Normal && e.ServiceName == ImsSessionHome.GetComponent().SystemName);
+
+            logoff();
+
+            Assert.False(_sessionManager.IsAuthenticated);
+            Assert.Empty(_servers.Gateway.LoggedOnTraders);
+            Assert.True(SpinWait.SpinUntil(() => _servers.Ims.LoggedInTraders.Length == 0 && _servers.Soap.AuthService.Sessions.Length == 0, Wait));
+        }
+
+        [Fact]
+        public void AWrongPasswordEndsInTheGatewayLogonFailure()
+        {
+            SessionManagerResponseArgs result = logon("trader1", "wrong");
+
+            var failure = Assert.IsType<GatewayLogonAckException>(result.Exception);
+            Assert.True(failure.IsUsernameOrPasswordRelatedError);
+            Assert.Equal(GatewayStandIn.LogonFailedMessage, failure.Message);
+            Assert.Empty(_servers.Gateway.LoggedOnTraders);
+            Assert.Empty(_servers.Soap.AuthService.Sessions);
+        }
+
+        [Fact]
+        public void AnUnknownUserEndsInTheSmartClientError()
+        {
+            SessionManagerResponseArgs result = logon("nobody", "secret1");
+
+            var failure = Assert.IsType<SmartClientServiceException>(result.Exception);
+            Assert.True(failure.IsUsernameOrPasswordRelated);
+            Assert.Empty(_servers.Gateway.LoggedOnTraders);
+        }
+
+        [Fact]
+        public void TheGatewaySessionLogsOnAgainWhenItsServerIsBack()
+        {
+            Assert.Null(logon("trader2", "secret2").Exception);
+            IGatewaySession gateway = GatewaySessionHome.GetComponent();
+
+            _servers.Gateway.Stop();
+            Assert.True(SpinWait.SpinUntil(() => gateway.State != LogicalSessionStates.Connected, Wait));
+            Assert.True(SpinWait.SpinUntil(() => statusEvents().Any(e => e.ServiceName == gateway.SystemName && e.Quality == ConnectionQuality.Unavailable), Wait));
+
+            _servers.Gateway.Start();
+
+            Assert.True(SpinWait.SpinUntil(() => gateway.State == LogicalSessionStates.Connected, Wait));
+            Assert.Equal(new[] { "trader2" }, _servers.Gateway.LoggedOnTraders);
+            Assert.Equal(ConnectionQuality.Normal, statusEvents().Last(e => e.ServiceName == gateway.SystemName).Quality);
+        }
+
+        private SessionManagerResponseArgs logon(string user, string password)
+        {
+            var done = new ManualResetEventSlim();
+            SessionManagerResponseArgs result = null;
+            _sessionManager.Logon(user, password, false, args => { result = args; done.Set(); });
+            Assert.True(done.Wait(Wait), "the logon did not end");
+            return result;
+        }
+
+        private void logoff()
+        {
+            var done = new ManualResetEventSlim();
+            _sessionManager.Logoff(done.Set);
+            Assert.True(done.Wait(Wait), "the logoff did not end");
+        }
+
+        private ConnectionQualityInfo[] statusEvents()
+        {
+            lock (_statusEvents)
+            {
+                return _statusEvents.ToArray();
+            }
+        }
+    }
+}
