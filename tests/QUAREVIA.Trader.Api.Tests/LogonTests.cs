@@ -22,20 +22,18 @@ namespace QUAREVIA.Trader.Api.Tests
     /// </summary>
     public sealed class LogonTests : IDisposable
     {
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+        private static readonly TimeSpan Wait = StandInLogon.Wait;
 
-        private readonly StandInHost _servers = new StandInHost(dataServerPort: StandInHost.FreePort());
+        private readonly StandInLogon _logon = new StandInLogon();
+        private readonly StandInHost _servers;
         private readonly List<ConnectionQualityInfo> _statusEvents = new List<ConnectionQualityInfo>();
         private AccountData[] _accounts;
         private readonly ISessionManager _sessionManager;
 
         public LogonTests()
         {
-            Synchronizer.Context = new SynchronizationContext();
-            _servers.Start();
-            ComponentManager.LoadDefault();
-            _sessionManager = SessionManagerHome.GetComponent();
-            _sessionManager.SetSCWebService(new[] { _servers.Soap.SmartClientUrl }, new[] { _servers.Soap.SmartClientUrl });
+            _servers = _logon.Servers;
+            _sessionManager = _logon.SessionManager;
             IGatewaySession gateway = GatewaySessionHome.GetComponent();
             gateway.AccountsReceived += accounts => _accounts = accounts;
             ComponentHome<IConnectionStatusMonitor>.GetComponent().ConnectionStatusChanged += (sender, e) =>
@@ -49,15 +47,13 @@ namespace QUAREVIA.Trader.Api.Tests
 
         public void Dispose()
         {
-            ComponentManager.Stop();
-            ComponentManager.Shutdown();
-            _servers.Dispose();
+            _logon.Dispose();
         }
 
         [Fact]
         public void LogonReachesEveryServerAndLogoffLeavesThem()
         {
-            SessionManagerResponseArgs result = logon("trader1", "secret1");
+            SessionManagerResponseArgs result = _logon.Logon("trader1", "secret1");
 
             Assert.Null(result.Exception);
             Assert.True(result.Success);
@@ -70,7 +66,7 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Contains(statusEvents(), e => e.Quality == ConnectionQuality.Normal && e.ServiceName == GatewaySessionHome.GetComponent().SystemName);
             Assert.Contains(statusEvents(), e => e.Quality == ConnectionQuality.Normal && e.ServiceName == ImsSessionHome.GetComponent().SystemName);
 
-            logoff();
+            _logon.Logoff();
 
             Assert.False(_sessionManager.IsAuthenticated);
             Assert.Empty(_servers.Gateway.LoggedOnTraders);
@@ -80,7 +76,7 @@ namespace QUAREVIA.Trader.Api.Tests
         [Fact]
         public void AWrongPasswordEndsInTheGatewayLogonFailure()
         {
-            SessionManagerResponseArgs result = logon("trader1", "wrong");
+            SessionManagerResponseArgs result = _logon.Logon("trader1", "wrong");
 
             var failure = Assert.IsType<GatewayLogonAckException>(result.Exception);
             Assert.True(failure.IsUsernameOrPasswordRelatedError);
@@ -92,7 +88,7 @@ namespace QUAREVIA.Trader.Api.Tests
         [Fact]
         public void AnUnknownUserEndsInTheSmartClientError()
         {
-            SessionManagerResponseArgs result = logon("nobody", "secret1");
+            SessionManagerResponseArgs result = _logon.Logon("nobody", "secret1");
 
             var failure = Assert.IsType<SmartClientServiceException>(result.Exception);
             Assert.True(failure.IsUsernameOrPasswordRelated);
@@ -102,7 +98,7 @@ namespace QUAREVIA.Trader.Api.Tests
         [Fact]
         public void TheGatewaySessionLogsOnAgainWhenItsServerIsBack()
         {
-            Assert.Null(logon("trader2", "secret2").Exception);
+            Assert.Null(_logon.Logon("trader2", "secret2").Exception);
             IGatewaySession gateway = GatewaySessionHome.GetComponent();
 
             _servers.Gateway.Stop();
@@ -114,22 +110,6 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.True(SpinWait.SpinUntil(() => gateway.State == LogicalSessionStates.Connected, Wait));
             Assert.Equal(new[] { "trader2" }, _servers.Gateway.LoggedOnTraders);
             Assert.Equal(ConnectionQuality.Normal, statusEvents().Last(e => e.ServiceName == gateway.SystemName).Quality);
-        }
-
-        private SessionManagerResponseArgs logon(string user, string password)
-        {
-            var done = new ManualResetEventSlim();
-            SessionManagerResponseArgs result = null;
-            _sessionManager.Logon(user, password, false, args => { result = args; done.Set(); });
-            Assert.True(done.Wait(Wait), "the logon did not end");
-            return result;
-        }
-
-        private void logoff()
-        {
-            var done = new ManualResetEventSlim();
-            _sessionManager.Logoff(done.Set);
-            Assert.True(done.Wait(Wait), "the logoff did not end");
         }
 
         private ConnectionQualityInfo[] statusEvents()
