@@ -114,6 +114,14 @@ namespace QUAREVIA.Trader.Core.Config
         }
 
         /// <summary>
+        /// Time the data server has to answer a request (a subscription expires after twice that).
+        /// </summary>
+        public static TimeSpan DataServerRequestsTimeout
+        {
+            get { return TimeSpan.FromSeconds(30); }
+        }
+
+        /// <summary>
         /// Raises the alerts of the legs of synthetic orders too.
         /// </summary>
         public static bool DisplayLegOfExceptionOrders { get; set; }
@@ -140,6 +148,14 @@ namespace QUAREVIA.Trader.Core.Config
         public static int CollateralInquiryParallelRequestCount
         {
             get { return 10; }
+        }
+
+        /// <summary>
+        /// Seconds the units file watcher waits after a change before it looks at the file again.
+        /// </summary>
+        public static int ChangingFileThrottlingValue
+        {
+            get { return 1; }
         }
 
         /// <summary>
