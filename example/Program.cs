@@ -4,7 +4,10 @@ using System.IO;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
+using QUAREVIA.Trader.Domain.OrderRouting.AccountSummary;
+using System.Collections.Concurrent;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState;
 
@@ -36,8 +39,8 @@ namespace QUAREVIA.Example
 
         private static int logonAndLogoff(string user, string password)
         {
-            // A console host has no synchronization context of its own.
-            Synchronizer.Context = new SynchronizationContext();
+            // A console host has no synchronization context of its own: the components' work runs one item at a time on this one.
+            Synchronizer.Context = new SerialContext();
 
             ComponentManager.LoadDefault();
             ILogger logger = LoggerHome.GetComponent();
@@ -69,6 +72,14 @@ namespace QUAREVIA.Example
                 foreach (IAccount account in ComponentHome<IAccountManager>.GetComponent().GetAccountList())
                 {
                     Console.WriteLine("Account {0}: {1}", account.AccountId, account.AccountDisplayName);
+                    SpinWait.SpinUntil(() => account.IsInitialized, Wait);
+                    Console.WriteLine("  authorized: {0}, DOM trader enabled: {1}", account.IsAuthorized,
+                                      account.CheckEnabledForTradingInterface(TradingInterfaceEnablements.DynamicDOMTrader));
+                    foreach (IAccountSummary summary in account.GetAccountSummaryBizCollection())
+                    {
+                        Console.WriteLine("  {0}: balance {1}, cash excess {2}, collateral {3}", summary.CurrencySymbol,
+                                          summary.Data.Balance, summary.Data.CashExcess, summary.Data.Collateral);
+                    }
                 }
 
                 var loggedOff = new ManualResetEventSlim();
@@ -105,6 +116,36 @@ namespace QUAREVIA.Example
                 }
             }
             return servers;
+        }
+
+        /// <summary>
+        /// Runs what is posted to it one at a time, in order, on its own thread, as a UI thread would.
+        /// </summary>
+        private sealed class SerialContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+
+            public SerialContext()
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action action in _work.GetConsumingEnumerable())
+                    {
+                        action();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                _work.Add(() => callback(state));
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
         }
     }
 }

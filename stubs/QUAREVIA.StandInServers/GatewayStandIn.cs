@@ -1,7 +1,8 @@
 // Stand-in for the trading platform's order-routing gateway: logs the listed traders on and off over NETS with the
 // gateway XML messages (password requests for the password and, when the trader has them, a one-time and a text
 // password; the trader agreement; password change; logoff), gives their FCMs and accounts from gateway.txt, answers the
-// data list queries with empty lists, and sends forced logoffs and environment changes on demand.
+// data list queries and collateral inquiries from the data lists of gateway.txt (GatewayTables) for the trader's accounts,
+// and sends forced logoffs, environment changes and balance changes on demand.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -54,13 +55,21 @@ namespace QUAREVIA.StandInServers
         }
 
         private readonly IList<GatewayTrader> _traders;
+        private readonly GatewayTables _tables;
         private readonly Dictionary<NetsSession, Session> _sessions = new Dictionary<NetsSession, Session>();
         private int _lastSessionId;
 
-        public GatewayStandIn(int port, int subsystemId, IList<GatewayTrader> traders)
+        public GatewayStandIn(int port, int subsystemId, IList<GatewayTrader> traders, GatewayTables tables = null)
             : base(port, subsystemId)
         {
             _traders = traders;
+            _tables = tables ?? GatewayTables.Load();
+        }
+
+        /// <summary>The data lists the queries are answered from; a change shows in the next answers.</summary>
+        public GatewayTables Tables
+        {
+            get { return _tables; }
         }
 
         public IList<GatewayTrader> Traders
@@ -114,6 +123,21 @@ namespace QUAREVIA.StandInServers
             }
         }
 
+        /// <summary>
+        /// Sets a value of the account's balance in a currency and of its collateral report (column of the
+        /// getpreviousbalances or collateral list, e.g. "balance", "totalmargin", "purchasingpower") and sends a
+        /// current_day_balance environment change to the logged-on sessions of the account's trader; returns how many there were.
+        /// </summary>
+        public int ChangeBalance(int accountId, string currency, string column, decimal value)
+        {
+            string account = accountId.ToString(CultureInfo.InvariantCulture);
+            string text = value.ToString(CultureInfo.InvariantCulture);
+            string table = _tables.Columns("collateral").Contains(column) ? "collateral" : "getpreviousbalances";
+            _tables.Set(table, column, text, new KeyValuePair<string, string>("gwacctid", account), new KeyValuePair<string, string>("currency", currency));
+            GatewayTrader trader = _traders.First(t => t.FCMs.Any(fcm => fcm.Accounts.Any(a => a.AccountId.Value == account)));
+            return SendEnvironmentChange(trader.Listed.Name, "current_day_balance");
+        }
+
         protected override void OnPayload(NetsSession nets, short payloadType, byte[] data)
         {
             if (payloadType != (short)PayloadDataType.Gateway)
@@ -147,7 +171,11 @@ namespace QUAREVIA.StandInServers
                 }
                 else if (request.Item is GatewayQuery && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired)
                 {
-                    send(session, emptyAnswer((GatewayQuery)request.Item));
+                    send(session, answer(session, (GatewayQuery)request.Item));
+                }
+                else if (request.Item is GatewayCollateralInquiry && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired)
+                {
+                    send(session, collateralReport(session, (GatewayCollateralInquiry)request.Item));
                 }
             }
         }
@@ -331,14 +359,48 @@ namespace QUAREVIA.StandInServers
             }
         }
 
-        private static GatewayQueryResponse emptyAnswer(GatewayQuery query)
+        /// <summary>
+        /// The answer to a query: a data list query gets the rows of its table for the session's trader (an empty list when
+        /// the stand-in has no such table); an order query gets no orders.
+        /// </summary>
+        private GatewayQueryResponse answer(Session session, GatewayQuery query)
         {
             var list = query.Item as QLISTType;
+            string[] accounts = session.Trader.FCMs.SelectMany(fcm => fcm.Accounts).Select(account => account.AccountId.Value).ToArray();
             return new GatewayQueryResponse
             {
                 QueryId = query.QueryId,
                 IsLastChunk = GatewayBoolean.Item1,
-                Items = list == null ? new object[0] : new object[] { new GatewayDataList { ListType = list.qtype, Columns = list.QCOLUMN, Rows = new GatewayDataRow[0] } }
+                Items = list == null ? new object[0] : new object[] { _tables.Answer(list, accounts) ?? new GatewayDataList { ListType = list.qtype, Columns = list.QCOLUMN, Rows = new GatewayDataRow[0] } }
+            };
+        }
+
+        /// <summary>
+        /// The collateral report of the inquired account from the collateral list; rejected for an account that is not the
+        /// trader's or not in the list.
+        /// </summary>
+        private GatewayCollateralReport collateralReport(Session session, GatewayCollateralInquiry inquiry)
+        {
+            bool own = session.Trader.FCMs.Any(fcm => fcm.Accounts.Any(a => a.AccountId.Value == inquiry.AccountId));
+            string[] row = own ? _tables.Find("collateral", "gwacctid", inquiry.AccountId).FirstOrDefault() : null;
+            if (row == null)
+            {
+                return new GatewayCollateralReport
+                {
+                    InquiryId = inquiry.InquiryId, AccountId = inquiry.AccountId, Status = GatewayCollateralReportStatus.Rejected, Message = new GatewayMessageText { Text = "Unknown account." }
+                };
+            }
+            string[] columns = _tables.Columns("collateral");
+            Func<string, string> value = name => row[Array.IndexOf(columns, name)];
+            return new GatewayCollateralReport
+            {
+                InquiryId = inquiry.InquiryId,
+                AccountId = inquiry.AccountId,
+                Status = GatewayCollateralReportStatus.Accepted,
+                TotalMargin = value("totalmargin"),
+                PurchasingPower = value("purchasingpower"),
+                OffsetProfitLoss = value("offsetpl"),
+                Currency = value("currency")
             };
         }
 

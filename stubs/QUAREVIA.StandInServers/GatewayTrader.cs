@@ -43,15 +43,14 @@ namespace QUAREVIA.StandInServers
         /// Reads a gateway file for the listed traders, one fact a line, separated by tabs or spaces; # starts a comment:
         /// "account trader fcmid fcmname fcmtype gwacctid fcmacctid name", "onetime trader password",
         /// "text trader prompt password", "agreement trader url", "expired trader".
-        /// Without a path, reads gateway.txt beside this assembly. Every listed trader gets an entry.
+        /// Without a path, reads gateway.txt beside this assembly. Every listed trader gets an entry. The "table" and "row"
+        /// facts are the data lists of GatewayTables.
         /// </summary>
         public static IList<GatewayTrader> Load(IList<ListedTrader> traders, string path = null)
         {
             path = path ?? Path.Combine(Path.GetDirectoryName(typeof(GatewayTrader).Assembly.Location), "gateway.txt");
             List<GatewayTrader> result = traders.Select(t => new GatewayTrader(t)).ToList();
-            foreach (string[] fields in File.ReadAllLines(path)
-                .Select(line => line.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
-                .Where(fields => fields.Length > 0))
+            foreach (string[] fields in GatewayTables.ReadFacts(path).Where(fields => fields[0] != "table" && fields[0] != "row"))
             {
                 GatewayTrader trader = Find(result, fields[1]);
                 if (trader == null)

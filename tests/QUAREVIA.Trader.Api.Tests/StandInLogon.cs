@@ -17,10 +17,11 @@ namespace QUAREVIA.Trader.Api.Tests
 
         public readonly StandInHost Servers = new StandInHost(dataServerPort: StandInHost.FreePort());
         public readonly ISessionManager SessionManager;
+        public readonly SerialSynchronizationContext Context = new SerialSynchronizationContext();
 
         public StandInLogon()
         {
-            Synchronizer.Context = new SynchronizationContext();
+            Synchronizer.Context = Context;
             Servers.Start();
             ComponentManager.LoadDefault();
             SessionManager = SessionManagerHome.GetComponent();
@@ -32,6 +33,7 @@ namespace QUAREVIA.Trader.Api.Tests
             ComponentManager.Stop();
             ComponentManager.Shutdown();
             Servers.Dispose();
+            Context.Dispose();
         }
 
         public SessionManagerResponseArgs Logon(string user, string password)

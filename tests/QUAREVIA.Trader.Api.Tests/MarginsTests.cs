@@ -1,0 +1,56 @@
+using System;
+using System.Threading;
+using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Domain.OrderRouting.EnvironmentChange;
+using QUAREVIA.Trader.Domain.OrderRouting.Margins;
+using Xunit;
+
+namespace QUAREVIA.Trader.Api.Tests
+{
+    /// <summary>
+    /// J22: after a logon the margin provider reports an account's total margin, purchasing power, collateral, OTE and MVO
+    /// from the stand-in gateway's collateral report, and updates them when the stand-in's balance changes.
+    /// </summary>
+    public sealed class MarginsTests : IDisposable
+    {
+        private readonly StandInLogon _logon = new StandInLogon();
+
+        public void Dispose()
+        {
+            _logon.Dispose();
+        }
+
+        [Fact]
+        public void TheProviderReportsTheMarginsAndUpdatesThemWhenTheBalanceChanges()
+        {
+            Assert.Null(_logon.Logon("trader1", "secret1").Exception);
+            ComponentHome<IEnvironmentChangeMediator>.GetComponent().AggregateTimeout = 50;
+            IMarginProvider provider = ComponentHome<IMarginProvider>.GetComponent();
+            IMarginInfo margin = null;
+            Assert.True(SpinWait.SpinUntil(() => (margin = provider.GetMarginInfoByAccountId(500101)) != null, StandInLogon.Wait));
+            int changes = 0;
+            _logon.Context.Send(state =>
+            {
+                margin.Changed += () => changes++;
+                margin.StartAutomaticDataUpdate();
+            }, null);
+
+            Assert.True(SpinWait.SpinUntil(() => onContext(() => margin.IsDataAvailable && margin.PurchasingPower.HasValue), StandInLogon.Wait));
+            Assert.Equal(new decimal?[] { 12000m, 68000m, 68000m, 0m, 0m }, onContext(() => new[] { margin.TotalMarginValue, margin.PurchasingPower, margin.CollateralBalance, margin.Ote, margin.Mvo }));
+
+            _logon.Servers.Gateway.ChangeBalance(500101, "USD", "purchasingpower", 60000m);
+
+            Assert.True(SpinWait.SpinUntil(() => onContext(() => margin.PurchasingPower == 60000m), StandInLogon.Wait));
+            Assert.Equal(60000m, onContext(() => margin.CollateralBalance));
+            Assert.True(onContext(() => changes) >= 2);
+        }
+
+        /// <summary>A value read on the components' synchronization context, where they change it.</summary>
+        private T onContext<T>(Func<T> read)
+        {
+            T value = default(T);
+            _logon.Context.Send(state => value = read(), null);
+            return value;
+        }
+    }
+}
