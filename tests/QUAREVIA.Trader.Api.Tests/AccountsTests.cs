@@ -5,6 +5,7 @@ using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.AccountSummary;
+using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using Xunit;
 
 namespace QUAREVIA.Trader.Api.Tests
@@ -65,6 +66,19 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.False(account.CheckEnabledForTradingInterface(TradingInterfaceEnablements.DynamicDOMTrader));
             Assert.True(account.CheckEnabledForTradingInterface(TradingInterfaceEnablements.OrderView));
             Assert.Equal(TradingInterfaceEnablements.All & ~TradingInterfaceEnablements.DynamicDOMTrader, manager.GetTradingInterfaceEnablements().Single(e => e.Key == 12).Value);
+        }
+
+        [Fact]
+        public void SortedAccountsFollowTheSortAndItsReversal()
+        {
+            IAccountManager manager = logon("trader1", "secret1");
+            var byName = new AccountByAccountDisplayNameSort();
+
+            IActiveCollection<IAccount> ascending = manager.GetSortedAccounts(byName);
+            IActiveCollection<IAccount> descending = manager.GetSortedAccounts((ISort<IAccount>)byName.GetBySortOrder(false));
+
+            Assert.Equal(new[] { 500101, 500102 }, Enumerable.Range(0, ascending.Count).Select(i => ascending[i].AccountId));
+            Assert.Equal(new[] { 500102, 500101 }, Enumerable.Range(0, descending.Count).Select(i => descending[i].AccountId));
         }
 
         private IAccountManager logon(string user, string password)
