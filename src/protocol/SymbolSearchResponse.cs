@@ -201,7 +201,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
 
             _status = (SymbolSearchStatus)reader.ReadByte();
 
-            var unpacked = new BitReader(reader.ReadCompressedByteArray());
+            IBitReader unpacked = new BitReader(reader.ReadCompressedByteArray());
             _errorMessage = unpacked.ReadString();
             var catCount = readCount(unpacked, true);
             _categories = new int[catCount];

@@ -1,3 +1,4 @@
+using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 using QUAREVIA.Trader.Core.Utility;
 

@@ -145,7 +145,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol {
     private static void writeMessage<T>(byte version, IBitWriter writer, T message) 
       where T: ISerializable 
     {
-      SerializationData obj = SerializationFactory.NewSerializationObject(message);
+      ISerializationObject obj = SerializationFactory.NewSerializationObject(message);
       IBitWriter objWriter = SerializationFactory.SerializeObject(version, obj);
 
       writer.WriteCountedByteArray(objWriter.Bytes);
@@ -155,7 +155,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol {
     /// Deserializes one "message" from the provided reader.
     /// </summary>
     private static T readMessage<T>(IBitReader reader) {
-      SerializationData obj = SerializationFactory.DeserializeObject(reader.GetCountedReader());
+      ISerializationObject obj = SerializationFactory.DeserializeObject(reader.GetCountedReader());
       return (T)obj.SerializationData;
     }
 

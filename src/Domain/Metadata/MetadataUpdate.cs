@@ -28,13 +28,13 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol {
     #region ISerializable Members
 
     public void Deserialize(byte version, IBitReader reader) {
-      SerializationData serializationObject = SerializationFactory.DeserializeObject(reader.GetCountedReader());
+      ISerializationObject serializationObject = SerializationFactory.DeserializeObject(reader.GetCountedReader());
       _newMetadata = (Metadata)serializationObject.SerializationData;
     }
 
     public IBitWriter Serialize(byte version) {
       BitWriter protocolObjectWriter = new BitWriter();
-      SerializationData serializationObject = SerializationFactory.NewSerializationObject(_newMetadata);
+      ISerializationObject serializationObject = SerializationFactory.NewSerializationObject(_newMetadata);
       IBitWriter metadataWriter = SerializationFactory.SerializeObject(version, serializationObject);
       ((IBitWriter)protocolObjectWriter).WriteCountedByteArray(metadataWriter.Bytes);
       return protocolObjectWriter;

@@ -37,7 +37,7 @@ namespace QUAREVIA.Framework.Core.Utility
             return true;
         }
 
-        public static bool ListEquals<T>(IList<T> left, IList<T> right)
+        public static bool ListEquals<T>(this IList<T> left, IList<T> right)
         {
             if (ReferenceEquals(left, right))
             {
@@ -89,12 +89,17 @@ namespace QUAREVIA.Framework.Core.Utility
             return true;
         }
 
-        public static string EnumerableToString<T>(IEnumerable<T> items, string separator)
+        public static string EnumerableToString<T>(this IEnumerable<T> items)
+        {
+            return EnumerableToString(items, ", ");
+        }
+
+        public static string EnumerableToString<T>(this IEnumerable<T> items, string separator)
         {
             return EnumerableToString(items, separator, item => Convert.ToString(item));
         }
 
-        public static string EnumerableToString<T>(IEnumerable<T> items, string separator, Func<T, string> toString)
+        public static string EnumerableToString<T>(this IEnumerable<T> items, string separator, Func<T, string> toString)
         {
             return items == null ? string.Empty : string.Join(separator, items.Select(toString).ToArray());
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
-using QUAREVIA.Market.Domain.TransportProtocol.Protocol.ProtocolExtension;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 
 namespace QUAREVIA.Market.Domain.Metadata.Protocol

@@ -1,6 +1,5 @@
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
-using QUAREVIA.Market.Domain.TransportProtocol.Protocol.ProtocolExtension;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
-using QUAREVIA.Market.Domain.TransportProtocol.Protocol.ProtocolExtension;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 
@@ -25,7 +24,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
         /// <param name="dialectCode">The dialect code.</param>
         /// <param name="instrumentList">The list of an instrument versions</param>
         public InstrumentResolutionResponse(MetadataContainer metadata, int resolvedInstrumentId, InstrumentResolutionErrorLevel errorLevel, InstrumentResolutionRequest request, byte dialectCode, IList<int> instrumentList)
-            : this(metadata, resolvedInstrumentId, errorLevel, request, SubscriptionErrorLevel.Success, ResolutionResponseFlags.None, dialectCode, instrumentList)
+            : this(metadata, resolvedInstrumentId, errorLevel, request, SubscriptionErrorLevel.None, ResolutionResponseFlags.None, dialectCode, instrumentList)
         {
         }
 
@@ -42,7 +41,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
         /// <param name="instrumentList">The list of an instrument versions</param>
         public InstrumentResolutionResponse(MetadataContainer metadata, int resolvedInstrumentId, InstrumentResolutionErrorLevel errorLevel, InstrumentResolutionRequest request, SubscriptionErrorLevel subscriptionErrorLevel, ResolutionResponseFlags responseFlags, byte dialectCode, IList<int> instrumentList)
         {
-            if (errorLevel == InstrumentResolutionErrorLevel.Success && metadata == null)
+            if (errorLevel == InstrumentResolutionErrorLevel.None && metadata == null)
             {
                 throw new ArgumentNullException("metadata", "Metadata cannot be null if there is no resolution error.");
             }

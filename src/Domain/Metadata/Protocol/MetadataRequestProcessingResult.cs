@@ -9,7 +9,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
         private string _errorText = string.Empty;
 
         public MetadataRequestProcessingResult()
-            : this(MetadataRequestProcessingResultCode.Success, string.Empty)
+            : this(MetadataRequestProcessingResultCode.SuccessfullyDone, string.Empty)
         {
         }
 

@@ -1,7 +1,6 @@
 #region Using Directives
 using System;
 using QUAREVIA.Framework.Core.Utility;
-using QUAREVIA.Framework.Domain.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
 #endregion
@@ -12,7 +11,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol {
   /// </summary>
   public class CommoditySessionMetadataRequest : ISerializable {
     public static readonly DateTime UNDEFINED_DATETIME = QUAREVIAEpoch.INVALID_TIME;
-    public static readonly ITimeRange UNDEFINED_RANGE = TimeRange.ENTIRE_RANGE;
+    public static readonly ITimeRange UNDEFINED_RANGE = Framework.Domain.Data.TimeRange.ENTIRE_RANGE;
     //=======================================================================
     #region Private Data Members
     private Int32 _commodityId;
@@ -113,7 +112,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol {
     #endregion
 
     private static void verifyActionType(RequestActionType actionType) {
-      QUAREVIAUtils.VerifyArgument((!(actionType.HasFlag(RequestActionType.SubscribeToMetadataUpdate) && actionType.HasFlag(RequestActionType.UnSubscribeFromMetadataUpdate))) && actionType != RequestActionType.Undefined, "Invalid request action {0}", actionType);
+      QUAREVIAUtils.VerifyArgument((!(actionType.HasFlag(RequestActionType.SubscribeToMetadataUpdate) && actionType.HasFlag(RequestActionType.UnSubscribeFromMetadataUpdate))) && actionType != RequestActionType.Unknown, "Invalid request action {0}", actionType);
     }
   }
 }

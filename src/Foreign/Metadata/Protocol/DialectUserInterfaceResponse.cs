@@ -1,7 +1,6 @@
 namespace QUAREVIA.Market.Domain.Metadata.Protocol {
   using System;
   using QUAREVIA.Framework.Core.Utility;
-  using QUAREVIA.Framework.Domain.Core.Utility;
   using QUAREVIA.Framework.Domain.Data;
   using QUAREVIA.Framework.Domain.DataContract;
   /// <summary>

@@ -3,6 +3,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
+    using QUAREVIA.Framework.Domain.Data;
     using QUAREVIA.Market.Domain.Data.Basic;
     using QUAREVIA.Market.Domain.Data.Quote;
     using QUAREVIA.Trader.Core.ComponentFramework;

@@ -372,9 +372,9 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 
         private static void buildInstructionForUnsubscribe(Stack<SubscriptionInstruction> instructions)
         {
-            instructions.Push(SubscriptionInstruction.InstructionStopRealTimeTicks);
-            instructions.Push(SubscriptionInstruction.InstructionStopRealTimeBestBidAskWithVolume);
-            instructions.Push(SubscriptionInstruction.InstructionStopRealTimeDOM);
+            instructions.Push(SubscriptionInstruction.FilterListUnsubscribe);
+            instructions.Push(SubscriptionInstruction.TurnOffFlatQuotes);
+            instructions.Push(SubscriptionInstruction.UnsubscribeDOMData);
         }
 
         private void buildInstructionsForSubscribeToRealTimeDoMData(Stack<SubscriptionInstruction> instructions)
@@ -386,10 +386,10 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 
             if (_instrument.GetMetadata().InvariantID != int.MinValue)
             {
-                instructions.Push(SubscriptionInstruction.InstructionRequestDOMBookInfo);
+                instructions.Push(SubscriptionInstruction.SubscribeDOMData);
             }
-            instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeBestBidAskWithVolume);
-            instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeTicks);
+            instructions.Push(SubscriptionInstruction.TurnOnFlatQuotes);
+            instructions.Push(SubscriptionInstruction.FilterListSubscribe);
         }
 
         private void buildInstructionsForSubscribeToRealTimeDataWithoutFlat(Stack<SubscriptionInstruction> instructions)
@@ -398,20 +398,20 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
             {
                 case InstrumentSubscriptionLevel.RealTimeDOM:
                     {
-                        instructions.Push(SubscriptionInstruction.InstructionStopRealTimeDOM);
-                        instructions.Push(SubscriptionInstruction.InstructionStopRealTimeBestBidAskWithVolume);
+                        instructions.Push(SubscriptionInstruction.UnsubscribeDOMData);
+                        instructions.Push(SubscriptionInstruction.TurnOffFlatQuotes);
                         break;
                     }
                 case InstrumentSubscriptionLevel.RealTimeBestBidAskWithVolume:
                     {
-                        instructions.Push(SubscriptionInstruction.InstructionStopRealTimeBestBidAskWithVolume);
+                        instructions.Push(SubscriptionInstruction.TurnOffFlatQuotes);
                         break;
                     }
                 case InstrumentSubscriptionLevel.Unsubscribe:
                 case InstrumentSubscriptionLevel.Unknown:
                     {
-                        instructions.Push(SubscriptionInstruction.InstructionStopRealTimeBestBidAskWithVolume);
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeTicks);
+                        instructions.Push(SubscriptionInstruction.TurnOffFlatQuotes);
+                        instructions.Push(SubscriptionInstruction.FilterListSubscribe);
                         break;
                     }
                 case InstrumentSubscriptionLevel.RealTimeTicks:  // do nothing
@@ -420,8 +420,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
                     }
                 default:                
                     {
-                        instructions.Push(SubscriptionInstruction.InstructionStopRealTimeBestBidAskWithVolume);
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeTicks);
+                        instructions.Push(SubscriptionInstruction.TurnOffFlatQuotes);
+                        instructions.Push(SubscriptionInstruction.FilterListSubscribe);
                         break;
                     }
             }
@@ -433,21 +433,21 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
             {
                 case InstrumentSubscriptionLevel.RealTimeDOM:
                     {
-                        instructions.Push(SubscriptionInstruction.InstructionStopRealTimeDOM);
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeBestBidAskWithVolume);
+                        instructions.Push(SubscriptionInstruction.UnsubscribeDOMData);
+                        instructions.Push(SubscriptionInstruction.TurnOnFlatQuotes);
                         break;
                     }
                 case InstrumentSubscriptionLevel.RealTimeTicks:
                     {
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeBestBidAskWithVolume);
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeTicks);
+                        instructions.Push(SubscriptionInstruction.TurnOnFlatQuotes);
+                        instructions.Push(SubscriptionInstruction.FilterListSubscribe);
                         break;
                     }
                 case InstrumentSubscriptionLevel.Unsubscribe:
                 case InstrumentSubscriptionLevel.Unknown:
                     {
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeBestBidAskWithVolume);
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeTicks);
+                        instructions.Push(SubscriptionInstruction.TurnOnFlatQuotes);
+                        instructions.Push(SubscriptionInstruction.FilterListSubscribe);
                         break;
                     }
                 case InstrumentSubscriptionLevel.RealTimeBestBidAskWithVolume:  // do nothing
@@ -456,8 +456,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
                     }
                 default:                
                     {
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeBestBidAskWithVolume);
-                        instructions.Push(SubscriptionInstruction.InstructionSubscribeToRealTimeTicks);
+                        instructions.Push(SubscriptionInstruction.TurnOnFlatQuotes);
+                        instructions.Push(SubscriptionInstruction.FilterListSubscribe);
                         break;
                     }
             }

@@ -3,7 +3,6 @@ using System;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
-using QUAREVIA.Framework.Domain.Extension;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 
 namespace QUAREVIA.Market.Domain.Metadata.Instrument

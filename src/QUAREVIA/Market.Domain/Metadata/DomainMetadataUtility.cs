@@ -1,13 +1,10 @@
 using System;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;
 using QUAREVIA.Framework.Core.Utility;
-using QUAREVIA.Market.Domain.Metadata.Provider;
 
-using QUAREVIA.Market.Domain.Metadata.Exchange.Interfaces;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 using QUAREVIA.Market.Domain.Metadata.Protocol;
 using QUAREVIA.Market.Domain.Metadata.SymbolSearch;
-using QUAREVIA.Market.Domain.Metadata.SymbolSearch.Interfaces;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 
 using QUAREVIA.Market.Domain.Metadata.Instrument;

@@ -1,7 +1,5 @@
 using QUAREVIA.Framework.Domain.Data.Communication;
-using QUAREVIA.Framework.Domain.Data.DataContract1_0;
 using QUAREVIA.Framework.Domain.DataContract;
-using QUAREVIA.Framework.Genericoda.DataContract;
 using QUAREVIA.Market.Domain.Metadata.Instrument;
 using QUAREVIA.Market.Domain.Metadata.Protocol;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;

@@ -60,6 +60,21 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data
             return offset(pegPrice, limitPrice);
         }
 
+        /// <summary>
+        /// The gateway symbol followed by the expiration date (yyyyMMdd) of a future or an option; the symbol alone otherwise.
+        /// </summary>
+        public static string GetSymbolInGatewayFormatWithExpirationDate(IInstrument instrument)
+        {
+            var future = instrument as IFutureInstrument;
+            var option = instrument as IOptionInstrument;
+            if (future == null && option == null)
+            {
+                return instrument.FullNameInGatewayFormat;
+            }
+            var expiration = future != null ? future.ExpirationDate : option.ExpirationDate;
+            return instrument.FullNameInGatewayFormat + " " + expiration.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         private static ScaledPrice offset(ScaledPrice marketPrice, decimal price)
         {
             return marketPrice == null ? null : ScaledPrice.CreateScaledPriceSafe(Math.Abs(price - marketPrice.DecimalPrice));

@@ -1,4 +1,3 @@
-using QUAREVIA.Trader.DataAccess.DataServer.Mcl.Control;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using System.Reflection;
 

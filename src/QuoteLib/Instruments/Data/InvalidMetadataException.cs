@@ -1,5 +1,6 @@
 using System;
 using QUAREVIA.Trader.Core.Exceptions;
+using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data
 {

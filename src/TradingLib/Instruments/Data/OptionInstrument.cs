@@ -1,3 +1,4 @@
+using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;

@@ -47,7 +47,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
         }
 
         public MetadataRequest(InstrumentTickerPlantType instrumentTickerPlantType, bool sendChainedResponse, 
-            ReturnMetadataFor returnMetadataFor) : this(UNDEFINED_EXCHANGEID, MetadataType.Default, CSpecType.None, sendChainedResponse, returnMetadataFor)
+            ReturnMetadataFor returnMetadataFor) : this(UNDEFINED_EXCHANGEID, MetadataType.Unknown, CSpecType.None, sendChainedResponse, returnMetadataFor)
         {
             _instrumentTickerPlantType = instrumentTickerPlantType; 
         }
@@ -106,7 +106,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
                 _instrumentTickerPlantType = (InstrumentTickerPlantType)protocolObjectReader.ReadByte();
             }
 
-            if (_exchangeId >= 0 && _instrumentTickerPlantType != InstrumentTickerPlantType.None)
+            if (_exchangeId >= 0 && _instrumentTickerPlantType != InstrumentTickerPlantType.Unknown)
             {
                 Log.Error("Both ExchangeId={0} and InstrumentTickerPlantType={1} are specified for MetadataRequest, InstrumentTickerPlantType will be ignored!",
                           _exchangeId, _instrumentTickerPlantType);

@@ -28,8 +28,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
             Key = new InstrumentResolutionRequestItemKey(proposedString, symbolIsInGatewayFormat);
             ProposedString = proposedString;
             SymbolIsInGatewayFormat = symbolIsInGatewayFormat;
-            SymbolType = symbolIsInGatewayFormat ? SymbolType.GatewayFormat: SymbolType.CustomFormat;
-            ResolutionMode = isPrefixBasedResolution ? InstrumentResolutionMode.ResolveAndSubscribeWithStrategyOverride : InstrumentResolutionMode.Default;
+            SymbolType = symbolIsInGatewayFormat ? SymbolType.Legacy: SymbolType.DataDistribution;
+            ResolutionMode = isPrefixBasedResolution ? InstrumentResolutionMode.ResolvePrefixInstruments : InstrumentResolutionMode.ResolveInstrument;
             Callback = callback;
             UnderlyingPrice = ScaledPrice.GetDoublePriceSafe(underlyingPrice);
         }

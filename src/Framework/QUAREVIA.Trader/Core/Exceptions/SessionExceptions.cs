@@ -11,14 +11,19 @@ namespace QUAREVIA.Trader.Core.Exceptions
     [Serializable]
     public class QUAREVIATimeoutException : QUAREVIALocalizableException
     {
-        private QUAREVIATimeoutException(string messageId)
-            : base(messageId, ResourceUtility.ResourceManager)
+        private QUAREVIATimeoutException(string messageId, params string[] args)
+            : base(messageId, ResourceUtility.ResourceManager, args)
         {
         }
 
         public static QUAREVIATimeoutException CreateGatewayLogonTimeoutException()
         {
             return new QUAREVIATimeoutException("GatewayLogon.Timeout");
+        }
+
+        public static QUAREVIATimeoutException CreateSymbolResolutionTimeoutException(string symbol)
+        {
+            return new QUAREVIATimeoutException("SymbolResolution.Timeout", symbol);
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
-using QUAREVIA.Framework.Domain.Metadata;
 using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Market.Domain.Metadata.Instrument.EventArgs;
 using System.Linq;

@@ -8,6 +8,10 @@ using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using System.Collections.Generic;
+using InstrumentMetadata = QUAREVIA.Trader.Domain.Instruments.Data.Metadata.InstrumentMetadata;
+using DerivedInstrumentMetadata = QUAREVIA.Trader.Domain.Instruments.Data.Metadata.DerivedInstrumentMetadata;
+using FutureInstrumentMetadata = QUAREVIA.Trader.Domain.Instruments.Data.Metadata.FutureInstrumentMetadata;
+using OptionInstrumentMetadata = QUAREVIA.Trader.Domain.Instruments.Data.Metadata.OptionInstrumentMetadata;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data.Communication
 {

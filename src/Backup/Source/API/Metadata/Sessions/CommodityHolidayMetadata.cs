@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using ReaderWriterLockSlim = System.Threading.ReaderWriterLockSlim;
+using LockRecursionPolicy = System.Threading.LockRecursionPolicy;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Core.Utility.Threading;
 using QUAREVIA.Framework.Domain.Data;

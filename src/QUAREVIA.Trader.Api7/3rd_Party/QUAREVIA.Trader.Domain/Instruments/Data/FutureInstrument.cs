@@ -1,3 +1,4 @@
+using QUAREVIA.Framework.Domain.Data;
 using System;
 using System.Diagnostics;
 using QUAREVIA.Trader.Core.ComponentFramework;

@@ -1,4 +1,5 @@
 using QUAREVIA.Trader.Core.Exceptions;
+using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 	internal sealed class MasterTableNotAvailableException : QUAREVIAException {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Core.Exceptions;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;

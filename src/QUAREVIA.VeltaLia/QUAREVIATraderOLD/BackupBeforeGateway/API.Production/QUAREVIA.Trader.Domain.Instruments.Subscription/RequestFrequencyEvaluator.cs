@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QUAREVIA.Trader.Domain.Instruments.Subscription.Data;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 	/// <summary>

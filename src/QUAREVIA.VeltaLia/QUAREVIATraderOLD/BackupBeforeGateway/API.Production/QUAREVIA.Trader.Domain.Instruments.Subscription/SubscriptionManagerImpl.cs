@@ -1,32 +1,39 @@
 using System;
 using System.Collections.Generic;
+using QUAREVIA.Framework.Domain.Data.Communication;
+using QUAREVIA.Framework.Domain.DataContract;
+using QUAREVIA.Market.Domain.Metadata.Protocol;
+using InstrumentResolutionErrorLevel = QUAREVIA.Market.Domain.Metadata.Protocol.Enums.InstrumentResolutionErrorLevel;
+using DialectCodes = QUAREVIA.Market.Domain.Metadata.Instrument.Enums.DialectCodes;
+using ReturnMetadataFor = QUAREVIA.Market.Domain.Metadata.Protocol.Enums.ReturnMetadataFor;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
+using QUAREVIA.Trader.DataAccess.IMS;
+using QUAREVIA.Trader.DataAccess.SessionManager;
+using QUAREVIA.Trader.DataAccess.SessionManager.Session;
 using QUAREVIA.Trader.Domain.Instruments.Data;
 using QUAREVIA.Trader.Domain.Instruments.Data.Communication;
+using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
+using QUAREVIA.Trader.Domain.Instruments.InstrumentManager;
 using Unity;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 	/// <summary>
 	/// Keeps the subscription state of the instruments: the contract status of each contract number, the master
-	/// table, the subscription level each instrument asked for and the symbol resolution requests. Requests are
-	/// held here until the data server and metadata sessions take them; nothing is answered on their behalf.
+	/// table and the subscription level each instrument asked for; resolves symbols through the metadata server
+	/// (IMS): a request of each symbol is sent once the IMS session is connected (again after a relogon), its
+	/// answer goes to the metadata access and the instrument manager, then to the callbacks of the symbol.
 	/// </summary>
 	internal sealed class SubscriptionManagerImpl : ISubscriptionManager {
-		private sealed class ResolutionRequest {
-			internal string ProposedSymbol;
-			internal SymbolNameFormat Format;
-			internal ScaledPrice CurrentPrice;
-			internal Action<InstrumentResolutionResponseEventArgs> Callback;
-		}
-
 		private readonly object _syncRoot = new object();
 		private readonly ILogger _logger;
 		private readonly Dictionary<uint, ContractStatus> _contractStatuses = new Dictionary<uint, ContractStatus>();
 		private readonly Dictionary<IInstrument, InstrumentSubscriptionLevel> _requestedLevels = new Dictionary<IInstrument, InstrumentSubscriptionLevel>();
-		private readonly List<ResolutionRequest> _resolutionRequests = new List<ResolutionRequest>();
+		private readonly Dictionary<InstrumentResolutionRequestItemKey, List<InstrumentResolutionRequestItem>> _resolutionRequests = new Dictionary<InstrumentResolutionRequestItemKey, List<InstrumentResolutionRequestItem>>();
+		private readonly Dictionary<uint, InstrumentResolutionRequestItemKey> _sentRequests = new Dictionary<uint, InstrumentResolutionRequestItemKey>();
+		private IImsSession _imsSession;
 
 		public SubscriptionManagerImpl([Dependency("Logger")] ILogger logger) {
 			_logger = logger;
@@ -50,23 +57,33 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 		}
 
 		public void ProcessInstrumentResolutionRequest(string proposedSymbol, Action<InstrumentResolutionResponseEventArgs> callback, SymbolNameFormat format) {
-			addResolutionRequest(new ResolutionRequest { ProposedSymbol = proposedSymbol, Format = format, Callback = callback });
+			QUAREVIAUtils.VerifyArgumentNotNull(proposedSymbol, "proposedSymbol");
+			addResolutionRequest(format == SymbolNameFormat.Gateway
+				? InstrumentResolutionRequestItem.CreateRequestForGatewayName(proposedSymbol, callback)
+				: InstrumentResolutionRequestItem.CreateRequestForCustomName(proposedSymbol, callback, null));
 		}
 
 		public void ResolveOptionInstrumentByCustomNameAndCurrentPrice(string proposedSymbol, ScaledPrice currentPrice, Action<InstrumentResolutionResponseEventArgs> callback) {
-			addResolutionRequest(new ResolutionRequest { ProposedSymbol = proposedSymbol, Format = SymbolNameFormat.Custom, CurrentPrice = currentPrice, Callback = callback });
+			QUAREVIAUtils.VerifyArgumentNotNull(proposedSymbol, "proposedSymbol");
+			addResolutionRequest(InstrumentResolutionRequestItem.CreateRequestForCustomName(proposedSymbol, callback, currentPrice));
 		}
 
+		/// <summary>
+		/// Sends again the request of each symbol not resolved yet (the IMS forgets them when it logs on again).
+		/// </summary>
 		public void ReprocessResolutionRequests() {
-			int count;
+			var items = new List<InstrumentResolutionRequestItem>();
 			lock(_syncRoot) {
-				count = _resolutionRequests.Count;
+				_sentRequests.Clear();
+				foreach(var requests in _resolutionRequests.Values) {
+					items.Add(requests[0]);
+				}
 			}
-			_logger.Info(string.Format("SubscriptionManager: {0} resolution requests wait for the metadata server.", count));
+			items.ForEach(sendResolutionRequest);
 		}
 
 		public void ResetResolutionExceptionsList() {
-			// Resolution requests are only held (see ReprocessResolutionRequests): none has failed, there is no error to forget.
+			// Failed resolutions are not remembered (each request goes to the IMS): there is no error to forget.
 		}
 
 		public void ProcessUnexpectedQuote(uint contractNumber) {
@@ -106,15 +123,98 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 			}
 		}
 
-		private void addResolutionRequest(ResolutionRequest request) {
-			QUAREVIAUtils.VerifyArgumentNotNull(request.ProposedSymbol, "proposedSymbol");
-			QUAREVIAUtils.VerifyArgumentNotNull(request.Callback, "callback");
+		private void addResolutionRequest(InstrumentResolutionRequestItem item) {
+			QUAREVIAUtils.VerifyArgumentNotNull(item.Callback, "callback");
+			bool first;
 			lock(_syncRoot) {
-				_resolutionRequests.Add(request);
+				List<InstrumentResolutionRequestItem> requests;
+				first = !_resolutionRequests.TryGetValue(item.Key, out requests);
+				if(first) {
+					requests = new List<InstrumentResolutionRequestItem>();
+					_resolutionRequests.Add(item.Key, requests);
+				}
+				requests.Add(item);
 			}
-			if(_logger.IsDebugEnabled) {
-				_logger.Debug(string.Format("SubscriptionManager: resolution of '{0}' ({1}) queued.", request.ProposedSymbol, request.Format));
+			if(first) {
+				sendResolutionRequest(item);
 			}
+		}
+
+		private IImsSession getImsSession() {
+			lock(_syncRoot) {
+				if(_imsSession == null) {
+					_imsSession = ComponentHome<IImsSession>.GetComponent();
+					_imsSession.RegisterImsMessageHandler(typeof(Response<InstrumentResolutionResponse>), processResolutionResponse);
+					_imsSession.StateChanged += processImsStateChanged;
+				}
+				return _imsSession;
+			}
+		}
+
+		private void processImsStateChanged(object sender, StateChangedEventArgs e) {
+			if(_imsSession.IsConnected) {
+				ReprocessResolutionRequests();
+			}
+		}
+
+		private void sendResolutionRequest(InstrumentResolutionRequestItem item) {
+			var imsSession = getImsSession();
+			if(!imsSession.IsConnected) {
+				if(_logger.IsDebugEnabled) {
+					_logger.Debug(string.Format("SubscriptionManager: resolution of '{0}' waits for the metadata server.", item.ProposedString));
+				}
+				return;
+			}
+			var request = ComponentHome<ISessionManager>.GetComponent().MakeRequestMessage(new InstrumentResolutionRequest(item.ProposedString,
+				item.SymbolType, item.ResolutionMode, item.UnderlyingPrice, DialectCodes.QUAREVIA_DIALECT, ReturnMetadataFor.Default));
+			lock(_syncRoot) {
+				_sentRequests[request.MessageId] = item.Key;
+			}
+			imsSession.SendRequest(request);
+		}
+
+		private void processResolutionResponse(ISerializable message) {
+			var response = (Response<InstrumentResolutionResponse>)message;
+			var result = response.ResponseResult;
+			List<InstrumentResolutionRequestItem> requests;
+			lock(_syncRoot) {
+				InstrumentResolutionRequestItemKey key;
+				if(!_sentRequests.TryGetValue(response.RequestMessageId, out key) || !_resolutionRequests.TryGetValue(key, out requests)) {
+					return;
+				}
+				_sentRequests.Remove(response.RequestMessageId);
+				_resolutionRequests.Remove(key);
+			}
+			var proposedSymbol = requests[0].ProposedString;
+			InstrumentResolutionResponseEventArgs args;
+			try {
+				args = new InstrumentResolutionResponseEventArgs(resolve(proposedSymbol, result), proposedSymbol);
+			} catch(InstrumentResolutionException ex) {
+				args = new InstrumentResolutionResponseEventArgs(ex, proposedSymbol, string.Empty, string.Empty);
+			}
+			foreach(var request in requests) {
+				request.Callback(args);
+			}
+		}
+
+		private IInstrument resolve(string proposedSymbol, InstrumentResolutionResponse result) {
+			switch(result.ErrorLevel) {
+				case InstrumentResolutionErrorLevel.None:
+					break;
+				case InstrumentResolutionErrorLevel.InvalidSymbol:
+					throw InvalidSymbolException.CreateInstanceForProposedSymbol(proposedSymbol);
+				case InstrumentResolutionErrorLevel.UnderlyingIsNotTrading:
+					throw new UnderlyingIsNotTradingException(proposedSymbol);
+				default:
+					_logger.Warn(string.Format("SubscriptionManager: resolution of '{0}' failed: {1}.", proposedSymbol, result.ErrorLevel));
+					throw new UnexpectedResolveException(proposedSymbol);
+			}
+			var metadata = MetadataTransformationUtil.ConvertToCQGTFormat(result.Metadata, result.Instrument, result.DialectCode);
+			if(metadata == null) {
+				throw NoMetadataForInstrumentIDException.NoMetadataForInstrument(proposedSymbol);
+			}
+			ComponentHome<IMetadataAccess>.GetComponent().ApplyResolutionResponse(proposedSymbol, metadata);
+			return ComponentHome<IInstrumentManager>.GetComponent().GetOrCreateInstrument(metadata.InstrumentID);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using QUAREVIA.Trader.Core.Exceptions;
+using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 using QUAREVIA.Trader.Domain.Instruments.Data.Communication;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Subscription {

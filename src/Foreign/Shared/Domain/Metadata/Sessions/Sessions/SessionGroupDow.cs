@@ -2,7 +2,6 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions {
   using System;
 
   using QUAREVIA.Framework.Core.Utility;
-  using QUAREVIA.Framework.Domain.Core.Utility;
   using QUAREVIA.Framework.Domain.Data;
   using QUAREVIA.Framework.Domain.DataContract;
 

@@ -7,6 +7,8 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument.Enums
     FixedIncome = 0x02,
     Future = 0x04,
     Option = 0x08,
-    Strategy = 0x10
+    Strategy = 0x10,
+    Opr = 0x20,
+    OptionSeries = 0x40
   }
 }
