@@ -1,5 +1,6 @@
 // Stand-in data of the instrument metadata server (IMS): the exchanges, currencies, commodities, futures, option series
-// and options of instruments.txt (shipped beside this assembly) as the library's metadata classes.
+// and options of instruments.txt (shipped beside this assembly) as the library's metadata classes, with the trading
+// sessions and holidays of its commodities.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,6 +12,7 @@ using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 using QUAREVIA.Market.Domain.Metadata.Protocol;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;
+using QUAREVIA.Market.Domain.Metadata.Sessions;
 using QUAREVIA.Market.Domain.Metadata.SymbolSearch;
 
 namespace QUAREVIA.StandInServers
@@ -23,6 +25,9 @@ namespace QUAREVIA.StandInServers
         private readonly Dictionary<int, IOptionSeriesMetadata> _optionSeries = new Dictionary<int, IOptionSeriesMetadata>();
         private readonly Dictionary<int, IInstrumentMetadata> _instruments = new Dictionary<int, IInstrumentMetadata>();
         private readonly Dictionary<int, string> _displayNames = new Dictionary<int, string>();
+        private readonly Dictionary<int, CommoditySessionMetadata> _sessions = new Dictionary<int, CommoditySessionMetadata>();
+        private readonly Dictionary<int, SessionGroup> _sessionGroups = new Dictionary<int, SessionGroup>();
+        private readonly Dictionary<int, CommodityHolidayMetadata> _holidays = new Dictionary<int, CommodityHolidayMetadata>();
         private readonly List<FilterMetadata> _filters = new List<FilterMetadata>();
         private readonly Dictionary<int, InstrumentType> _filterTypes = new Dictionary<int, InstrumentType>();
         private readonly Dictionary<byte, DialectUserInterfaceResponse> _dialects = new Dictionary<byte, DialectUserInterfaceResponse>();
@@ -174,6 +179,36 @@ namespace QUAREVIA.StandInServers
         }
 
         /// <summary>
+        /// The session groups of a commodity in force in the time range asked and its holidays in that range, in one chunk;
+        /// an unknown commodity gets InvalidRequest, one without sessions NoRequestedMetadata.
+        /// </summary>
+        public MetadataResponse Sessions(CommoditySessionMetadataRequest request)
+        {
+            var container = new MetadataContainer();
+            var response = new MetadataResponse(container, 1, 1);
+            int id = request.CommodityId;
+            CommoditySessionMetadata sessions;
+            CommodityHolidayMetadata holidays;
+            if (!_commodities.ContainsKey(id))
+            {
+                response.SetError(MetadataRequestProcessingResultCode.InvalidRequest, "Unknown commodity " + id);
+            }
+            else if (!_sessions.TryGetValue(id, out sessions))
+            {
+                response.SetError(MetadataRequestProcessingResultCode.NoRequestedMetadata, "No sessions for commodity " + id);
+            }
+            else
+            {
+                container.Sessions[id] = sessions.GetSessionGroupsForTimeRange(request.TimeRange);
+                if (_holidays.TryGetValue(id, out holidays))
+                {
+                    container.CommodityHolidays[id] = holidays.GetCommodityHolidaysForTimeRange(request.TimeRange);
+                }
+            }
+            return response;
+        }
+
+        /// <summary>
         /// The instruments of the categories (exchanges) and filters asked (none: all) whose gateway name, short name or
         /// description holds the text (ignoring case): symbol, name, description and exchange columns.
         /// </summary>
@@ -274,6 +309,15 @@ namespace QUAREVIA.StandInServers
                 case "option":
                     addOption(f);
                     break;
+                case "sessiongroup":
+                    addSessionGroup(f);
+                    break;
+                case "session":
+                    addSession(f);
+                    break;
+                case "holiday":
+                    addHoliday(f);
+                    break;
                 case "filter":
                     _filters.Add(new FilterMetadata(number(f[1]), f[3], f[3]));
                     _filterTypes.Add(number(f[1]), f[2] == "Future" ? InstrumentType.Future : InstrumentType.Call);
@@ -336,6 +380,48 @@ namespace QUAREVIA.StandInServers
                 commodity.DisplayScale, series.ExpirationDate, new byte[0], false, DateTime.MinValue, series.ExpirationDate, 0, string.Empty,
                 string.Empty, string.Empty, null, null));
             _displayNames.Add(id, f[4]);
+        }
+
+        private void addSessionGroup(string[] f)
+        {
+            int commodityId = number(f[2]);
+            var group = new SessionGroup(number(f[1]), commodityId, date(f[3]), date(f[4]));
+            CommoditySessionMetadata sessions;
+            if (!_sessions.TryGetValue(commodityId, out sessions))
+            {
+                _sessions[commodityId] = sessions = new CommoditySessionMetadata(commodityId);
+            }
+            sessions.AddSessionGroup(group);
+            _sessionGroups.Add(group.SessionGroupId, group);
+        }
+
+        private void addSession(string[] f)
+        {
+            int id = number(f[1]);
+            var group = _sessionGroups[number(f[2])];
+            var session = new Session(id, group.SessionGroupId, f[3] == "1", text(f[4]));
+            TimeSpan open = TimeSpan.Parse(f[5], CultureInfo.InvariantCulture);
+            TimeSpan close = TimeSpan.Parse(f[6], CultureInfo.InvariantCulture);
+            foreach (var day in f[7].Select(d => (DayOfWeek)(d - '0')))
+            {
+                session.AddSessionDOW(new SessionDOW(id * 10 + (int)day, id, day, open, close, open, close));
+                if (!group.SessionGroupDows.Any(d => d.Dow == day))
+                {
+                    group.AddSessionGroupDow(new SessionGroupDow(group.SessionGroupId * 10 + (int)day, group.SessionGroupId, day, false, true, TimeSpan.Zero, false, TimeSpan.Zero));
+                }
+            }
+            group.AddSession(session);
+        }
+
+        private void addHoliday(string[] f)
+        {
+            int commodityId = number(f[2]);
+            CommodityHolidayMetadata holidays;
+            if (!_holidays.TryGetValue(commodityId, out holidays))
+            {
+                _holidays[commodityId] = holidays = new CommodityHolidayMetadata(commodityId);
+            }
+            holidays.AddCommodityHoliday(new CommodityHoliday(number(f[1]), commodityId, number(f[3]), false) { Holiday = new Holiday(number(f[3]), text(f[5]), date(f[4])) });
         }
 
         private DisplayScale scale(int commodityId)

@@ -3,7 +3,7 @@
 // AuthService issued, and forgets the login at logout; answers from its instrument file (ImsInstruments): symbol
 // resolution (an unknown symbol gets the InvalidSymbol error level), batch resolution, metadata by exchange or
 // instrument type in chunks, instrument lists and metadata subscriptions with their updates (AddInstrument), search
-// conditions and symbol search, and the dialect user interface blob.
+// conditions and symbol search, the dialect user interface blob, and the sessions and holidays of a commodity.
 using System.Collections.Generic;
 using System.Linq;
 using QUAREVIA.DotNets;
@@ -87,6 +87,11 @@ namespace QUAREVIA.StandInServers
                     {
                         reply(session, new Response<MetadataResponse>(request, chunk));
                     }
+                }
+                else if (message is Request<CommoditySessionMetadataRequest>)
+                {
+                    var request = (Request<CommoditySessionMetadataRequest>)message;
+                    reply(session, new Response<MetadataResponse>(request, _instruments.Sessions(request.DataToSend)));
                 }
                 else if (message is Request<SymbolSearchRequest>)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.Data.Communication;
 using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Market.Domain.Metadata;
@@ -174,6 +175,31 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.StartsWith("Symbol names", System.Text.Encoding.UTF8.GetString(blob.DialectUserInterfaceData));
             Assert.Equal("2026.1", current.Revision);
             Assert.Empty(current.DialectUserInterfaceData);
+        }
+
+        [Fact]
+        public void TheSessionsAndHolidaysOfACommodityComeForTheTimeRangeAsked()
+        {
+            var in2027 = ask<CommoditySessionMetadataRequest, MetadataResponse>(new CommoditySessionMetadataRequest(10,
+                new TimeRange(new DateTime(2027, 1, 1), new DateTime(2027, 12, 31)), RequestActionType.GetMetadata)).Single();
+            var always = ask<CommoditySessionMetadataRequest, MetadataResponse>(new CommoditySessionMetadataRequest(10, RequestActionType.GetMetadata)).Single();
+            var noSessions = ask<CommoditySessionMetadataRequest, MetadataResponse>(new CommoditySessionMetadataRequest(12, RequestActionType.GetMetadata)).Single();
+            var unknown = ask<CommoditySessionMetadataRequest, MetadataResponse>(new CommoditySessionMetadataRequest(99, RequestActionType.GetMetadata)).Single();
+
+            var group = in2027.Metadata.Sessions[10].SessionGroups.Single();
+            Assert.Equal(new DateTime(2027, 1, 1), group.EffectiveTimeRange.Start);
+            Assert.Equal(new[] { "Day", "Evening" }, group.Sessions.Select(s => s.SessionLabel));
+            Assert.Equal(new TimeSpan(15, 0, 0), group.Sessions[0].SessionDOWs.First().NominalCloseTimeSpan);
+            Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday },
+                group.SessionGroupDows.Select(d => d.Dow).ToArray());
+            Assert.Equal(new[] { "New Year" }, in2027.Metadata.CommodityHolidays[10].CommodityHolidays.Select(h => h.Holiday.HolidayName));
+            Assert.Equal(new[] { 100, 101 }, always.Metadata.Sessions[10].SessionGroups.Select(g => g.SessionGroupId));
+            Assert.Equal(new[] { new DateTime(2026, 12, 25), new DateTime(2027, 1, 1) },
+                always.Metadata.CommodityHolidays[10].CommodityHolidays.Select(h => h.Holiday.HolidayDate));
+            Assert.Equal(MetadataRequestProcessingResultCode.SuccessfullyDone, in2027.ProcessingResult.ProcessingCode);
+            Assert.Equal(MetadataRequestProcessingResultCode.NoRequestedMetadata, noSessions.ProcessingResult.ProcessingCode);
+            Assert.Empty(noSessions.Metadata.Sessions);
+            Assert.Equal(MetadataRequestProcessingResultCode.InvalidRequest, unknown.ProcessingResult.ProcessingCode);
         }
 
         private static List<TResponse> ask<TRequest, TResponse>(TRequest data)

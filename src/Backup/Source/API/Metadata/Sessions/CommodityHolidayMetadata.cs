@@ -245,6 +245,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
             {
                 var session = new CommodityHoliday(version, reader.GetCountedReader());
                 session.CommodityId = _commodityId;
+                session.CommodityHolidayId = session.HolidayId;
                 addCommodityHoliday(session);                
             }
         }
