@@ -2,7 +2,7 @@
 // gateway XML messages (password requests for the password and, when the trader has them, a one-time and a text
 // password; the trader agreement; password change; logoff), gives their FCMs and accounts from gateway.txt, answers the
 // data list queries and collateral inquiries from the data lists of gateway.txt (GatewayTables) for the trader's accounts,
-// and sends forced logoffs, environment changes and balance changes on demand.
+// leaves the kinds of them it is told to unanswered, and sends forced logoffs, environment changes and balance changes on demand.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,6 +25,8 @@ namespace QUAREVIA.StandInServers
         public const string PasswordChangeFailedMessage = "Old password is incorrect.";
         public const string PasswordNotChangedMessage = "New password must differ from the old one.";
         public const string Version = "5.0";
+        /// <summary>Name of the collateral inquiries for <see cref="LeaveUnanswered"/>.</summary>
+        public const string CollateralInquiry = "collateral";
 
         private const int LOCATION_ID = 1;
         private const string STATIC_REQUEST = "1";
@@ -57,7 +59,9 @@ namespace QUAREVIA.StandInServers
         private readonly IList<GatewayTrader> _traders;
         private readonly GatewayTables _tables;
         private readonly Dictionary<NetsSession, Session> _sessions = new Dictionary<NetsSession, Session>();
+        private readonly HashSet<string> _unanswered = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private int _lastSessionId;
+        private int _unansweredCount;
 
         public GatewayStandIn(int port, int subsystemId, IList<GatewayTrader> traders, GatewayTables tables = null)
             : base(port, subsystemId)
@@ -81,6 +85,31 @@ namespace QUAREVIA.StandInServers
         public string[] LoggedOnTraders
         {
             get { lock (_sessions) { return loggedOn(null).Select(s => s.Trader.Listed.Name).ToArray(); } }
+        }
+
+        /// <summary>How many queries and inquiries were left unanswered.</summary>
+        public int UnansweredCount
+        {
+            get { lock (_sessions) { return _unansweredCount; } }
+        }
+
+        /// <summary>
+        /// Leaves the queries of the list type (e.g. "getpreviousbalances"), or the collateral inquiries
+        /// (<see cref="CollateralInquiry"/>), unanswered from now on; or answers them again.
+        /// </summary>
+        public void LeaveUnanswered(string request, bool unanswered = true)
+        {
+            lock (_sessions)
+            {
+                if (unanswered)
+                {
+                    _unanswered.Add(request);
+                }
+                else
+                {
+                    _unanswered.Remove(request);
+                }
+            }
         }
 
         /// <summary>
@@ -171,9 +200,14 @@ namespace QUAREVIA.StandInServers
                 }
                 else if (request.Item is GatewayQuery && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired)
                 {
-                    send(session, answer(session, (GatewayQuery)request.Item));
+                    var list = ((GatewayQuery)request.Item).Item as QLISTType;
+                    if (!leftUnanswered(list == null ? null : list.qtype))
+                    {
+                        send(session, answer(session, (GatewayQuery)request.Item));
+                    }
                 }
-                else if (request.Item is GatewayCollateralInquiry && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired)
+                else if (request.Item is GatewayCollateralInquiry && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired
+                         && !leftUnanswered(CollateralInquiry))
                 {
                     send(session, collateralReport(session, (GatewayCollateralInquiry)request.Item));
                 }
@@ -194,6 +228,16 @@ namespace QUAREVIA.StandInServers
             {
                 _sessions.Clear();
             }
+        }
+
+        private bool leftUnanswered(string request)
+        {
+            if (request == null || !_unanswered.Contains(request))
+            {
+                return false;
+            }
+            _unansweredCount++;
+            return true;
         }
 
         private void processLogon(Session session, GatewayLogonClient logon)

@@ -81,6 +81,18 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(new[] { 500102, 500101 }, Enumerable.Range(0, descending.Count).Select(i => descending[i].AccountId));
         }
 
+        [Fact]
+        public void TheAccountCollectionsLeaveOutAccountsWhoseSummariesAreIncomplete()
+        {
+            _logon.Servers.Gateway.LeaveUnanswered("getpreviousbalances");
+            Assert.Null(_logon.Logon("trader1", "secret1").Exception);
+            IAccountManager manager = ComponentHome<IAccountManager>.GetComponent();
+            Assert.True(SpinWait.SpinUntil(() => _logon.Servers.Gateway.UnansweredCount > 0 && manager.GetAccountList().Count(a => a.IsAuthorized) == 2, StandInLogon.Wait));
+
+            Assert.Equal(0, manager.GetSortedAccounts(new AccountByAccountDisplayNameSort()).Count);
+            Assert.Empty(manager.GetAccounts());
+        }
+
         private IAccountManager logon(string user, string password)
         {
             Assert.Null(_logon.Logon(user, password).Exception);

@@ -1,6 +1,8 @@
 using System;
 using System.Threading;
+using QUAREVIA.StandInServers;
 using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Core.Config;
 using QUAREVIA.Trader.Domain.OrderRouting.EnvironmentChange;
 using QUAREVIA.Trader.Domain.OrderRouting.Margins;
 using Xunit;
@@ -46,11 +48,60 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         /// <summary>A value read on the components' synchronization context, where they change it.</summary>
-        private T onContext<T>(Func<T> read)
+        internal static T OnContext<T>(StandInLogon logon, Func<T> read)
         {
             T value = default(T);
-            _logon.Context.Send(state => value = read(), null);
+            logon.Context.Send(state => value = read(), null);
             return value;
+        }
+
+        private T onContext<T>(Func<T> read)
+        {
+            return OnContext(_logon, read);
+        }
+    }
+
+    /// <summary>
+    /// A collateral inquiry the gateway leaves unanswered ends after the configured timeout and is sent again; the margins
+    /// stay unavailable until an inquiry is answered.
+    /// </summary>
+    public sealed class MarginInquiryTimeoutTests : IDisposable
+    {
+        private readonly StandInLogon _logon;
+
+        public MarginInquiryTimeoutTests()
+        {
+            Configuration.CollateralInquiryRequestTimeout = 0.3; // read when the margin provider is made
+            _logon = new StandInLogon();
+        }
+
+        public void Dispose()
+        {
+            _logon.Dispose();
+            Configuration.CollateralInquiryRequestTimeout = 10.0;
+        }
+
+        [Fact]
+        public void AnUnansweredInquiryEndsAfterTheTimeoutAndIsSentAgain()
+        {
+            _logon.Servers.Gateway.LeaveUnanswered(GatewayStandIn.CollateralInquiry);
+            Assert.Null(_logon.Logon("trader1", "secret1").Exception);
+            IMarginProvider provider = ComponentHome<IMarginProvider>.GetComponent();
+            IMarginInfo margin = null;
+            Assert.True(SpinWait.SpinUntil(() => (margin = provider.GetMarginInfoByAccountId(500101)) != null, StandInLogon.Wait));
+            _logon.Context.Send(state =>
+            {
+                margin.Changed += () => { };
+                margin.StartAutomaticDataUpdate();
+            }, null);
+
+            Assert.True(SpinWait.SpinUntil(() => _logon.Servers.Gateway.UnansweredCount > 0, StandInLogon.Wait));
+            Assert.False(MarginsTests.OnContext(_logon, () => margin.IsDataAvailable));
+
+            _logon.Servers.Gateway.LeaveUnanswered(GatewayStandIn.CollateralInquiry, false);
+
+            Assert.True(SpinWait.SpinUntil(() => MarginsTests.OnContext(_logon, () => margin.IsDataAvailable && margin.PurchasingPower.HasValue), StandInLogon.Wait));
+            Assert.Equal(12000m, MarginsTests.OnContext(_logon, () => margin.TotalMarginValue));
         }
     }
 }

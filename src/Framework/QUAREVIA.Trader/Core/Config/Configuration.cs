@@ -129,10 +129,7 @@ namespace QUAREVIA.Trader.Core.Config
         /// <summary>
         /// Seconds a collateral inquiry waits for its report before it is sent again.
         /// </summary>
-        public static double CollateralInquiryRequestTimeout
-        {
-            get { return 10.0; }
-        }
+        public static double CollateralInquiryRequestTimeout { get; set; } = 10.0;
 
         /// <summary>
         /// Longest wait, in seconds, between the repetitions of a collateral inquiry.
