@@ -7,6 +7,10 @@ using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.AccountSummary;
+using QUAREVIA.Trader.Domain.OrderRouting.Order;
+using QUAREVIA.Trader.DataAccess.DataServer.Price;
+using QUAREVIA.Trader.DataAccess.Gateway;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using System.Collections.Concurrent;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState;
@@ -82,6 +86,8 @@ namespace QUAREVIA.Example
                     }
                 }
 
+                placeOrders(OrderManagerHome.GetComponent());
+
                 var loggedOff = new ManualResetEventSlim();
                 sessionManager.Logoff(loggedOff.Set);
                 Console.WriteLine(loggedOff.Wait(Wait) ? "Logged off." : "The logoff did not end in time.");
@@ -92,6 +98,37 @@ namespace QUAREVIA.Example
             ComponentManager.Shutdown();
             Console.WriteLine("Framework stopped.");
             return exitCode;
+        }
+
+        /// <summary>
+        /// Places a limit order, moves its price and cancels it, then places a market order that fills, and one that the
+        /// gateway rejects, printing each order state received.
+        /// </summary>
+        private static void placeOrders(IOrderManager orders)
+        {
+            orders.TransactionReceived += t => Console.WriteLine("Order {0} {1}: {2} -> {3}{4}", t.Order.OriginalIdFromGateway, t.Symbol, t.Type,
+                t.Order.State, t.FillSize > 0 ? string.Format(", filled {0} at {1}", t.FillSize, t.FillPrice.DecimalPrice) : "");
+            orders.OrderRejected += r => Console.WriteLine("Rejected: " + r.Message);
+            var metrics = new OrderMetrics("example");
+            var limit = new PlaceOrderMessage(500101, "F.US.EPZ26", 1, OrderSide.Buy, false, false, metrics, DateTime.UtcNow);
+            limit.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(6000m), OrderDuration.Day);
+            orders.SendOrderAction(limit);
+            IOrder order = orders.GetOrderBiz(new OrderKey(limit.OrderGuid, 500101));
+            SpinWait.SpinUntil(() => order.State == OrderState.InOrderBook, Wait);
+            var modify = new ModifyOrderMessage(order.OriginalIdFromGateway, order.GuidFromClient, 500101, DateTime.UtcNow, metrics);
+            modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(5990.5m));
+            orders.SendOrderAction(modify);
+            SpinWait.SpinUntil(() => order.LimitPrice.DecimalPrice == 5990.5m, Wait);
+            orders.SendOrderAction(new CancelOrderMessage(order.OriginalIdFromGateway, order.GuidFromClient, 500101, DateTime.UtcNow, metrics));
+            SpinWait.SpinUntil(() => order.State == OrderState.Cancelled, Wait);
+            foreach (string symbol in new[] { "F.US.EPZ26", "F.US.CLZ26" })
+            {
+                var market = new PlaceOrderMessage(500101, symbol, 1, OrderSide.Sell, false, false, metrics, DateTime.UtcNow);
+                market.NewMarketOrder(OrderDuration.Day, default(DateTime));
+                orders.SendOrderAction(market);
+                IOrder placed = orders.GetOrderBiz(new OrderKey(market.OrderGuid, 500101));
+                SpinWait.SpinUntil(() => placed.State == OrderState.Filled || placed.State == OrderState.RejectedByGateway, Wait);
+            }
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.EnvironmentChange
       QUAREVIAUtils.VerifyArgumentNotNull((object) logger, nameof (logger));
       this._gatewaySession = gatewaySession;
       this._logger = logger;
-      this._sharedTimer = new SharedTimer<Guid>(SynchronizationContext.Current);
+      this._sharedTimer = new SharedTimer<Guid>(Synchronizer.Context);
       this.AggregateTimeout = 30000;
     }
 

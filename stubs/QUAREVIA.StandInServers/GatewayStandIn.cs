@@ -2,7 +2,8 @@
 // gateway XML messages (password requests for the password and, when the trader has them, a one-time and a text
 // password; the trader agreement; password change; logoff), gives their FCMs and accounts from gateway.txt, answers the
 // data list queries and collateral inquiries from the data lists of gateway.txt (GatewayTables) for the trader's accounts,
-// leaves the kinds of them it is told to unanswered, and sends forced logoffs, environment changes and balance changes on demand.
+// answers order actions from its order book (GatewayOrderBook), leaves the kinds of them it is told to unanswered, and
+// sends forced logoffs, environment changes, balance changes and price changes (filling the orders they reach) on demand.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -58,6 +59,7 @@ namespace QUAREVIA.StandInServers
 
         private readonly IList<GatewayTrader> _traders;
         private readonly GatewayTables _tables;
+        private readonly GatewayOrderBook _orderBook;
         private readonly Dictionary<NetsSession, Session> _sessions = new Dictionary<NetsSession, Session>();
         private readonly HashSet<string> _unanswered = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private int _lastSessionId;
@@ -68,6 +70,7 @@ namespace QUAREVIA.StandInServers
         {
             _traders = traders;
             _tables = tables ?? GatewayTables.Load();
+            _orderBook = new GatewayOrderBook(_tables);
         }
 
         /// <summary>The data lists the queries are answered from; a change shows in the next answers.</summary>
@@ -167,6 +170,27 @@ namespace QUAREVIA.StandInServers
             return SendEnvironmentChange(trader.Listed.Name, "current_day_balance");
         }
 
+        /// <summary>
+        /// Sets the stand-in's price of an instrument (e.g. "F.US.EP"): the working limit and stop orders it reaches fill and
+        /// their order events go to the logged-on sessions of their traders; returns how many events were sent.
+        /// </summary>
+        public int SetPrice(string instrument, decimal price)
+        {
+            lock (_sessions)
+            {
+                int sent = 0;
+                foreach (KeyValuePair<string, GatewayOrderEvent> change in _orderBook.SetPrice(instrument, price))
+                {
+                    foreach (Session session in loggedOn(change.Key).ToArray())
+                    {
+                        send(session, change.Value);
+                        sent++;
+                    }
+                }
+                return sent;
+            }
+        }
+
         protected override void OnPayload(NetsSession nets, short payloadType, byte[] data)
         {
             if (payloadType != (short)PayloadDataType.Gateway)
@@ -210,6 +234,14 @@ namespace QUAREVIA.StandInServers
                          && !leftUnanswered(CollateralInquiry))
                 {
                     send(session, collateralReport(session, (GatewayCollateralInquiry)request.Item));
+                }
+                else if (request.Item is GatewayOrderAction && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired)
+                {
+                    GatewayOrderEvent orderEvent = _orderBook.Process(session.Trader, (GatewayOrderAction)request.Item);
+                    if (orderEvent != null)
+                    {
+                        send(session, orderEvent);
+                    }
                 }
             }
         }

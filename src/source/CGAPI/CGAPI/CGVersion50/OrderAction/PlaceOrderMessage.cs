@@ -217,6 +217,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction
             {
                 ActionGuid = placeGuid;
             }
+            OrderGuid = ActionGuid;
             AccountId = accountId;
             _orderTime = orderPlacementTime;
             _symbol = symbol;

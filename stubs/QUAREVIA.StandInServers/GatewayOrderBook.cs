@@ -1,0 +1,316 @@
+// Stand-in for the trading platform's order book behind the gateway: keeps the orders the traders place, works limit and
+// stop orders, fills market orders at the stand-in's price of the instrument (the price table of gateway.txt), modifies and
+// cancels working orders, fills working limit and stop orders the stand-in's price reaches (cancelling the other orders of
+// an OCO pair), and rejects orders for an instrument or order type the account's enablements (allowedinstruments,
+// orderenablements of gateway.txt) do not allow; each change is answered with an order event (OS with its transactions and fills).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enums;
+
+namespace QUAREVIA.StandInServers
+{
+    public sealed class GatewayOrderBook
+    {
+        /// <summary>Reject code of an order the account's enablements do not allow.</summary>
+        public const string NotEnabledCode = "11";
+        /// <summary>Reject code of a change of an order that is not working.</summary>
+        public const string NotWorkingCode = "12";
+
+        private sealed class Order
+        {
+            public GatewayTrader Trader;
+            public GatewayOrderStatusMessage Status;
+            /// <summary>The OCO compound order the order is a leg of, null for a single order.</summary>
+            public GatewayPlaceCompoundOrder Compound;
+            public readonly List<GatewayTransactionState> Transactions = new List<GatewayTransactionState>();
+            /// <summary>How many of the transactions went out in order events.</summary>
+            public int Reported;
+        }
+
+        private readonly GatewayTables _tables;
+        private readonly List<Order> _orders = new List<Order>();
+        private int _lastId;
+
+        public GatewayOrderBook(GatewayTables tables)
+        {
+            _tables = tables;
+        }
+
+        /// <summary>The answer to an order action of the trader: an order event with the changed order, or with a reject.</summary>
+        public GatewayOrderEvent Process(GatewayTrader trader, GatewayOrderAction action)
+        {
+            lock (_orders)
+            {
+                if (action.Item is GatewayPlaceOrder)
+                {
+                    return place(trader, (GatewayPlaceOrder)action.Item);
+                }
+                if (action.Item is GatewayPlaceCompoundOrder)
+                {
+                    return placeCompound(trader, (GatewayPlaceCompoundOrder)action.Item);
+                }
+                var change = action.Item as GatewayOrderChange;
+                Order order = change == null ? null : _orders.FirstOrDefault(o => o.Status.OrderId == change.OrderIdText && o.Status.PlaceOrder.AccountId.Value == change.AccountId.Value);
+                bool cancel = change is GatewayCancelOrder;
+                string guid = cancel ? ((GatewayCancelOrder)change).CancelGuid : change is GatewayModifyOrder ? ((GatewayModifyOrder)change).ModificationGuid : null;
+                if (guid == null)
+                {
+                    return null;
+                }
+                OATYPE type = cancel ? OATYPE.CANCELORDER : OATYPE.MODIFYORDER;
+                if (order == null || order.Status.OrderStatus != GatewayOrderState.InOrderBook)
+                {
+                    return reject(guid, type, NotWorkingCode, "Order " + change.OrderIdText + " is not working.");
+                }
+                return cancel ? cancelOrder(order) : modify(order, (GatewayModifyOrder)change);
+            }
+        }
+
+        /// <summary>
+        /// Sets the stand-in's price of the instrument and fills the working orders it reaches; returns the order events of
+        /// the changed orders by the name of the trader whose orders they are.
+        /// </summary>
+        public Dictionary<string, GatewayOrderEvent> SetPrice(string instrument, decimal newPrice)
+        {
+            lock (_orders)
+            {
+                _tables.Set("price", "price", newPrice.ToString(CultureInfo.InvariantCulture), new KeyValuePair<string, string>("instrument", instrument));
+                var changed = new List<Order>();
+                foreach (Order order in _orders.Where(o => (o.Status.PlaceOrder.OrderItem is GatewayLimitOrder || o.Status.PlaceOrder.OrderItem is GatewayStopOrder)
+                                                  && instrumentOf(o.Status.PlaceOrder) == instrument).ToArray())
+                {
+                    var item = (GatewayOrderItem)order.Status.PlaceOrder.OrderItem;
+                    var limit = item as GatewayLimitOrder;
+                    var stop = item as GatewayStopOrder;
+                    decimal level = decimal.Parse(limit != null ? limit.LimitPrice : stop.StopPrice, CultureInfo.InvariantCulture);
+                    bool below = item.Side == GatewayOrderSide.Buy ? limit != null : stop != null;
+                    if (order.Status.OrderStatus == GatewayOrderState.InOrderBook && (below ? newPrice <= level : newPrice >= level))
+                    {
+                        fill(order, (limit != null ? level : newPrice).ToString(CultureInfo.InvariantCulture));
+                        changed.Add(order);
+                        changed.AddRange(cancelOthers(order));
+                    }
+                }
+                return changed.GroupBy(order => order.Trader.Listed.Name)
+                    .ToDictionary(orders => orders.Key, orders => new GatewayOrderEvent { OS = orders.Select(status).ToArray() });
+            }
+        }
+
+        /// <summary>Cancels the working orders of the OCO pair of a filled order; returns them.</summary>
+        private IEnumerable<Order> cancelOthers(Order filled)
+        {
+            Order[] others = _orders.Where(o => o != filled && o.Compound != null && o.Compound == filled.Compound && o.Status.OrderStatus == GatewayOrderState.InOrderBook).ToArray();
+            foreach (Order other in others)
+            {
+                cancelOrder(other);
+            }
+            return others;
+        }
+
+        private static string instrumentOf(GatewayPlaceOrder place)
+        {
+            return place.FullGatewayName.Length > 3 ? place.FullGatewayName.Substring(0, place.FullGatewayName.Length - 3) : place.FullGatewayName;
+        }
+
+        /// <summary>
+        /// Places the legs of an OCO order (each an order placed in it); rejects the whole order when one leg is not allowed.
+        /// </summary>
+        private GatewayOrderEvent placeCompound(GatewayTrader trader, GatewayPlaceCompoundOrder compound)
+        {
+            GatewayPlaceOrder[] legs = compound.CompoundOrders.Select(leg => leg.Item).OfType<GatewayPlaceOrder>().ToArray();
+            if (compound.CompoundOrderType != GatewayCompoundOrderType.OrderCancelsOrder || legs.Length != compound.CompoundOrders.Length)
+            {
+                return reject(compound.PlaceCompoundOrderGuid, OATYPE.PLACEORDER, NotEnabledCode, "Only OCO orders of new orders are supported.");
+            }
+            string reason = legs.Select(leg => notAllowed(trader, leg)).FirstOrDefault(text => text != null);
+            if (reason != null)
+            {
+                return reject(compound.PlaceCompoundOrderGuid, OATYPE.PLACEORDER, NotEnabledCode, reason);
+            }
+            compound.CompoundOrderIdText = (++_lastId).ToString(CultureInfo.InvariantCulture);
+            Order[] orders = legs.Select(leg => add(trader, leg)).ToArray();
+            foreach (Order order in orders)
+            {
+                order.Compound = compound;
+            }
+            foreach (CORDERType leg in compound.CompoundOrders)
+            {
+                leg.Item = new GatewayCompoundOrderGuid { PlaceOrderGuid = ((GatewayPlaceOrder)leg.Item).PlaceOrderGuid };
+            }
+            return new GatewayOrderEvent { OS = orders.Select(status).ToArray() };
+        }
+
+        /// <summary>Why the account's enablements do not allow the order, null when they do.</summary>
+        private string notAllowed(GatewayTrader trader, GatewayPlaceOrder place)
+        {
+            string account = place.AccountId.Value;
+            GatewayFCM fcm = trader.FCMs.FirstOrDefault(f => f.Accounts.Any(a => a.AccountId.Value == account));
+            string instrument = instrumentOf(place);
+            return fcm == null ? "Account " + account + " is not the trader's."
+                : !_tables.Find("allowedinstruments", "acctid", account).Any(row => row[1] == instrument) ? "Instrument " + instrument + " is not enabled for account " + account + "."
+                : !enabledTypes(fcm.FcmId, instrument).Contains(orderType(place)) ? "Order type " + place.OrderItem.GetType().Name.Replace("Gateway", string.Empty) + " is not enabled for " + instrument + "."
+                : null;
+        }
+
+        /// <summary>The order type as the enablements give it: "1" market, "2" limit, "3" stop, "4" stop limit.</summary>
+        private static string orderType(GatewayPlaceOrder place)
+        {
+            return place.OrderItem is GatewayMarketOrder ? "1" : place.OrderItem is GatewayLimitOrder ? "2" : place.OrderItem is GatewayStopOrder ? "3" : "4";
+        }
+
+        private GatewayOrderEvent place(GatewayTrader trader, GatewayPlaceOrder place)
+        {
+            string reason = notAllowed(trader, place);
+            if (reason != null)
+            {
+                return reject(place.PlaceOrderGuid, OATYPE.PLACEORDER, NotEnabledCode, reason);
+            }
+            Order order = add(trader, place);
+            if (orderType(place) == "1")
+            {
+                fill(order, price(instrumentOf(place)));
+            }
+            return new GatewayOrderEvent { OS = new[] { status(order) } };
+        }
+
+        /// <summary>A new working order in the book.</summary>
+        private Order add(GatewayTrader trader, GatewayPlaceOrder place)
+        {
+            string now = DateTime.UtcNow.ToGatewayString();
+            place.Source = new SRCType { UserName = trader.Listed.Name, QuareviaId = trader.Listed.Id.ToString(CultureInfo.InvariantCulture) };
+            var order = new Order
+            {
+                Trader = trader,
+                Status = new GatewayOrderStatusMessage
+                {
+                    PlaceOrder = place,
+                    OrderId = (++_lastId).ToString(CultureInfo.InvariantCulture),
+                    OrderStatus = GatewayOrderState.InOrderBook,
+                    TimeFirst = now,
+                    FillSize = "0",
+                    FillsCount = "0",
+                    AverageFillPrice = "0",
+                    BusinessDayRange = new GatewayBusinessDaysRange { From = DateTime.UtcNow.Date.ToGatewayString() }
+                }
+            };
+            _orders.Add(order);
+            transaction(order, TSTypeTstat.TSTAT_ACK_PLACED);
+            return order;
+        }
+
+        /// <summary>Order types ("1" market, "2" limit, "3" stop) the FCM enables for the instrument.</summary>
+        private IEnumerable<string> enabledTypes(string fcmId, string instrument)
+        {
+            string[] row = _tables.Find("orderenablements", "fcmid", fcmId).FirstOrDefault(r => r[1] == instrument);
+            return row == null ? new string[0] : row[2].Split(';').Skip(1).Select(block => block.Split(',')[0]);
+        }
+
+        private string price(string instrument)
+        {
+            string[] row = _tables.Find("price", "instrument", instrument).FirstOrDefault();
+            return row == null ? "0" : row[1];
+        }
+
+        private GatewayOrderEvent modify(Order order, GatewayModifyOrder modify)
+        {
+            object item = order.Status.PlaceOrder.OrderItem;
+            GatewayTransactionState state = transaction(order, TSTypeTstat.TSTAT_ACK_MODIFIED);
+            var limit = item as GatewayLimitOrder;
+            var stop = item as GatewayStopOrder;
+            if (modify.LimitPrice != null && limit != null)
+            {
+                state.OldLimitPrice = limit.LimitPrice;
+                state.NewLimitPrice = limit.LimitPrice = modify.LimitPrice;
+            }
+            if (modify.StopPrice != null && stop != null)
+            {
+                state.OldStopPrice = stop.StopPrice;
+                state.NewStopPrice = stop.StopPrice = modify.StopPrice;
+            }
+            if (modify.ModifiedSize != null)
+            {
+                state.OldOrderSize = ((GatewayOrderItem)item).Size;
+                state.NewOrderSize = ((GatewayOrderItem)item).Size = modify.ModifiedSize;
+            }
+            return new GatewayOrderEvent { OS = new[] { status(order) } };
+        }
+
+        private GatewayOrderEvent cancelOrder(Order order)
+        {
+            order.Status.OrderStatus = GatewayOrderState.Cancelled;
+            transaction(order, TSTypeTstat.TSTAT_ACK_CANCELLED);
+            return new GatewayOrderEvent { OS = new[] { status(order) } };
+        }
+
+        /// <summary>Fills the whole order at the price.</summary>
+        private void fill(Order order, string fillPrice)
+        {
+            GatewayPlaceOrder place = order.Status.PlaceOrder;
+            var item = (GatewayOrderItem)place.OrderItem;
+            GatewayTransactionState state = transaction(order, TSTypeTstat.TSTAT_FILL);
+            state.FillSize = item.Size;
+            state.FillPrice = fillPrice;
+            state.Trades = new[]
+            {
+                new GatewayTransactionTrade
+                {
+                    StatementDate = DateTime.UtcNow.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
+                    ContractType = "F",
+                    Currency = "USD",
+                    TradeId = state.TransactionId,
+                    TradeDate = DateTime.UtcNow.ToGatewayString(),
+                    DisplayPrice = fillPrice,
+                    DoublePrice = fillPrice,
+                    Side = item.Side,
+                    Size = item.Size,
+                    FullSymbol = place.FullGatewayName,
+                    TimeStamp = state.TimeStamp
+                }
+            };
+            order.Status.OrderStatus = GatewayOrderState.Filled;
+            order.Status.FillSize = item.Size;
+            order.Status.FillsCount = "1";
+            order.Status.AverageFillPrice = fillPrice;
+        }
+
+        private GatewayTransactionState transaction(Order order, TSTypeTstat type)
+        {
+            var state = new GatewayTransactionState
+            {
+                TimeStamp = DateTime.UtcNow.ToGatewayString(),
+                TransactionId = (++_lastId).ToString(CultureInfo.InvariantCulture),
+                TransactionState = type
+            };
+            order.Transactions.Add(state);
+            order.Status.TimeLast = state.TimeStamp;
+            return state;
+        }
+
+        /// <summary>The order's status for an order event: with its OCO order and the transactions not yet reported.</summary>
+        private static GatewayOrderStatusMessage status(Order order)
+        {
+            order.Status.Transactions = order.Transactions.Skip(order.Reported).ToArray();
+            order.Reported = order.Transactions.Count;
+            order.Status.PlaceCompoundOrder = order.Compound;
+            return order.Status;
+        }
+
+        private static GatewayOrderEvent reject(string actionGuid, OATYPE type, string code, string reason)
+        {
+            return new GatewayOrderEvent
+            {
+                REJECT = new GatewayReject
+                {
+                    Message = new GatewayMessageText { Text = reason },
+                    RejectCode = code,
+                    When = DateTime.UtcNow.ToGatewayString(),
+                    OrderActionGuid = actionGuid,
+                    OrderActionType = type
+                }
+            };
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Domain.OrderRouting.Account;
+using QUAREVIA.Trader.Domain.OrderRouting.EnvironmentChange;
+using QUAREVIA.Trader.Domain.OrderRouting.Margins;
+using Unity;
+using Xunit;
+
+namespace QUAREVIA.Trader.Api.Tests
+{
+    /// <summary>
+    /// J23: an environment change the stand-in gateway sends reaches the registered environment change processors through
+    /// the mediator: the account manager queries the balances again and the margin provider its collateral report.
+    /// </summary>
+    public sealed class EnvironmentChangeTests : IDisposable
+    {
+        private readonly StandInLogon _logon = new StandInLogon();
+
+        public void Dispose()
+        {
+            _logon.Dispose();
+        }
+
+        [Fact]
+        public void ABalanceChangeRefreshesTheAccountSummariesAndTheMargins()
+        {
+            Assert.Null(_logon.Logon("trader1", "secret1").Exception);
+            ComponentHome<IEnvironmentChangeMediator>.GetComponent().AggregateTimeout = 50;
+            IAccountManager manager = ComponentHome<IAccountManager>.GetComponent();
+            Assert.True(SpinWait.SpinUntil(() => manager.GetAccountList().Any() && manager.GetAccountList().All(a => a.IsInitialized), StandInLogon.Wait));
+            IAccount account = manager.GetAccount(500101);
+            IMarginInfo margin = null;
+            Assert.True(SpinWait.SpinUntil(() => (margin = ComponentHome<IMarginProvider>.GetComponent().GetMarginInfoByAccountId(500101)) != null, StandInLogon.Wait));
+            _logon.Context.Send(state =>
+            {
+                margin.Changed += () => { };
+                margin.StartAutomaticDataUpdate();
+            }, null);
+            Assert.True(SpinWait.SpinUntil(() => onContext(() => margin.PurchasingPower == 68000m && usdBalance(account) == 100000m), StandInLogon.Wait));
+
+            _logon.Servers.Gateway.ChangeBalance(500101, "USD", "balance", 90000m);
+            _logon.Servers.Gateway.ChangeBalance(500101, "USD", "purchasingpower", 60000m);
+
+            Assert.True(SpinWait.SpinUntil(() => onContext(() => usdBalance(account) == 90000m), StandInLogon.Wait));
+            Assert.True(SpinWait.SpinUntil(() => onContext(() => margin.PurchasingPower == 60000m), StandInLogon.Wait));
+        }
+
+        [Fact]
+        public void ChangesWithinTheAggregateTimeoutAreDispatchedOnceAndUnknownTypesAreIgnored()
+        {
+            var recorder = new RecordingProcessor();
+            ComponentManager.Container.RegisterInstance<IEnvironmentChangeProcessor>("Recorder", recorder);
+            var mediator = ComponentHome<IEnvironmentChangeMediator>.GetComponent();
+            ((IRunnableComponent)mediator).Stop();
+            ((IRunnableComponent)mediator).Start();
+            mediator.AggregateTimeout = 300;
+            Assert.Null(_logon.Logon("trader1", "secret1").Exception);
+
+            _logon.Servers.Gateway.SendEnvironmentChange("trader1", "no_such_change");
+            _logon.Servers.Gateway.SendEnvironmentChange("trader1", "current_day_balance");
+            _logon.Servers.Gateway.SendEnvironmentChange("trader1", "current_day_position");
+
+            Assert.True(SpinWait.SpinUntil(() => recorder.Calls.Count > 0, StandInLogon.Wait));
+            var call = recorder.Calls.Single();
+            Assert.Equal(EnvironmentChangeMask.Balance | EnvironmentChangeMask.Position, call.Key);
+            Assert.Equal(new[] { 500101, 500102 }, call.Value.OrderBy(id => id));
+        }
+
+        private static decimal? usdBalance(IAccount account)
+        {
+            return account.GetAccountSummaryBizCollection().Single(s => s.CurrencySymbol == "USD").Data.Balance;
+        }
+
+        private T onContext<T>(Func<T> read)
+        {
+            return MarginsTests.OnContext(_logon, read);
+        }
+
+        private sealed class RecordingProcessor : IEnvironmentChangeProcessor
+        {
+            public readonly List<KeyValuePair<EnvironmentChangeMask, List<int>>> Calls = new List<KeyValuePair<EnvironmentChangeMask, List<int>>>();
+
+            public void ProcessAggregatedEnvironmentChangeEvent(EnvironmentChangeMask environmentChangeMask, List<int> accountIdentifiersList)
+            {
+                Calls.Add(new KeyValuePair<EnvironmentChangeMask, List<int>>(environmentChangeMask, accountIdentifiersList));
+            }
+
+            public void ProcessStatementEvent(StatementExData data, HashSet<string> orders)
+            {
+            }
+
+            public void ProcessCurrentDayCurrencyEvent(int fcm)
+            {
+            }
+
+            public void ProcessAccountAuthorization(AccountAuthorizationData accountAuthData)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,145 @@
+using System;
+using System.Threading;
+using QUAREVIA.StandInServers;
+using QUAREVIA.Trader.DataAccess.DataServer.Price;
+using QUAREVIA.Trader.DataAccess.Gateway;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
+using QUAREVIA.Trader.Domain.OrderRouting.Order;
+using Xunit;
+
+namespace QUAREVIA.Trader.Api.Tests
+{
+    /// <summary>
+    /// J18: after a logon to the stand-in servers, orders placed, modified and cancelled through the order manager come back
+    /// from the stand-in gateway's order book with their states and fills; orders the account may not trade are rejected.
+    /// </summary>
+    public sealed class OrdersTests : IDisposable
+    {
+        private const int ACCOUNT = 500101;
+        /// <summary>Metrics of the orders: the order names (ue_name) are made from them, and the gateway needs one.</summary>
+        private static readonly OrderMetrics _metrics = new OrderMetrics("test");
+
+        private readonly StandInLogon _logon = new StandInLogon();
+        private readonly IOrderManager _orders;
+
+        public OrdersTests()
+        {
+            Assert.Null(_logon.Logon("trader1", "secret1").Exception);
+            _orders = OrderManagerHome.GetComponent();
+        }
+
+        public void Dispose()
+        {
+            _logon.Dispose();
+        }
+
+        [Fact]
+        public void ALimitOrderWorksIsModifiedAndCancelledAndAMarketOrderFills()
+        {
+            IOrder limit = place("F.US.EPZ26", OrderSide.Buy, 6000m);
+            waitFor(limit, OrderState.InOrderBook);
+
+            var modify = new ModifyOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics);
+            modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(5990.5m));
+            _orders.SendOrderAction(modify);
+            Assert.True(SpinWait.SpinUntil(() => limit.LimitPrice.DecimalPrice == 5990.5m, StandInLogon.Wait), "the modify did not come back");
+            Assert.Equal(OrderState.InOrderBook, limit.State);
+
+            _orders.SendOrderAction(new CancelOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics));
+            waitFor(limit, OrderState.Cancelled);
+
+            IOrder market = place("F.US.EPZ26", OrderSide.Sell, null);
+            waitFor(market, OrderState.Filled);
+            Assert.Equal(1, market.CurrentFillSize);
+            Assert.Equal(1, market.CurrentFillCount);
+            Assert.Equal(6012.25m, market.AverageFillPrice.DecimalPrice);
+        }
+
+        [Fact]
+        public void WhenThePriceReachesOneLegOfAnOcoPairItFillsAndTheOtherLegIsCancelled()
+        {
+            PlaceOrderMessage sell = limitOrder("F.US.EPZ26", OrderSide.Sell, 6050m);
+            PlaceOrderMessage buy = limitOrder("F.US.EPZ26", OrderSide.Buy, 5950m);
+            Assert.True(_orders.PlaceCompoundOrder(CompoundOrderType.OrderCancelsOrder, Guid.Empty, new[] { sell, buy }));
+            IOrder sellOrder = _orders.GetOrderBiz(new OrderKey(sell.OrderGuid, ACCOUNT));
+            IOrder buyOrder = _orders.GetOrderBiz(new OrderKey(buy.OrderGuid, ACCOUNT));
+            waitFor(sellOrder, OrderState.InOrderBook);
+            waitFor(buyOrder, OrderState.InOrderBook);
+            Assert.True(SpinWait.SpinUntil(() => sellOrder.OrderChain != null && buyOrder.OrderChain != null, StandInLogon.Wait), "the pair is not chained");
+
+            Assert.Equal(0, _logon.Servers.Gateway.SetPrice("F.US.EP", 6049.75m));
+            Assert.Equal(1, _logon.Servers.Gateway.SetPrice("F.US.EP", 6051m));
+
+            waitFor(sellOrder, OrderState.Filled);
+            waitFor(buyOrder, OrderState.Cancelled);
+            Assert.Equal(6050m, sellOrder.AverageFillPrice.DecimalPrice);
+        }
+
+        [Theory]
+        [InlineData("F.US.CLZ26", 71.0, "Instrument F.US.CL is not enabled for account 500101.")]
+        [InlineData("F.US.ZNZ26", null, "Order type MarketOrder is not enabled for F.US.ZN.")]
+        public void AnOrderTheAccountMayNotPlaceIsRejectedWithTheGatewaysReason(string symbol, double? limitPrice, string reason)
+        {
+            OrderRejectInfo rejected = null;
+            _orders.OrderRejected += info => rejected = info;
+
+            IOrder order = place(symbol, OrderSide.Buy, (decimal?)limitPrice);
+
+            waitFor(order, OrderState.RejectedByGateway);
+            Assert.True(SpinWait.SpinUntil(() => rejected != null, StandInLogon.Wait), "no reject came");
+            Assert.Same(order, rejected.Order);
+            Assert.Equal(reason, rejected.Message);
+        }
+
+        [Fact]
+        public void AChangeOfAnOrderThatIsNoLongerWorkingIsRejected()
+        {
+            IOrder limit = place("F.US.EPZ26", OrderSide.Buy, 6000m);
+            waitFor(limit, OrderState.InOrderBook);
+            _orders.SendOrderAction(new CancelOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics));
+            waitFor(limit, OrderState.Cancelled);
+            OrderRejectInfo rejected = null;
+            _orders.OrderRejected += info => rejected = info;
+
+            var modify = new ModifyOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics);
+            modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(5990.5m));
+            _orders.SendOrderAction(modify);
+
+            Assert.True(SpinWait.SpinUntil(() => rejected != null, StandInLogon.Wait), "no reject came");
+            Assert.Equal(Convert.ToInt32(GatewayOrderBook.NotWorkingCode), rejected.RejectCode);
+            Assert.Equal(OrderState.Cancelled, limit.State);
+            Assert.Equal(6000m, limit.LimitPrice.DecimalPrice);
+        }
+
+        /// <summary>Places a one-lot day order (see <see cref="limitOrder"/>).</summary>
+        private IOrder place(string symbol, OrderSide side, decimal? limitPrice)
+        {
+            PlaceOrderMessage message = limitOrder(symbol, side, limitPrice);
+            _orders.SendOrderAction(message);
+            IOrder order = _orders.GetOrderBiz(new OrderKey(message.OrderGuid, ACCOUNT));
+            Assert.NotNull(order);
+            return order;
+        }
+
+        /// <summary>A one-lot day order: a limit order at the price, or a market order without one.</summary>
+        private static PlaceOrderMessage limitOrder(string symbol, OrderSide side, decimal? limitPrice)
+        {
+            var message = new PlaceOrderMessage(ACCOUNT, symbol, 1, side, false, false, _metrics, DateTime.UtcNow);
+            if (limitPrice.HasValue)
+            {
+                message.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(limitPrice.Value), OrderDuration.Day);
+            }
+            else
+            {
+                message.NewMarketOrder(OrderDuration.Day, default(DateTime));
+            }
+            return message;
+        }
+
+        private static void waitFor(IOrder order, OrderState state)
+        {
+            Assert.True(SpinWait.SpinUntil(() => order.State == state, StandInLogon.Wait), "the order is " + order.State + ", not " + state);
+        }
+    }
+}
