@@ -2,7 +2,8 @@
 // stop orders, fills market orders at the stand-in's price of the instrument (the price table of gateway.txt), modifies and
 // cancels working orders, fills working limit and stop orders the stand-in's price reaches (cancelling the other orders of
 // an OCO pair), and rejects orders for an instrument or order type the account's enablements (allowedinstruments,
-// orderenablements of gateway.txt) do not allow; each change is answered with an order event (OS with its transactions and fills).
+// orderenablements of gateway.txt) do not allow; each change is answered with an order event (OS with its transactions and fills);
+// a current-day order query is answered with the orders of the book.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -287,6 +288,25 @@ namespace QUAREVIA.StandInServers
             order.Transactions.Add(state);
             order.Status.TimeLast = state.TimeStamp;
             return state;
+        }
+
+        /// <summary>
+        /// The answer to a current-day order query: the statuses of the orders of the accounts, all of them, the working (not
+        /// final) or the final ones as the filter asks, each with all its transactions.
+        /// </summary>
+        public object[] CurrentDay(string[] accounts, GatewayOrderStatusSimpleFilter filter)
+        {
+            lock (_orders)
+            {
+                return _orders.Where(o => accounts.Contains(o.Status.PlaceOrder.AccountId.Value) && (filter == GatewayOrderStatusSimpleFilter.All
+                                          || (o.Status.OrderStatus == GatewayOrderState.InOrderBook) == (filter == GatewayOrderStatusSimpleFilter.NotFinal)))
+                    .Select(o =>
+                    {
+                        o.Status.Transactions = o.Transactions.ToArray();
+                        o.Status.PlaceCompoundOrder = o.Compound;
+                        return (object)o.Status;
+                    }).ToArray();
+            }
         }
 
         /// <summary>The order's status for an order event: with its OCO order and the transactions not yet reported.</summary>

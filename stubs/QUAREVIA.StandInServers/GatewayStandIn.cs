@@ -2,7 +2,7 @@
 // gateway XML messages (password requests for the password and, when the trader has them, a one-time and a text
 // password; the trader agreement; password change; logoff), gives their FCMs and accounts from gateway.txt, answers the
 // data list queries and collateral inquiries from the data lists of gateway.txt (GatewayTables) for the trader's accounts,
-// answers order actions from its order book (GatewayOrderBook), leaves the kinds of them it is told to unanswered, and
+// answers order actions and current-day order queries from its order book (GatewayOrderBook), leaves the kinds of them it is told to unanswered, and
 // sends forced logoffs, environment changes, balance changes and price changes (filling the orders they reach) on demand.
 using System;
 using System.Collections.Generic;
@@ -437,17 +437,21 @@ namespace QUAREVIA.StandInServers
 
         /// <summary>
         /// The answer to a query: a data list query gets the rows of its table for the session's trader (an empty list when
-        /// the stand-in has no such table); an order query gets no orders.
+        /// the stand-in has no such table); a current-day order query gets the orders of the order book for the trader's accounts
+        /// it names (all of them when it names none); another order query gets no orders.
         /// </summary>
         private GatewayQueryResponse answer(Session session, GatewayQuery query)
         {
             var list = query.Item as QLISTType;
+            var orders = query.Item as GatewayQueryCurrentDayOrder;
             string[] accounts = session.Trader.FCMs.SelectMany(fcm => fcm.Accounts).Select(account => account.AccountId.Value).ToArray();
             return new GatewayQueryResponse
             {
                 QueryId = query.QueryId,
                 IsLastChunk = GatewayBoolean.Item1,
-                Items = list == null ? new object[0] : new object[] { _tables.Answer(list, accounts) ?? new GatewayDataList { ListType = list.qtype, Columns = list.QCOLUMN, Rows = new GatewayDataRow[0] } }
+                Items = list != null ? new object[] { _tables.Answer(list, accounts) ?? new GatewayDataList { ListType = list.qtype, Columns = list.QCOLUMN, Rows = new GatewayDataRow[0] } }
+                    : orders != null ? _orderBook.CurrentDay(orders.AccountIds == null ? accounts : accounts.Intersect(orders.AccountIds.Select(a => a.Value)).ToArray(), orders.Filter)
+                    : new object[0]
             };
         }
 

@@ -1,0 +1,177 @@
+using System;
+using System.Linq;
+using System.Threading;
+using QUAREVIA.Trader.DataAccess.DataServer.Price;
+using QUAREVIA.Trader.DataAccess.Gateway;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
+using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
+using QUAREVIA.Trader.Domain.OrderRouting.Order;
+using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
+using Xunit;
+
+namespace QUAREVIA.Trader.Api.Tests
+{
+    /// <summary>
+    /// J19: the order manager's filtered and sorted order collections and its transaction collections follow the orders
+    /// live, its cancel-orders report counts the working orders, and after a fresh logon the current-day order query brings
+    /// back the orders placed before from the stand-in gateway's order book.
+    /// </summary>
+    public sealed class OrderCollectionsTests : IDisposable
+    {
+        private const int ACCOUNT = 500101;
+        private static readonly OrderMetrics _metrics = new OrderMetrics("test");
+
+        private readonly StandInLogon _logon = new StandInLogon();
+        private IOrderManager _orders;
+
+        public OrderCollectionsTests()
+        {
+            logon();
+        }
+
+        public void Dispose()
+        {
+            _logon.Dispose();
+            GC.Collect(); // the collections of the test, which the order manager keeps weakly, no longer follow other tests' orders
+            GC.WaitForPendingFinalizers();
+        }
+
+        [Fact]
+        public void TheCollectionsAndTheCancelReportFollowTheOrdersLive()
+        {
+            IActiveCollection<IOrder> working = onContext(() => _orders.GetOrderBizCollection(
+                new AccountIdOrderFilter(ACCOUNT) & new OrderStateFilter(OrderState.InOrderBook), new OrderSortByPrimaryPrice(false)));
+            ITransactionCollection transactions = onContext(() => _orders.GetTransactionBizCollection(new AccountIdTransactionFilter(ACCOUNT)));
+            int reportChanges = 0;
+            _orders.CancelOrdersReportChanged += () => reportChanges++;
+
+            IOrder low = place("F.US.EPZ26", OrderSide.Buy, 5990m);
+            IOrder high = place("F.US.EPZ26", OrderSide.Buy, 6000m);
+            IOrder bond = place("F.US.ZNZ26", OrderSide.Sell, 115m);
+            waitFor(() => working.Count == 3, "the working orders are not in the collection");
+            Assert.Equal(new[] { high, low, bond }.Select(o => o.GuidFromClient), onContext(() => working.Select(o => o.GuidFromClient).ToArray()));
+            assertReport(2, 0, 2, 1);
+
+            cancel(high);
+            waitFor(() => working.Count == 2, "the cancelled order is still in the collection");
+            Assert.Equal(new[] { low, bond }.Select(o => o.GuidFromClient), onContext(() => working.Select(o => o.GuidFromClient).ToArray()));
+            assertReport(1, 0, 1, 1);
+
+            IOrder market = place("F.US.EPZ26", OrderSide.Sell, null);
+            waitFor(() => market.State == OrderState.Filled, "the market order did not fill");
+            waitFor(() => onContext(() => transactions.Any(t => t.OrderGuid == market.GuidFromClient && t.Type == OrderTransactionType.Fill)), "the fill is not among the transactions");
+            ITransaction[] all = onContext(() => transactions.ToArray());
+            Assert.Equal(2, working.Count);
+            Assert.Contains(all, t => t.OrderGuid == high.GuidFromClient && t.Type == OrderTransactionType.AckCancelled);
+            Assert.Equal(4, all.Count(t => t.Type == OrderTransactionType.AckPlaced));
+            Assert.True(reportChanges >= 4, "the report changed " + reportChanges + " times");
+        }
+
+        [Fact]
+        public void AfterAFreshLogonTheCurrentDayOrderQueryBringsBackTheOrders()
+        {
+            IOrder limit = place("F.US.EPZ26", OrderSide.Buy, 6000m);
+            IOrder market = place("F.US.EPZ26", OrderSide.Sell, null);
+            waitFor(() => limit.State == OrderState.InOrderBook && market.State == OrderState.Filled, "the orders did not arrive");
+
+            _logon.Logoff();
+            logon();
+            Assert.Null(_orders.GetOrderBiz(new OrderKey(limit.GuidFromClient, ACCOUNT)));
+            IActiveCollection<IOrder> all = onContext(() =>
+            {
+                IActiveCollection<IOrder> orders = _orders.GetOrderBizCollection(new AccountIdOrderFilter(ACCOUNT));
+                orders.RetrieveDataFromGateway();
+                return orders;
+            });
+
+            waitFor(() => all.Count == 2 && all.DataComplete, "the orders did not come back");
+            IOrder working = _orders.GetOrderBiz(new OrderKey(limit.GuidFromClient, ACCOUNT));
+            IOrder filled = _orders.GetOrderBiz(new OrderKey(market.GuidFromClient, ACCOUNT));
+            Assert.Equal(OrderState.InOrderBook, working.State);
+            Assert.Equal(6000m, working.LimitPrice.DecimalPrice);
+            Assert.Equal(OrderState.Filled, filled.State);
+            Assert.Equal(6012.25m, filled.AverageFillPrice.DecimalPrice);
+            Assert.Equal(1, onContext(() => _orders.GetCancelOrdersReport(ACCOUNT, null)).BuyOrdersOnAccountCount);
+        }
+
+        [Fact]
+        public void AfterAFreshLogonAQueryForWorkingOrdersBringsBackOnlyThem()
+        {
+            IOrder limit = place("F.US.EPZ26", OrderSide.Buy, 6000m);
+            IOrder market = place("F.US.EPZ26", OrderSide.Sell, null);
+            waitFor(() => limit.State == OrderState.InOrderBook && market.State == OrderState.Filled, "the orders did not arrive");
+
+            _logon.Logoff();
+            logon();
+            IActiveCollection<IOrder> working = onContext(() =>
+            {
+                IActiveCollection<IOrder> orders = _orders.GetOrderBizCollection(new AccountIdOrderFilter(ACCOUNT) & new GatewayCurrentDayOrderStateFilter(GatewayOrderState.NotFinal));
+                orders.RetrieveDataFromGateway();
+                return orders;
+            });
+
+            waitFor(() => working.DataComplete, "the query did not complete");
+            Assert.Equal(limit.GuidFromClient, Assert.Single(onContext(() => working.ToArray())).GuidFromClient);
+            Assert.Null(onContext(() => _orders.GetOrderBiz(new OrderKey(market.GuidFromClient, ACCOUNT))));
+        }
+
+        private void logon()
+        {
+            Assert.Null(_logon.Logon("trader1", "secret1").Exception);
+            _orders = OrderManagerHome.GetComponent();
+        }
+
+        /// <summary>The working buy and sell orders of the account in the report for EP and for all its instruments.</summary>
+        private void assertReport(int buyEp, int sellEp, int buyAll, int sellAll)
+        {
+            CancelOrdersReport ep = onContext(() => _orders.GetCancelOrdersReport(ACCOUNT, "F.US.EPZ26"));
+            CancelOrdersReport all = onContext(() => _orders.GetCancelOrdersReport(ACCOUNT, null));
+            Assert.Equal(new[] { buyEp, sellEp, buyAll, sellAll }, new[] { ep.BuyOrdersByFilterCount, ep.SellOrdersByFilterCount, all.BuyOrdersByFilterCount, all.SellOrdersByFilterCount });
+            Assert.Equal(new[] { buyAll, sellAll }, new[] { ep.BuyOrdersOnAccountCount, ep.SellOrdersOnAccountCount });
+        }
+
+        /// <summary>Places a one-lot day order: a limit order at the price, or a market order without one.</summary>
+        private IOrder place(string symbol, OrderSide side, decimal? limitPrice)
+        {
+            var message = new PlaceOrderMessage(ACCOUNT, symbol, 1, side, false, false, _metrics, DateTime.UtcNow);
+            if (limitPrice.HasValue)
+            {
+                message.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(limitPrice.Value), OrderDuration.Day);
+            }
+            else
+            {
+                message.NewMarketOrder(OrderDuration.Day, default(DateTime));
+            }
+            return onContext(() =>
+            {
+                _orders.SendOrderAction(message);
+                return _orders.GetOrderBiz(new OrderKey(message.OrderGuid, ACCOUNT));
+            });
+        }
+
+        private void cancel(IOrder order)
+        {
+            onContext(() =>
+            {
+                _orders.SendOrderAction(new CancelOrderMessage(order.OriginalIdFromGateway, order.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics));
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Runs a call of the order manager or a look at its collections on the library's synchronization context, where
+        /// the order events change them.
+        /// </summary>
+        private T onContext<T>(Func<T> call)
+        {
+            T result = default(T);
+            _logon.Context.Send(state => result = call(), null);
+            return result;
+        }
+
+        private static void waitFor(Func<bool> condition, string failure)
+        {
+            Assert.True(SpinWait.SpinUntil(condition, StandInLogon.Wait), failure);
+        }
+    }
+}
