@@ -3,11 +3,12 @@
 // cancels working orders, fills working limit and stop orders the stand-in's price reaches (cancelling the other orders of
 // an OCO pair), and rejects orders for an instrument or order type the account's enablements (allowedinstruments,
 // orderenablements of gateway.txt) do not allow; each change is answered with an order event (OS with its transactions and fills);
-// a current-day order query is answered with the orders of the book.
+// current-day and historical order queries are answered with the orders of the book.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enums;
 
@@ -306,6 +307,53 @@ namespace QUAREVIA.StandInServers
                         o.Status.PlaceCompoundOrder = o.Compound;
                         return (object)o.Status;
                     }).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The answer to a historical order query: the statuses of the orders of the accounts whose business day is in the
+        /// filter's range and that match its order status, symbol mask ("*" for any characters) and side, each with its
+        /// transactions when the filter asks for them, newest first as the query sorts them by exchange time.
+        /// </summary>
+        public object[] Historical(string[] accounts, GatewayQueryFilter filter)
+        {
+            var toCurrent = filter.DateRange as GatewayQueryFilter.BusinessDaysToCurrent;
+            var range = filter.DateRange as GatewayBusinessDaysRange;
+            DateTime from = (toCurrent != null ? toCurrent.BusinessDayFrom : range != null ? range.From : null).ToGatewayDateTime().Date;
+            DateTime till = range != null ? range.Till.ToGatewayDateTime().Date : DateTime.MaxValue;
+            Regex[] masks = (filter.Symbols ?? new GatewayQueryFilter.SymbolFilter[0])
+                .Select(symbol => new Regex("^" + Regex.Escape(symbol.SymbolMask).Replace("\\*", ".*") + "$")).ToArray();
+            lock (_orders)
+            {
+                return _orders.Where(o => accounts.Contains(o.Status.PlaceOrder.AccountId.Value) && inStatus(o.Status.OrderStatus, filter.OrderStatus)
+                                          && (masks.Length == 0 || masks.Any(mask => mask.IsMatch(o.Status.PlaceOrder.FullGatewayName)))
+                                          && (!filter.SideSpecified || ((GatewayOrderItem)o.Status.PlaceOrder.OrderItem).Side.ToString() == filter.Side.ToString()))
+                    .Where(o =>
+                    {
+                        DateTime day = o.Status.BusinessDayRange.From.ToGatewayDateTime().Date;
+                        return from <= day && day <= till;
+                    })
+                    .Reverse()
+                    .Select(o =>
+                    {
+                        o.Status.Transactions = filter.IncludeTransactions == GatewayBoolean.Item1 ? o.Transactions.ToArray() : null;
+                        o.Status.PlaceCompoundOrder = o.Compound;
+                        return (object)o.Status;
+                    }).ToArray();
+            }
+        }
+
+        private static bool inStatus(GatewayOrderState state, GatewayQueryFilter.OrderStatusFilter filter)
+        {
+            switch (filter)
+            {
+                case GatewayQueryFilter.OrderStatusFilter.NONFINAL: return state == GatewayOrderState.InOrderBook;
+                case GatewayQueryFilter.OrderStatusFilter.FINAL: return state != GatewayOrderState.InOrderBook;
+                case GatewayQueryFilter.OrderStatusFilter.FILLED: return state == GatewayOrderState.Filled;
+                case GatewayQueryFilter.OrderStatusFilter.EXCEPTION: return state == GatewayOrderState.RejectedByGateway || state == GatewayOrderState.RejectedByFcm;
+                case GatewayQueryFilter.OrderStatusFilter.PARKED: return state == GatewayOrderState.ParkedByGateway;
+                case GatewayQueryFilter.OrderStatusFilter.CANCELLED: return state == GatewayOrderState.Cancelled;
+                default: return true;
             }
         }
 

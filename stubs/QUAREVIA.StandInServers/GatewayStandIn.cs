@@ -438,12 +438,13 @@ namespace QUAREVIA.StandInServers
         /// <summary>
         /// The answer to a query: a data list query gets the rows of its table for the session's trader (an empty list when
         /// the stand-in has no such table); a current-day order query gets the orders of the order book for the trader's accounts
-        /// it names (all of them when it names none); another order query gets no orders.
+        /// it names (all of them when it names none); a historical order query gets the orders of the book its filter selects.
         /// </summary>
         private GatewayQueryResponse answer(Session session, GatewayQuery query)
         {
             var list = query.Item as QLISTType;
             var orders = query.Item as GatewayQueryCurrentDayOrder;
+            var historical = query.Item as GatewayQueryHistoricalOrder;
             string[] accounts = session.Trader.FCMs.SelectMany(fcm => fcm.Accounts).Select(account => account.AccountId.Value).ToArray();
             return new GatewayQueryResponse
             {
@@ -451,6 +452,7 @@ namespace QUAREVIA.StandInServers
                 IsLastChunk = GatewayBoolean.Item1,
                 Items = list != null ? new object[] { _tables.Answer(list, accounts) ?? new GatewayDataList { ListType = list.qtype, Columns = list.QCOLUMN, Rows = new GatewayDataRow[0] } }
                     : orders != null ? _orderBook.CurrentDay(orders.AccountIds == null ? accounts : accounts.Intersect(orders.AccountIds.Select(a => a.Value)).ToArray(), orders.Filter)
+                    : historical != null ? _orderBook.Historical(accounts.Intersect((historical.Filter.Accounts ?? new GatewayAccountId[0]).Select(a => a.Value)).ToArray(), historical.Filter)
                     : new object[0]
             };
         }

@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
 using System.Threading;
+using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
+using Protocol = QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
@@ -14,7 +16,7 @@ namespace QUAREVIA.Trader.Api.Tests
     /// <summary>
     /// J19: the order manager's filtered and sorted order collections and its transaction collections follow the orders
     /// live, its cancel-orders report counts the working orders, and after a fresh logon the current-day order query brings
-    /// back the orders placed before from the stand-in gateway's order book.
+    /// back the orders placed before from the stand-in gateway's order book, as a historical order query does.
     /// </summary>
     public sealed class OrderCollectionsTests : IDisposable
     {
@@ -113,6 +115,37 @@ namespace QUAREVIA.Trader.Api.Tests
             waitFor(() => working.DataComplete, "the query did not complete");
             Assert.Equal(limit.GuidFromClient, Assert.Single(onContext(() => working.ToArray())).GuidFromClient);
             Assert.Null(onContext(() => _orders.GetOrderBiz(new OrderKey(market.GuidFromClient, ACCOUNT))));
+        }
+
+        [Fact]
+        public void AHistoricalOrderQueryBringsBackTheOrdersItsFilterSelectsNewestFirst()
+        {
+            IOrder limit = place("F.US.EPZ26", OrderSide.Buy, 6000m);
+            IOrder market = place("F.US.EPZ26", OrderSide.Sell, null);
+            IOrder cancelled = place("F.US.EPZ26", OrderSide.Sell, 6100m);
+            waitFor(() => limit.State == OrderState.InOrderBook && market.State == OrderState.Filled && cancelled.State == OrderState.InOrderBook, "the orders did not arrive");
+            cancel(cancelled);
+            waitFor(() => cancelled.State == OrderState.Cancelled, "the order was not cancelled");
+            DateTime lastStatement = DateTime.UtcNow.Date.AddDays(-1);
+
+            Assert.Equal(new[] { cancelled.GuidFromClient, market.GuidFromClient, limit.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.All, null));
+            Assert.Equal(new[] { market.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.Filled, null));
+            Assert.Equal(new[] { cancelled.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.Cancelled, null));
+            Assert.Equal(new[] { limit.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.NotFinal, null));
+            Assert.Equal(new[] { limit.GuidFromClient }, historical(lastStatement, null, "F.US.EP*", GatewayOrderState.All, OrderSide.Buy));
+            Assert.Empty(historical(lastStatement, null, "F.US.CL*", GatewayOrderState.All, null));
+            Assert.Empty(historical(lastStatement, lastStatement, null, GatewayOrderState.All, null));
+        }
+
+        /// <summary>The client GUIDs of the orders a historical order query of the account brings back.</summary>
+        private Guid[] historical(DateTime lastStatement, DateTime? tradingDate, string symbol, GatewayOrderState state, OrderSide? side)
+        {
+            var done = new ManualResetEventSlim();
+            Protocol.S2CQueryResponse response = null;
+            var query = new Protocol.HistoricalOrderQueryMessage(ACCOUNT, lastStatement, tradingDate, symbol, state, true, side);
+            _logon.Context.Send(_ => ComponentHome<IGatewaySession>.GetComponent().Query(query, r => { response = r; done.Set(); }), null);
+            Assert.True(done.Wait(StandInLogon.Wait), "the query was not answered");
+            return (response.OSList ?? new Protocol.GatewayOrderStatus[0]).Select(order => order.GuidFromClient).ToArray();
         }
 
         private void logon()
