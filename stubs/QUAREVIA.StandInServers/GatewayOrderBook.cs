@@ -343,6 +343,16 @@ namespace QUAREVIA.StandInServers
             }
         }
 
+        /// <summary>The gateway ids of the account's orders working in the book.</summary>
+        public string[] Working(string account)
+        {
+            lock (_orders)
+            {
+                return _orders.Where(o => o.Status.PlaceOrder.AccountId.Value == account && o.Status.OrderStatus == GatewayOrderState.InOrderBook)
+                    .Select(o => o.Status.OrderId).ToArray();
+            }
+        }
+
         private static bool inStatus(GatewayOrderState state, GatewayQueryFilter.OrderStatusFilter filter)
         {
             switch (filter)

@@ -133,10 +133,10 @@ namespace QUAREVIA.StandInServers
         }
 
         /// <summary>
-        /// Sends an environment change of the type (e.g. "account_authorization") with the trader's FCMs and accounts to its
-        /// logged-on sessions; returns how many there were.
+        /// Sends an environment change of the type (e.g. "current_day_balance") with the trader's FCMs and accounts and the
+        /// data lists to its logged-on sessions; returns how many there were.
         /// </summary>
-        public int SendEnvironmentChange(string traderName, string changeType)
+        public int SendEnvironmentChange(string traderName, string changeType, params GatewayDataList[] additionalData)
         {
             lock (_sessions)
             {
@@ -148,11 +148,38 @@ namespace QUAREVIA.StandInServers
                         ChangeType = changeType,
                         MessageId = Guid.NewGuid().ToString(),
                         IsLastChunk = GatewayBoolean.Item1,
+                        AdditionalData = additionalData,
                         FCMs = session.Trader.FCMs.ToArray()
                     });
                 }
                 return sessions.Length;
             }
+        }
+
+        /// <summary>
+        /// Sends an account_authorization environment change that takes the trader's authorization to the account away, or
+        /// gives it back, to the logged-on sessions of the account's trader; returns how many there were.
+        /// </summary>
+        public int ChangeAuthorization(int accountId, bool authorized)
+        {
+            string account = accountId.ToString(CultureInfo.InvariantCulture);
+            return SendEnvironmentChange(traderOf(account).Listed.Name, "account_authorization",
+                dataList("account_authorization", new[] { "gwacctid", "authorized" }, new[] { account, authorized ? "1" : "0" }));
+        }
+
+        /// <summary>
+        /// Sends a statement_event_ex environment change for the account, the statement of the day cut off now, to the
+        /// logged-on sessions of its trader: the orders list names the account's orders still working in the order book, which
+        /// the statement keeps; returns how many sessions there were.
+        /// </summary>
+        public int SendStatement(int accountId)
+        {
+            string account = accountId.ToString(CultureInfo.InvariantCulture);
+            DateTime now = DateTime.UtcNow;
+            return SendEnvironmentChange(traderOf(account).Listed.Name, "statement_event_ex",
+                dataList("date", new[] { "gwacctid", "date", "timestamp", "reconflag", "cutofftimestamp" },
+                    new[] { account, now.Date.ToGatewayString(), now.ToGatewayString(), "0", now.ToGatewayString() }),
+                dataList("orders", new[] { "gworderid" }, _orderBook.Working(account).Select(id => new[] { id }).ToArray()));
         }
 
         /// <summary>
@@ -166,8 +193,7 @@ namespace QUAREVIA.StandInServers
             string text = value.ToString(CultureInfo.InvariantCulture);
             string table = _tables.Columns("collateral").Contains(column) ? "collateral" : "getpreviousbalances";
             _tables.Set(table, column, text, new KeyValuePair<string, string>("gwacctid", account), new KeyValuePair<string, string>("currency", currency));
-            GatewayTrader trader = _traders.First(t => t.FCMs.Any(fcm => fcm.Accounts.Any(a => a.AccountId.Value == account)));
-            return SendEnvironmentChange(trader.Listed.Name, "current_day_balance");
+            return SendEnvironmentChange(traderOf(account).Listed.Name, "current_day_balance");
         }
 
         /// <summary>
@@ -483,6 +509,21 @@ namespace QUAREVIA.StandInServers
                 PurchasingPower = value("purchasingpower"),
                 OffsetProfitLoss = value("offsetpl"),
                 Currency = value("currency")
+            };
+        }
+
+        private GatewayTrader traderOf(string account)
+        {
+            return _traders.First(t => t.FCMs.Any(fcm => fcm.Accounts.Any(a => a.AccountId.Value == account)));
+        }
+
+        private static GatewayDataList dataList(string type, string[] columns, params string[][] rows)
+        {
+            return new GatewayDataList
+            {
+                ListType = type,
+                Columns = columns.Select(name => new QCOLUMNType { name = name }).ToArray(),
+                Rows = rows.Select(row => new GatewayDataRow { Values = row }).ToArray()
             };
         }
 

@@ -3,9 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.DataAccess.DataServer.Price;
+using QUAREVIA.Trader.DataAccess.Gateway;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.EnvironmentChange;
 using QUAREVIA.Trader.Domain.OrderRouting.Margins;
+using QUAREVIA.Trader.Domain.OrderRouting.Order;
 using Unity;
 using Xunit;
 
@@ -13,7 +17,8 @@ namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
     /// J23: an environment change the stand-in gateway sends reaches the registered environment change processors through
-    /// the mediator: the account manager queries the balances again and the margin provider its collateral report.
+    /// the mediator: the account manager queries the balances again and the margin provider its collateral report; the order
+    /// manager drops the orders a statement closes and those of an account whose authorization is taken away.
     /// </summary>
     public sealed class EnvironmentChangeTests : IDisposable
     {
@@ -67,6 +72,28 @@ namespace QUAREVIA.Trader.Api.Tests
             var call = recorder.Calls.Single();
             Assert.Equal(EnvironmentChangeMask.Balance | EnvironmentChangeMask.Position, call.Key);
             Assert.Equal(new[] { 500101, 500102 }, call.Value.OrderBy(id => id));
+        }
+
+        [Fact]
+        public void AStatementRemovesTheAccountsFinishedOrdersAndALostAuthorizationAllOfThem()
+        {
+            Assert.Null(_logon.Logon("trader1", "secret1").Exception);
+            IOrderManager orders = OrderManagerHome.GetComponent();
+            var metrics = new OrderMetrics("test");
+            var limit = new PlaceOrderMessage(500101, "F.US.EPZ26", 1, OrderSide.Buy, false, false, metrics, DateTime.UtcNow);
+            limit.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(6000m), OrderDuration.Day);
+            var market = new PlaceOrderMessage(500101, "F.US.EPZ26", 1, OrderSide.Sell, false, false, metrics, DateTime.UtcNow);
+            market.NewMarketOrder(OrderDuration.Day, default(DateTime));
+            _logon.Context.Send(state => { orders.SendOrderAction(limit); orders.SendOrderAction(market); }, null);
+            Func<PlaceOrderMessage, IOrder> order = placed => onContext(() => orders.GetOrderBiz(new OrderKey(placed.OrderGuid, 500101)));
+            Assert.True(SpinWait.SpinUntil(() => order(limit).State == OrderState.InOrderBook && order(market).State == OrderState.Filled, StandInLogon.Wait));
+
+            _logon.Servers.Gateway.SendStatement(500101);
+            Assert.True(SpinWait.SpinUntil(() => order(market) == null, StandInLogon.Wait), "the statement did not remove the filled order");
+            Assert.NotNull(order(limit));
+
+            _logon.Servers.Gateway.ChangeAuthorization(500101, false);
+            Assert.True(SpinWait.SpinUntil(() => order(limit) == null, StandInLogon.Wait), "the lost authorization did not remove the working order");
         }
 
         private static decimal? usdBalance(IAccount account)

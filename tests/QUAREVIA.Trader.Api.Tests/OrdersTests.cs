@@ -42,11 +42,11 @@ namespace QUAREVIA.Trader.Api.Tests
 
             var modify = new ModifyOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics);
             modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(5990.5m));
-            _orders.SendOrderAction(modify);
+            onContext(() => _orders.SendOrderAction(modify));
             Assert.True(SpinWait.SpinUntil(() => limit.LimitPrice.DecimalPrice == 5990.5m, StandInLogon.Wait), "the modify did not come back");
             Assert.Equal(OrderState.InOrderBook, limit.State);
 
-            _orders.SendOrderAction(new CancelOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics));
+            onContext(() => _orders.SendOrderAction(new CancelOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics)));
             waitFor(limit, OrderState.Cancelled);
 
             IOrder market = place("F.US.EPZ26", OrderSide.Sell, null);
@@ -61,7 +61,9 @@ namespace QUAREVIA.Trader.Api.Tests
         {
             PlaceOrderMessage sell = limitOrder("F.US.EPZ26", OrderSide.Sell, 6050m);
             PlaceOrderMessage buy = limitOrder("F.US.EPZ26", OrderSide.Buy, 5950m);
-            Assert.True(_orders.PlaceCompoundOrder(CompoundOrderType.OrderCancelsOrder, Guid.Empty, new[] { sell, buy }));
+            bool placed = false;
+            onContext(() => placed = _orders.PlaceCompoundOrder(CompoundOrderType.OrderCancelsOrder, Guid.Empty, new[] { sell, buy }));
+            Assert.True(placed);
             IOrder sellOrder = _orders.GetOrderBiz(new OrderKey(sell.OrderGuid, ACCOUNT));
             IOrder buyOrder = _orders.GetOrderBiz(new OrderKey(buy.OrderGuid, ACCOUNT));
             waitFor(sellOrder, OrderState.InOrderBook);
@@ -97,14 +99,14 @@ namespace QUAREVIA.Trader.Api.Tests
         {
             IOrder limit = place("F.US.EPZ26", OrderSide.Buy, 6000m);
             waitFor(limit, OrderState.InOrderBook);
-            _orders.SendOrderAction(new CancelOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics));
+            onContext(() => _orders.SendOrderAction(new CancelOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics)));
             waitFor(limit, OrderState.Cancelled);
             OrderRejectInfo rejected = null;
             _orders.OrderRejected += info => rejected = info;
 
             var modify = new ModifyOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics);
             modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(5990.5m));
-            _orders.SendOrderAction(modify);
+            onContext(() => _orders.SendOrderAction(modify));
 
             Assert.True(SpinWait.SpinUntil(() => rejected != null, StandInLogon.Wait), "no reject came");
             Assert.Equal(Convert.ToInt32(GatewayOrderBook.NotWorkingCode), rejected.RejectCode);
@@ -116,7 +118,7 @@ namespace QUAREVIA.Trader.Api.Tests
         private IOrder place(string symbol, OrderSide side, decimal? limitPrice)
         {
             PlaceOrderMessage message = limitOrder(symbol, side, limitPrice);
-            _orders.SendOrderAction(message);
+            onContext(() => _orders.SendOrderAction(message));
             IOrder order = _orders.GetOrderBiz(new OrderKey(message.OrderGuid, ACCOUNT));
             Assert.NotNull(order);
             return order;
@@ -135,6 +137,12 @@ namespace QUAREVIA.Trader.Api.Tests
                 message.NewMarketOrder(OrderDuration.Day, default(DateTime));
             }
             return message;
+        }
+
+        /// <summary>Runs a call of the order manager on the library's synchronization context, where the order events change the orders.</summary>
+        private void onContext(Action call)
+        {
+            _logon.Context.Send(state => call(), null);
         }
 
         private static void waitFor(IOrder order, OrderState state)
