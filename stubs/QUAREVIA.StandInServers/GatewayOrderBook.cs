@@ -1,7 +1,8 @@
 // Stand-in for the trading platform's order book behind the gateway: keeps the orders the traders place, works limit and
-// stop orders, fills market orders at the stand-in's price of the instrument (the price table of gateway.txt), modifies and
-// cancels working orders, fills working limit and stop orders the stand-in's price reaches (cancelling the other orders of
-// an OCO pair), and rejects orders for an instrument or order type the account's enablements (allowedinstruments,
+// stop orders, fills market orders at the stand-in's price of the instrument (the price table of gateway.txt), parks orders
+// placed parked until they are activated (one, or all that match activate-all filters), modifies and cancels working
+// orders (one, or all that match cancel-all filters), fills working limit and stop orders the stand-in's price reaches
+// (cancelling the other orders of an OCO pair), and rejects orders for an instrument or order type the account's enablements (allowedinstruments,
 // orderenablements of gateway.txt) do not allow; each change is answered with an order event (OS with its transactions and fills);
 // current-day and historical order queries are answered with the orders of the book.
 using System;
@@ -54,6 +55,18 @@ namespace QUAREVIA.StandInServers
                 {
                     return placeCompound(trader, (GatewayPlaceCompoundOrder)action.Item);
                 }
+                if (action.Item is GatewayCancelAllOrders || action.Item is GatewayActivateAllOrders)
+                {
+                    return group(action.Item);
+                }
+                var activate = action.Item as ACTIVATEORDERType;
+                if (activate != null)
+                {
+                    Order parked = _orders.FirstOrDefault(o => o.Status.OrderId == activate.orderidText && o.Status.PlaceOrder.AccountId.Value == activate.ACCTID.Value);
+                    return parked == null || parked.Status.OrderStatus != GatewayOrderState.ParkedByGateway
+                        ? reject(activate.actguid, OATYPE.ACTIVATEORDER, NotWorkingCode, "Order " + activate.orderidText + " is not parked.")
+                        : new GatewayOrderEvent { OS = new[] { status(activateOrder(parked)) } };
+                }
                 var change = action.Item as GatewayOrderChange;
                 Order order = change == null ? null : _orders.FirstOrDefault(o => o.Status.OrderId == change.OrderIdText && o.Status.PlaceOrder.AccountId.Value == change.AccountId.Value);
                 bool cancel = change is GatewayCancelOrder;
@@ -99,6 +112,51 @@ namespace QUAREVIA.StandInServers
                 return changed.GroupBy(order => order.Trader.Listed.Name)
                     .ToDictionary(orders => orders.Key, orders => new GatewayOrderEvent { OS = orders.Select(status).ToArray() });
             }
+        }
+
+        /// <summary>
+        /// Cancels the working orders, or activates the parked orders, that match one of the filters of a cancel-all or
+        /// activate-all action: the account, parked or not, the side, the symbol (any when empty) and GTC only when asked.
+        /// </summary>
+        private GatewayOrderEvent group(object action)
+        {
+            var cancelAll = action as GatewayCancelAllOrders;
+            GatewayOrdersFilter[] filters = cancelAll != null ? cancelAll.Filters : ((GatewayActivateAllOrders)action).Filters;
+            Func<Order, GatewayOrdersFilter, bool> matches = (order, filter) =>
+            {
+                GatewayPlaceOrder place = order.Status.PlaceOrder;
+                var item = (GatewayOrderItem)place.OrderItem;
+                return place.AccountId.Value == filter.AccountId.Value
+                       && order.Status.OrderStatus == (filter.Parked == GatewayBoolean.Item1 ? GatewayOrderState.ParkedByGateway : GatewayOrderState.InOrderBook)
+                       && (filter.Side != "Buy" && filter.Side != "Sell" || filter.Side == item.Side.ToString())
+                       && (string.IsNullOrEmpty(filter.Symbol) || filter.Symbol == place.FullGatewayName)
+                       && (filter.Which != "GoodTillCancelled" || (place.Duration != null && place.Duration.Type == GatewayDurationType.GTC));
+            };
+            Order[] orders = _orders.Where(order => (filters ?? new GatewayOrdersFilter[0]).Any(filter => matches(order, filter))).ToArray();
+            foreach (Order order in orders)
+            {
+                if (cancelAll != null)
+                {
+                    cancelOrder(order);
+                }
+                else
+                {
+                    activateOrder(order);
+                }
+            }
+            return new GatewayOrderEvent { OS = orders.Select(status).ToArray() };
+        }
+
+        /// <summary>Sends a parked order to the market: it works, and a market order fills at once.</summary>
+        private Order activateOrder(Order order)
+        {
+            order.Status.OrderStatus = GatewayOrderState.InOrderBook;
+            transaction(order, TSTypeTstat.TSTAT_ACK_PLACED);
+            if (orderType(order.Status.PlaceOrder) == "1")
+            {
+                fill(order, price(instrumentOf(order.Status.PlaceOrder)));
+            }
+            return order;
         }
 
         /// <summary>Cancels the working orders of the OCO pair of a filled order; returns them.</summary>
@@ -171,7 +229,12 @@ namespace QUAREVIA.StandInServers
                 return reject(place.PlaceOrderGuid, OATYPE.PLACEORDER, NotEnabledCode, reason);
             }
             Order order = add(trader, place);
-            if (orderType(place) == "1")
+            if (place.Parked == GatewayBoolean.Item1)
+            {
+                order.Status.OrderStatus = GatewayOrderState.ParkedByGateway;
+                transaction(order, TSTypeTstat.TSTAT_PARKED_GW);
+            }
+            else if (orderType(place) == "1")
             {
                 fill(order, price(instrumentOf(place)));
             }

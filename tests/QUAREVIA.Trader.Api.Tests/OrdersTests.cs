@@ -5,6 +5,7 @@ using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
+using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
 using Xunit;
 
@@ -114,20 +115,41 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(6000m, limit.LimitPrice.DecimalPrice);
         }
 
-        /// <summary>Places a one-lot day order (see <see cref="limitOrder"/>).</summary>
-        private IOrder place(string symbol, OrderSide side, decimal? limitPrice)
+        [Fact]
+        public void ParkedOrdersWorkOnceActivatedAndCancelAllCancelsTheWorkingOnesItsFilterSelects()
         {
-            PlaceOrderMessage message = limitOrder(symbol, side, limitPrice);
+            IOrder market = place("F.US.EPZ26", OrderSide.Sell, null, true);
+            waitFor(market, OrderState.ParkedByGateway);
+            onContext(() => _orders.SendOrderAction(new ActivateOrderMessage(market.OriginalIdFromGateway, market.GuidFromClient, ACCOUNT, DateTime.UtcNow)));
+            waitFor(market, OrderState.Filled);
+
+            IOrder[] buys = { place("F.US.EPZ26", OrderSide.Buy, 6000m, true), place("F.US.EPZ26", OrderSide.Buy, 5990m, true) };
+            IOrder sell = place("F.US.EPZ26", OrderSide.Sell, 6100m);
+            waitFor(buys[1], OrderState.ParkedByGateway);
+            onContext(() => _orders.SendOrderAction(new ActivateAllMessage(new[] { new AllOrdersFilter(ACCOUNT, true) }, DateTime.UtcNow)));
+            waitFor(buys[0], OrderState.InOrderBook);
+            waitFor(buys[1], OrderState.InOrderBook);
+
+            onContext(() => _orders.SendOrderAction(new CancelAllOrdersMessage(new[] { new AllOrdersFilter(ACCOUNT, false, AllOrderFilterSide.Buy, null) }, DateTime.UtcNow, _metrics)));
+            waitFor(buys[0], OrderState.Cancelled);
+            waitFor(buys[1], OrderState.Cancelled);
+            Assert.Equal(OrderState.InOrderBook, sell.State);
+        }
+
+        /// <summary>Places a one-lot day order (see <see cref="limitOrder"/>).</summary>
+        private IOrder place(string symbol, OrderSide side, decimal? limitPrice, bool parked = false)
+        {
+            PlaceOrderMessage message = limitOrder(symbol, side, limitPrice, parked);
             onContext(() => _orders.SendOrderAction(message));
             IOrder order = _orders.GetOrderBiz(new OrderKey(message.OrderGuid, ACCOUNT));
             Assert.NotNull(order);
             return order;
         }
 
-        /// <summary>A one-lot day order: a limit order at the price, or a market order without one.</summary>
-        private static PlaceOrderMessage limitOrder(string symbol, OrderSide side, decimal? limitPrice)
+        /// <summary>A one-lot day order: a limit order at the price, or a market order without one; parked when asked.</summary>
+        private static PlaceOrderMessage limitOrder(string symbol, OrderSide side, decimal? limitPrice, bool parked = false)
         {
-            var message = new PlaceOrderMessage(ACCOUNT, symbol, 1, side, false, false, _metrics, DateTime.UtcNow);
+            var message = new PlaceOrderMessage(ACCOUNT, symbol, 1, side, false, parked, _metrics, DateTime.UtcNow);
             if (limitPrice.HasValue)
             {
                 message.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(limitPrice.Value), OrderDuration.Day);
