@@ -47,6 +47,11 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
 
         #endregion
 
+        /// <summary>
+        /// The trading date of the cleared session, when the message carries it.
+        /// </summary>
+        public DateTime TradingDate { get; set; }
+
         #region Constructors/Destructors
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using QUAREVIA.Market.Domain.Data;
-using QUAREVIA.Market.Domain.Data.Math;
 using QUAREVIA.Market.Domain.Data.Basic;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol.Price;
@@ -178,6 +177,11 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages
                    (uint)_message[_byteOffset++] << 24);
         }
 
+
+        public int? ReadMtField(MtFieldType type)
+        {
+            return ReadMtField(type, false);
+        }
 
         public int? ReadMtField(MtFieldType type, bool canBeNegative)
         {

@@ -1,4 +1,4 @@
-// Stand-in servers of the trading platform, as one program: starts them (SOAP, gateway, IMS) on 127.0.0.1 and runs until it is ended.
+// Stand-in servers of the trading platform, as one program: starts them (SOAP, gateway, IMS, data server) on 127.0.0.1 and runs until it is ended.
 // Usage: QUAREVIA.StandInServers [soapPort [gatewayPort [imsPort [dataServerPort]]]]
 using System;
 using System.Globalization;
@@ -23,6 +23,7 @@ namespace QUAREVIA.StandInServers
                 Console.WriteLine("AuthService: " + host.Soap.AuthServiceUrl);
                 Console.WriteLine("Gateway: 127.0.0.1:" + host.Gateway.Port + " subsystem " + host.Settings.GatewaySubsystem);
                 Console.WriteLine("IMS: 127.0.0.1:" + host.Ims.Port + " subsystem " + ImsStandIn.Subsystem);
+                Console.WriteLine("Data server: 127.0.0.1:" + host.DataServer.Port + " subsystem " + DataServerStandIn.Subsystem);
                 Thread.Sleep(Timeout.Infinite);
             }
         }

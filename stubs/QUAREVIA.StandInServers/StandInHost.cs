@@ -1,5 +1,5 @@
 // Stand-in servers of the trading platform hosted together on 127.0.0.1 (by the program, and by the tests in-process):
-// the SmartClient and AuthService web services, the gateway and the IMS, sharing the traders of traders.txt.
+// the SmartClient and AuthService web services, the gateway, the IMS and the data server, sharing the traders of traders.txt.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -24,6 +24,7 @@ namespace QUAREVIA.StandInServers
             Soap = new SoapStandIn(orFreePort(soapPort), Traders, Settings);
             Gateway = new GatewayStandIn(Settings.GatewayPort, Settings.GatewaySubsystem, GatewayTrader.Load(Traders));
             Ims = new ImsStandIn(Settings.ImsPort, Soap.AuthService);
+            DataServer = dataServerPort == 0 ? null : new DataServerStandIn(dataServerPort);
         }
 
         public IList<ListedTrader> Traders { get; private set; }
@@ -31,16 +32,25 @@ namespace QUAREVIA.StandInServers
         public SoapStandIn Soap { get; private set; }
         public GatewayStandIn Gateway { get; private set; }
         public ImsStandIn Ims { get; private set; }
+        public DataServerStandIn DataServer { get; private set; }
 
         public void Start()
         {
             Soap.Start();
             Gateway.Start();
             Ims.Start();
+            if (DataServer != null)
+            {
+                DataServer.Start();
+            }
         }
 
         public void Dispose()
         {
+            if (DataServer != null)
+            {
+                DataServer.Dispose();
+            }
             Ims.Dispose();
             Gateway.Dispose();
             Soap.Dispose();

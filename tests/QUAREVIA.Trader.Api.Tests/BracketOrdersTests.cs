@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.DataAccess.DataServer;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
@@ -89,9 +88,6 @@ namespace QUAREVIA.Trader.Api.Tests
         {
             Assert.Null(_logon.Logon(user, password).Exception);
             _orders = OrderManagerHome.GetComponent();
-            // The legs are stamped with the server time, which the data server's logon gives; the data server is not in the
-            // logon yet (QUAREVIA.Trader.Api.config), so the test gives the first time stamp its logon would.
-            onContext(() => ((DataServerSessionImpl)ComponentHome<IDataServerSession>.GetComponent()).NotifyFirstTimeStamp(DateTime.UtcNow));
         }
 
         /// <summary>

@@ -42,8 +42,8 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.False(ep.GetOrderTypeEnablements(EnablementsOrderType.Market).IsSupported(EnablementsOrderDuration.GTC, EnablementsOrderModifier.WITHOUTINSTRUCTIONS));
             Assert.False(ep.GetOrderTypeEnablements(EnablementsOrderType.Stop).TradingSupported);
 
-            Assert.True(symbols.IsInstrumentEnabledForRealtimeQuotes(metadata("F.US.EP")));
-            Assert.True(symbols.IsInstrumentEnabledForDom(metadata("F.US.EP")));
+            Assert.True(symbols.IsInstrumentEnabledForRealtimeQuotes(metadata("F.US.EPZ26")));
+            Assert.True(symbols.IsInstrumentEnabledForDom(metadata("F.US.EPZ26")));
             Assert.False(symbols.IsInstrumentEnabledForDom(metadata("F.US.ZN")));
             Assert.False(symbols.IsInstrumentEnabledForRealtimeQuotes(metadata("F.US.NQ")));
         }

@@ -5,7 +5,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable
 	/// <summary>
 	/// Ends the master table data the data server sent for one request.
 	/// </summary>
-	public sealed class MasterTableDataCompleteResponse : BaseDataServerData
+	public sealed partial class MasterTableDataCompleteResponse : BaseDataServerData
 	{
 		public MasterTableDataCompleteResponse(uint token)
 			: base(token)

@@ -8,7 +8,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable
 	/// The master table entries (contracts and commodities) the data server sent for one request; more may
 	/// follow until <see cref="MasterTableDataCompleteResponse"/>.
 	/// </summary>
-	public sealed class MasterTableDataResponse : BaseDataServerData
+	public sealed partial class MasterTableDataResponse : BaseDataServerData
 	{
 		public MasterTableDataResponse(uint token, IList<IMasterTableData> masterTableData)
 			: base(token)

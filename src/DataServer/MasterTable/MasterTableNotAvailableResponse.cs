@@ -5,7 +5,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable
 	/// <summary>
 	/// The data server has no master table entry for the requested contract.
 	/// </summary>
-	public sealed class MasterTableNotAvailableResponse : BaseDataServerData
+	public sealed partial class MasterTableNotAvailableResponse : BaseDataServerData
 	{
 		public MasterTableNotAvailableResponse(uint token)
 			: base(token)

@@ -36,6 +36,32 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter
 		MTContractOptMsg2013        = 0x52,
 		MTContractLdOptMsg2013      = 0x53,
 		MTContractDynamic			= 0x54,
-		MTContractSession           = 0x59
+		MTContractSession           = 0x59,
+
+		// the names the parsers use
+		MTClearContract				= MTClrMsg2005,
+		MTInvariant					= MTInvMsg2005,
+		NwayContractNumberMove		= NWayMoveMsg2005,
+		MTUpdateOption				= MT24BitOptMsg2005,
+		MTUpdateFuture				= MT24BitFutMsg2005,
+		MTUpdateCashEquities		= MT24BitCashMsg2005,
+		MTUpdateCompositeCashEquities = MT24BitVolCashMsg2005,
+		MTUpdateStudy				= MT24BitStudyMsg2005,
+		MTUpdateBond				= MT24BitBondObjMsg2005,
+		MTUpdateComposite			= MT24BitEquityMsg2005,
+		MTContractDynamicMsg2013	= MTContractDynamic,
+		MTSessionMsg2013			= MTContractSession,
+		MTUpdateFirstSessionWithVolume		= 0x60,
+		MTUpdateFirstSessionWithoutVolume	= 0x61,
+		MTUpdateSecondSessionWithVolume		= 0x62,
+		MTUpdateSecondSessionWithoutVolume	= 0x63,
+		MTUpdateSessionHighLow		= 0x64,
+		MTUpdateSessionMarkerPrice	= 0x65,
+		MTUpdateSettlement			= 0x66,
+		MTUpdateSettlementInverse	= 0x67,
+		MTClearSession				= 0x68,
+		MTClearSessionPrices		= 0x69,
+		MTClearSessionInverse		= 0x6a,
+		MTClearSessionContract		= 0x6b
 	}
 }

@@ -63,5 +63,20 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter {
 		HeadEndVersion = 0xd5,	// version of DL at startup
 		Sys1PPEnablements = 0xF7,	//	sys1 enabled(1)/disabled(0)
 		ExMemoryImageTransmission2005 = 0xfa,
+
+		// the names the parsers use
+		CustQuoteVol = CustQTVol,
+		IndOpen = IndicativeOpen,
+		OrderBook2013 = OrderBook,
+		MTFieldUpdate = CustMTField,
+		MTFieldUpdateWithSessionNumber = CustMTField2005,
+		MTClearField = CustClrField,
+		MTFieldPairUpdate = CustMTFieldPair2005,
+		MTFieldUpdate32 = CustMTField32,
+		MTFieldPairUpdate32 = CustMTFieldPair32,
+		MTCustom = OutMTUpdate,				// master table updates by sub type (QUAREVIA2005MsgSubType)
+		MTStaticMsg = SlowMT,				// QUAREVIA 2013 master table messages by sub type
+		RealtimeTimestampedMTSessionUpdateMsg = RealTimeMTSessionUpdate,
+		RealtimeMTUpdateMsg = RealTimeMTUpdate,
 	}
 }

@@ -6,7 +6,6 @@ using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers;
-using QUAREVIA.Trader.InstrumentsCache.Service.InstrumentParser;
 using Unity;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer

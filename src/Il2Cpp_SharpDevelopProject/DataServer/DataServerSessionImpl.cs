@@ -131,6 +131,11 @@ namespace QUAREVIA.Trader.DataAccess.DataServer
             raise(FirstTimeStampReceived, new QUAREVIAEventArgs<DateTime>(stamp));
         }
 
+        internal void NotifySecBufMessage(LinkedList<object> quotes)
+        {
+            raise(SecBufMessage, new ClientResponseEventArgs<LinkedList<object>>(null, quotes));
+        }
+
         internal void NotifyBalancingRequired(bool changeLocation)
         {
             raise(BalancingRequired, new BalancingRequiredEventArgs(ServiceTypes.DataServer, changeLocation));

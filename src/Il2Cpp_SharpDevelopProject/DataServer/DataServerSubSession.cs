@@ -14,8 +14,8 @@ namespace QUAREVIA.Trader.DataAccess.DataServer
 {
     /// <summary>
     /// The session of the data server channel of a <see cref="DataServerSessionImpl"/>: its logon asks the data
-    /// line for its time and the data categories it supports; the data server parser turns what comes in into
-    /// data server messages.
+    /// line for its time and the data categories it supports. The QPAdapter parses each packet that comes in: the
+    /// data server's answers go out as data server messages, the quotes as SecBuf messages of the owner.
     /// </summary>
     internal sealed class DataServerSubSession : BaseDataServerSubSession
     {
@@ -92,10 +92,28 @@ namespace QUAREVIA.Trader.DataAccess.DataServer
         {
             try
             {
-                IDataServerData[] data = ComponentHome<IDataLineParserFactory>.GetComponent().GetDataServerParser().ParseData(payload.Data);
-                if (data != null && data.Length > 0)
+                var parsed = (LinkedList<object>)ComponentHome<IDataLineParserFactory>.GetComponent().GetSerializationFactory().Deserialize(payload.Data);
+                var data = new List<IDataServerData>();
+                var quotes = new LinkedList<object>();
+                foreach (object item in parsed)
                 {
-                    ProcessDataServerData(data);
+                    var dataServerData = item as IDataServerData;
+                    if (dataServerData != null)
+                    {
+                        data.Add(dataServerData);
+                    }
+                    else
+                    {
+                        quotes.AddLast(item);
+                    }
+                }
+                if (data.Count > 0)
+                {
+                    ProcessDataServerData(data.ToArray());
+                }
+                if (quotes.Count > 0)
+                {
+                    _owner.NotifySecBufMessage(quotes);
                 }
             }
             catch (System.Threading.ThreadAbortException)

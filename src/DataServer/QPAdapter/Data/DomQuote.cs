@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Market.Domain.Data.Basic;
 using QUAREVIA.Market.Domain.Data.Quote;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
@@ -14,6 +15,11 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
 		{
 		}
 
+		public DomQuote(DateTime utcDateTime, int instrumentId, PriceVolumeList asks, PriceVolumeList bids)
+			: base(utcDateTime, instrumentId, bids, asks)
+		{
+		}
+
 		/// <summary>
 		/// The message is one part of a snapshot sent in several parts.
 		/// </summary>
@@ -21,6 +27,6 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
 
 		public bool IsPriceBookChanged { get; set; }
 
-		public uint MessageSequence { get; set; }
+		public int MessageSequence { get; set; }
 	}
 }

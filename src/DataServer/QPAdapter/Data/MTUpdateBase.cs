@@ -10,9 +10,10 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
 	public abstract class MTUpdateBase
 	{
 		public static readonly double PriceNotSet = double.MinValue;
-		public const ulong VolumeNotSet = 0;
+		public const uint VolumeNotSet = 0;
 		public const int TimeNotSet = -1;
-		public const uint BateNotSet = uint.MaxValue;
+		public static readonly uint BateNotSet = uint.MaxValue;
+		public static readonly uint TicksCountNotSet = uint.MaxValue;
 
 		protected MTUpdateBase(int instrumentId, DateTime utcDateTime)
 			: this(instrumentId, utcDateTime, DayOffsetType.Today)

@@ -13,7 +13,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
 		{
 			Open = High = Low = Close = Settlement = PriceNotSet;
 			OpenRangeHigh = OpenRangeLow = CloseRangeHigh = CloseRangeLow = MarkerPrice = PriceNotSet;
-			TimeOfSettlement = TimeNotSet;
+			TimeOfSettlement = TimeOfHigh = TimeOfLow = TimeNotSet;
 			DailyVolume = VolumeNotSet;
 			TradingDate = QUAREVIA.Framework.Domain.DataContract.QUAREVIAEpoch.INVALID_TIME;
 		}
@@ -34,7 +34,15 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
 		/// </summary>
 		public int TimeOfSettlement { get; set; }
 
+		/// <summary>
+		/// Minutes since the midnight of the trading date (line time) of the high and the low, or <see cref="MTUpdateBase.TimeNotSet"/>.
+		/// </summary>
+		public int TimeOfHigh { get; set; }
+		public int TimeOfLow { get; set; }
+
 		public ulong DailyVolume { get; set; }
+
+		public ulong TotalOpenInterest { get; set; }
 
 		public DateTime TradingDate { get; set; }
 

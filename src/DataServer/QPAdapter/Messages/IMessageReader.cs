@@ -28,6 +28,8 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages
 
 		ulong ReadULongBitField(int numBits);
 
+		int? ReadMtField(MtFieldType type);
+
 		int? ReadMtField(MtFieldType type, bool canBeNegative);
 		
 		int ReadVariableLengthField(bool signed);

@@ -46,5 +46,10 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
 		IndicativeOpenStatus = 0x56,
 		IndicativeOpenPrice = 0x57,
 		IndicativeOpenVolume = 0x58,
+
+		// the names the parsers use
+		Bid = LastBid,
+		Ask = LastAsk,
+		IndicativePrice = IndicativeOpenPrice,
 	}
 }

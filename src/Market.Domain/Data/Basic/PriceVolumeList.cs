@@ -66,6 +66,22 @@ namespace QUAREVIA.Market.Domain.Data.Basic
         }
 
         /// <summary>
+        /// Adds a level read from the best (bids) or the worst (asks) end of a book: the list keeps its price order.
+        /// </summary>
+        public void AddFirst(PriceVolumePair pair)
+        {
+            Add(pair);
+        }
+
+        /// <summary>
+        /// Adds a level read from the worst (bids) or the best (asks) end of a book: the list keeps its price order.
+        /// </summary>
+        public void AddLast(PriceVolumePair pair)
+        {
+            Add(pair);
+        }
+
+        /// <summary>
         /// Removes the level at the pair's price.
         /// </summary>
         public bool Remove(PriceVolumePair pair)

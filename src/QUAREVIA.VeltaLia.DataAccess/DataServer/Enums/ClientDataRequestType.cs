@@ -44,5 +44,16 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Enums
 		FilterListRequest3 = 0x23,
 		FixedServicesData3 = 0x24,
 		RealTimeDataFilteringRequest = 0x25,
+
+		// the answers as the data server parser names them
+		LineTimeUpdateResponse = LineTimeUpdate,
+		MasterTableNotAvailableResponse = MasterTableNotAvailable,
+		MasterTableComplete = MasterTableDataComplete,
+		DoMAttributesResponse = DOMBookInfo,
+		RealTimeFilteringResponse = RealTimeDataFilteringRequest,
+		ServerFiltersListResponse = FilterListMismatch,
+		MasterTableUpdate = 0x30,		//!< a master table entry changed (sent for the contracts of the filter list)
+		LineData = 0x31,				//!< sub type of the SecBuf messages that carry data server answers
+		StatusDataRelay = 0x32,			//!< sub type of the SecBuf status messages: the data line sends no data
 	}
 }

@@ -5,7 +5,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
 	/// <summary>
 	/// The answer to a DOM request: the book of the contract when subscribing.
 	/// </summary>
-	public sealed class DoMBookInfoResponse : BaseDataServerData
+	public sealed partial class DoMBookInfoResponse : BaseDataServerData
 	{
 		public DoMBookInfoResponse(uint token, DoMBookRawData doMBookRawData)
 			: base(token)

@@ -5,7 +5,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
 	/// <summary>
 	/// The current time of the data line (UTC), the answer to the line time update request of the logon.
 	/// </summary>
-	public sealed class LineTimeUpdateResponse : BaseDataServerData
+	public sealed partial class LineTimeUpdateResponse : BaseDataServerData
 	{
 		public LineTimeUpdateResponse(uint token, DateTime timeStamp)
 			: base(token)

@@ -3,7 +3,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
 	/// <summary>
 	/// The data server's acknowledgement of a real-time data filtering request.
 	/// </summary>
-	public sealed class RealTimeDataFilteringResponse : BaseDataServerData
+	public sealed partial class RealTimeDataFilteringResponse : BaseDataServerData
 	{
 		public RealTimeDataFilteringResponse(uint token)
 			: base(token)

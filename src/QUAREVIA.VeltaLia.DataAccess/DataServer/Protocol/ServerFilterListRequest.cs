@@ -4,7 +4,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
 	/// The data server asks the client for its filter list (the contracts it is subscribed to), e.g. after the
 	/// server lost it: the client subscribes again.
 	/// </summary>
-	public sealed class ServerFilterListRequest : BaseDataServerData
+	public sealed partial class ServerFilterListRequest : BaseDataServerData
 	{
 		public ServerFilterListRequest(uint token)
 			: base(token)

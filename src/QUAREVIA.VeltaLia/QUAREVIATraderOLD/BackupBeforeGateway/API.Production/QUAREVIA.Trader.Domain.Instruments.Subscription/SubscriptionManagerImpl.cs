@@ -9,7 +9,11 @@ using ReturnMetadataFor = QUAREVIA.Market.Domain.Metadata.Protocol.Enums.ReturnM
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
+using QUAREVIA.Trader.DataAccess.DataServer;
+using QUAREVIA.Trader.DataAccess.DataServer.MasterTable;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
+using QUAREVIA.Trader.DataAccess.DataServer.Protocol;
+using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;
 using QUAREVIA.Trader.DataAccess.IMS;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session;
@@ -25,6 +29,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 	/// table and the subscription level each instrument asked for; resolves symbols through the metadata server
 	/// (IMS): a request of each symbol is sent once the IMS session is connected (again after a relogon), its
 	/// answer goes to the metadata access and the instrument manager, then to the callbacks of the symbol.
+	/// A subscription level an instrument asks for runs as the instrument's InstrumentSubscription: its tasks send the
+	/// data server requests, whose answers (by token) go back to it.
 	/// </summary>
 	internal sealed class SubscriptionManagerImpl : ISubscriptionManager {
 		private readonly object _syncRoot = new object();
@@ -33,7 +39,9 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 		private readonly Dictionary<IInstrument, InstrumentSubscriptionLevel> _requestedLevels = new Dictionary<IInstrument, InstrumentSubscriptionLevel>();
 		private readonly Dictionary<InstrumentResolutionRequestItemKey, List<InstrumentResolutionRequestItem>> _resolutionRequests = new Dictionary<InstrumentResolutionRequestItemKey, List<InstrumentResolutionRequestItem>>();
 		private readonly Dictionary<uint, InstrumentResolutionRequestItemKey> _sentRequests = new Dictionary<uint, InstrumentResolutionRequestItemKey>();
+		private readonly InstrumentSubscriptionCollection _subscriptions = new InstrumentSubscriptionCollection();
 		private IImsSession _imsSession;
+		private IDataServerSession _dataServerSession;
 
 		public SubscriptionManagerImpl([Dependency("Logger")] ILogger logger) {
 			_logger = logger;
@@ -53,6 +61,13 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 			}
 			if(_logger.IsDebugEnabled) {
 				_logger.Debug(string.Format("SubscriptionManager: {0} requested {1}.", instrument.FullNameInGatewayFormat, subscriptionLevel));
+			}
+			getDataServerSession();
+			lock(_syncRoot) {
+				_subscriptions.GetOrCreate(instrument).EnqueueSubscriptionRequest(subscriptionLevel);
+				if(subscriptionLevel == InstrumentSubscriptionLevel.Unsubscribe) {
+					_subscriptions.ProcessGroupDelayedUnsubscription();
+				}
 			}
 		}
 
@@ -151,6 +166,34 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 			}
 		}
 
+		private void getDataServerSession() {
+			lock(_syncRoot) {
+				if(_dataServerSession == null) {
+					_dataServerSession = ComponentHome<IDataServerSession>.GetComponent();
+					_dataServerSession.DataServerMessage += processDataServerMessage;
+				}
+			}
+		}
+
+		private void processDataServerMessage(object sender, ClientResponseEventArgs<IDataServerData[]> e) {
+			lock(_syncRoot) {
+				if(e.Exception != null) {
+					InstrumentSubscription subscription = e.RequestData == null ? null : _subscriptions.Remove(e.RequestData.Token);
+					if(subscription != null) {
+						subscription.HandleException(e.Exception);
+					}
+					return;
+				}
+				if(e.Data == null) {
+					return;
+				}
+				var visitor = new SubscriptionAnswerVisitor(this);
+				foreach(IDataServerData data in e.Data) {
+					data.AcceptDataServerDataVisitor(visitor);
+				}
+			}
+		}
+
 		private void processImsStateChanged(object sender, StateChangedEventArgs e) {
 			if(_imsSession.IsConnected) {
 				ReprocessResolutionRequests();
@@ -215,6 +258,56 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 			}
 			ComponentHome<IMetadataAccess>.GetComponent().ApplyResolutionResponse(proposedSymbol, metadata);
 			return ComponentHome<IInstrumentManager>.GetComponent().GetOrCreateInstrument(metadata.InstrumentID);
+		}
+
+		/// <summary>
+		/// Hands the data server's answers to the subscriptions that sent the requests.
+		/// </summary>
+		private sealed class SubscriptionAnswerVisitor : BaseDataServerDataVisitor {
+			private readonly SubscriptionManagerImpl _owner;
+
+			public SubscriptionAnswerVisitor(SubscriptionManagerImpl owner) {
+				_owner = owner;
+			}
+
+			public override void VisitMasterTableDataResponse(MasterTableDataResponse response) {
+				_owner.MasterTable.ApplyMasterTableDataResponse(response);
+				InstrumentSubscription subscription = _owner._subscriptions.Find(response.Token);
+				if(subscription == null) {
+					return;
+				}
+				foreach(IMasterTableData data in response.MasterTableData) {
+					var contractData = data as IContractData;
+					if(contractData != null && subscription.ApplyMasterTableData(contractData)) {
+						_owner.GetOrCreateContractStatus(contractData.CommonContractInfo.ContractNumber).OnMasterTableDataReceived();
+					}
+				}
+			}
+
+			public override void VisitMasterTableCompleteResponse(MasterTableDataCompleteResponse response) {
+				_owner._subscriptions.CompleteMasterTable(response.Token);
+			}
+
+			public override void VisitMasterTableNotAvailableResponse(MasterTableNotAvailableResponse response) {
+				InstrumentSubscription subscription = _owner._subscriptions.Remove(response.Token);
+				if(subscription != null) {
+					subscription.HandleException(new MasterTableNotAvailableException());
+				}
+			}
+
+			public override void VisitDoMBookInfoResponse(DoMBookInfoResponse response) {
+				InstrumentSubscription subscription = _owner._subscriptions.Remove(response.Token);
+				if(subscription != null) {
+					subscription.ProcessDOMBookInfoResponse(response);
+				}
+			}
+
+			public override void VisitRealTimeDataFilteringResponse(RealTimeDataFilteringResponse response) {
+				InstrumentSubscription subscription = _owner._subscriptions.Remove(response.Token);
+				if(subscription != null) {
+					subscription.ProcessRealTimeDataFilteringResponse(response);
+				}
+			}
 		}
 	}
 }

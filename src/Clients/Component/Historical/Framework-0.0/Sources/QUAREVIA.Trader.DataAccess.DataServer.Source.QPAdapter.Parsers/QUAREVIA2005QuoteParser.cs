@@ -8,6 +8,7 @@ using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages;
 using Trade = QUAREVIA.Market.Domain.Data.Quote.Trade;
+using IRunnableComponent = QUAREVIA.Framework.Core.ComponentsContract.IRunnableComponent;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
 {

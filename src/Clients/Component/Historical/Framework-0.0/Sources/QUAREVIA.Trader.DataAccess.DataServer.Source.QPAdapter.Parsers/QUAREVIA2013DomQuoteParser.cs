@@ -4,6 +4,7 @@ using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
 using DomQuote = QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data.DomQuote;
+using IRunnableComponent = QUAREVIA.Framework.Core.ComponentsContract.IRunnableComponent;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
 {
