@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
@@ -14,6 +15,10 @@ using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using System.Collections.Concurrent;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState;
+using QUAREVIA.Trader.Domain.Instruments.Data;
+using QUAREVIA.Trader.Domain.Instruments.Data.Communication;
+using QUAREVIA.Trader.Domain.Instruments.Subscription;
+using QUAREVIA.Trader.Domain.Instruments.TimeManager;
 
 namespace QUAREVIA.Example
 {
@@ -87,6 +92,8 @@ namespace QUAREVIA.Example
                 }
 
                 placeOrders(OrderManagerHome.GetComponent());
+                Console.WriteLine("Server time: {0:yyyy-MM-dd HH:mm:ss.fff} UTC", ComponentHome<ITimeManager>.GetComponent().GetUtcTime());
+                streamQuotes("F.US.EPZ26");
 
                 var loggedOff = new ManualResetEventSlim();
                 sessionManager.Logoff(loggedOff.Set);
@@ -129,6 +136,43 @@ namespace QUAREVIA.Example
                 IOrder placed = orders.GetOrderBiz(new OrderKey(market.OrderGuid, 500101));
                 SpinWait.SpinUntil(() => placed.State == OrderState.Filled || placed.State == OrderState.RejectedByGateway, Wait);
             }
+        }
+
+        /// <summary>
+        /// Resolves the symbol and adds handlers to its instrument's events, which subscribes it: prints the ticks, best bids
+        /// and asks with volumes and DOM levels that arrive and the day's open, high and low; removing them unsubscribes it.
+        /// </summary>
+        private static void streamQuotes(string symbol)
+        {
+            var resolved = new ManualResetEventSlim();
+            InstrumentResolutionResponseEventArgs resolution = null;
+            ComponentHome<ISubscriptionManager>.GetComponent().ProcessInstrumentResolutionRequest(symbol, r => { resolution = r; resolved.Set(); }, SymbolNameFormat.Gateway);
+            if (!resolved.Wait(Wait) || resolution.Exception != null)
+            {
+                Console.WriteLine("{0} did not resolve.", symbol);
+                return;
+            }
+            IInstrument instrument = resolution.Instrument;
+            var book = new ManualResetEventSlim();
+            Action<TickArrivedEventArgs> tick = e => Console.WriteLine("{0} trade {1} x {2}", symbol, e.Tick.Price, e.Tick.Volume);
+            Action<BestBidAskArrivedEventArgs> bidAsk = e => Console.WriteLine("{0} bid {1} x {2}, ask {3} x {4}", symbol,
+                e.BestBidAsk.BestBid.Price, e.BestBidAsk.BestBid.Volume, e.BestBidAsk.BestAsk.Price, e.BestBidAsk.BestAsk.Volume);
+            Action<DoMArrivedEventArgs> dom = e =>
+            {
+                Console.WriteLine("{0} DOM bids {1}, asks {2}", symbol, string.Join(" ", e.DoM.Bids.List.Select(l => l.Price + "x" + l.Volume)),
+                                  string.Join(" ", e.DoM.Asks.List.Select(l => l.Price + "x" + l.Volume)));
+                book.Set();
+            };
+            instrument.TickArrived += tick;
+            instrument.BestBidAskWithVolumeArrived += bidAsk;
+            instrument.DoMArrived += dom;
+            book.Wait(Wait);
+            Thread.Sleep(500);
+            Console.WriteLine("{0} today: open {1}, high {2}, low {3}", symbol, ScaledPrice.GetDecimalPriceSafe(instrument.TodayBar.Open),
+                              ScaledPrice.GetDecimalPriceSafe(instrument.TodayBar.High), ScaledPrice.GetDecimalPriceSafe(instrument.TodayBar.Low));
+            instrument.TickArrived -= tick;
+            instrument.BestBidAskWithVolumeArrived -= bidAsk;
+            instrument.DoMArrived -= dom;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using QUAREVIA.Trader.Core.MemoryMapping;
 using QUAREVIA.Trader.DataAccess.DataServer.Enums;
+using QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Factories;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;
 
@@ -22,25 +23,30 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable
 		/// </summary>
 		public sealed class MasterTableDataFactory : IDataServerDataFactory
 		{
-			private static readonly DateTime UNIX_EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
 			public IDataServerData[] CreateDataServerData(uint token, MemoryBinaryReader reader)
 			{
 				int count = reader.ReadUInt16();
 				var entries = new List<IMasterTableData>(count);
 				for (int i = 0; i < count; i++)
 				{
-					var type = (MTDataType)reader.ReadByte();
-					if (type != MTDataType.Contract)
+					var header = new InfoEntityHeader { DataType = (MTDataType)reader.ReadByte() };
+					if (header.DataType != MTDataType.Contract)
 					{
-						throw new NotSupportedException("Master table entries of type " + type + " are not read.");
+						throw new NotSupportedException("Master table entries of type " + header.DataType + " are not read.");
 					}
-					entries.Add(readContract(reader));
+					entries.Add(ContractDataFactory.Instance.CreateElement(header, reader));
 				}
 				return new IDataServerData[] { new MasterTableDataResponse(token, entries) };
 			}
+		}
 
-			private static ContractData readContract(MemoryBinaryReader reader)
+		/// <summary>Reads a contract entry of the master table (see <see cref="MasterTableDataFactory"/>).</summary>
+		private sealed class ContractDataFactory : IMasterTableElementFactory
+		{
+			public static readonly ContractDataFactory Instance = new ContractDataFactory();
+			private static readonly DateTime UNIX_EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+			public IMasterTableData CreateElement(InfoEntityHeader header, MemoryBinaryReader reader)
 			{
 				var info = new CommonContractInfo { ContractNumber = reader.ReadUInt32(), InvariantId = reader.ReadUInt32(), CommodityIndex = reader.ReadInt32() };
 				info.SymbolSuffix = System.Text.Encoding.ASCII.GetString(reader.ReadBytes(reader.ReadByte()));

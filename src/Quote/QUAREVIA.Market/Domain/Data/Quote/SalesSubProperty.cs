@@ -7,5 +7,7 @@ namespace QUAREVIA.Market.Domain.Data.Quote
     Spread = 1,
     ExchangeForPhysical = 2,
     StrategyLeg = 4,
+    // a sale that is not defined for the parsers (SalesSubPropertySearcher); no other code gives its value
+    Drop = 3,
   }
 }
