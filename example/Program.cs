@@ -9,6 +9,7 @@ using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.AccountSummary;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
+using QUAREVIA.Trader.Domain.OrderRouting.Position;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
@@ -93,7 +94,17 @@ namespace QUAREVIA.Example
 
                 placeOrders(OrderManagerHome.GetComponent());
                 Console.WriteLine("Server time: {0:yyyy-MM-dd HH:mm:ss.fff} UTC", ComponentHome<ITimeManager>.GetComponent().GetUtcTime());
-                streamQuotes("F.US.EPZ26");
+                streamQuotes("F.US.EPH27");
+                foreach (IAccount account in ComponentHome<IAccountManager>.GetComponent().GetAccountList())
+                {
+                    IRealtimeInstrumentPosition position = account.GetRealtimeInstrumentPosition("F.US.EPZ26");
+                    if (position != null)
+                    {
+                        Console.WriteLine("Position {0} {1}: net {2}, matched trades {3}, realized P/L {4}, open trade equity {5}", account.AccountId,
+                                          position.Position.FullSymbol, position.Position.NetPosition, position.Position.GetMatchedTrades().Count(),
+                                          position.Position.ProfitLoss, position.LocalRealtimeInfo.OTE);
+                    }
+                }
 
                 var loggedOff = new ManualResetEventSlim();
                 sessionManager.Logoff(loggedOff.Set);
@@ -108,8 +119,8 @@ namespace QUAREVIA.Example
         }
 
         /// <summary>
-        /// Places a limit order, moves its price and cancels it, then places a market order that fills, and one that the
-        /// gateway rejects, printing each order state received.
+        /// Places a limit order, moves its price and cancels it, then buys two at market and sells one, and places a market
+        /// order that the gateway rejects, printing each order state received.
         /// </summary>
         private static void placeOrders(IOrderManager orders)
         {
@@ -128,9 +139,9 @@ namespace QUAREVIA.Example
             SpinWait.SpinUntil(() => order.LimitPrice.DecimalPrice == 5990.5m, Wait);
             orders.SendOrderAction(new CancelOrderMessage(order.OriginalIdFromGateway, order.GuidFromClient, 500101, DateTime.UtcNow, metrics));
             SpinWait.SpinUntil(() => order.State == OrderState.Cancelled, Wait);
-            foreach (string symbol in new[] { "F.US.EPZ26", "F.US.CLZ26" })
+            foreach (var trade in new[] { Tuple.Create("F.US.EPZ26", OrderSide.Buy, 2), Tuple.Create("F.US.EPZ26", OrderSide.Sell, 1), Tuple.Create("F.US.CLZ26", OrderSide.Sell, 1) })
             {
-                var market = new PlaceOrderMessage(500101, symbol, 1, OrderSide.Sell, false, false, metrics, DateTime.UtcNow);
+                var market = new PlaceOrderMessage(500101, trade.Item1, trade.Item3, trade.Item2, false, false, metrics, DateTime.UtcNow);
                 market.NewMarketOrder(OrderDuration.Day, default(DateTime));
                 orders.SendOrderAction(market);
                 IOrder placed = orders.GetOrderBiz(new OrderKey(market.OrderGuid, 500101));
@@ -205,22 +216,39 @@ namespace QUAREVIA.Example
         private sealed class SerialContext : SynchronizationContext
         {
             private readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+            private readonly Thread _thread;
 
             public SerialContext()
             {
-                new Thread(() =>
+                _thread = new Thread(() =>
                 {
                     SetSynchronizationContext(this);
                     foreach (Action action in _work.GetConsumingEnumerable())
                     {
                         action();
                     }
-                }) { IsBackground = true }.Start();
+                }) { IsBackground = true };
+                _thread.Start();
             }
 
             public override void Post(SendOrPostCallback callback, object state)
             {
                 _work.Add(() => callback(state));
+            }
+
+            // runs after the work posted before it, as on a UI thread
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                if (Thread.CurrentThread == _thread)
+                {
+                    callback(state);
+                    return;
+                }
+                using (var done = new ManualResetEventSlim())
+                {
+                    _work.Add(() => { try { callback(state); } finally { done.Set(); } });
+                    done.Wait();
+                }
             }
 
             public override SynchronizationContext CreateCopy()

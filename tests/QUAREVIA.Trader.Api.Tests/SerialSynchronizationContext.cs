@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Threading;
 
 namespace QUAREVIA.Trader.Api.Tests
@@ -20,7 +21,15 @@ namespace QUAREVIA.Trader.Api.Tests
                 SetSynchronizationContext(this);
                 foreach (Action action in _work.GetConsumingEnumerable())
                 {
-                    action();
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        // as a UI thread's loop reports an error of its work and goes on
+                        Console.Error.WriteLine("Posted work failed: " + e);
+                    }
                 }
             }) { IsBackground = true, Name = "Serial synchronization context" };
             _thread.Start();
@@ -38,10 +47,15 @@ namespace QUAREVIA.Trader.Api.Tests
                 d(state);
                 return;
             }
+            Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
-                _work.Add(() => { try { d(state); } finally { done.Set(); } });
+                _work.Add(() => { try { d(state); } catch (Exception e) { error = e; } finally { done.Set(); } });
                 done.Wait();
+            }
+            if (error != null)
+            {
+                throw new TargetInvocationException(error);
             }
         }
 
