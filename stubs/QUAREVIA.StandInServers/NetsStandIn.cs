@@ -27,7 +27,7 @@ namespace QUAREVIA.StandInServers
         public int Port { get; private set; }
 
         /// <summary>
-        /// Listens on the port (again after <see cref="Stop"/>).
+        /// Listens on the port (again after <see cref="Stop"/>); a port 0 is a free port, another one if it is taken before it is bound.
         /// </summary>
         public void Start()
         {
@@ -37,32 +37,52 @@ namespace QUAREVIA.StandInServers
                 {
                     return;
                 }
-                string name = GetType().Name + " " + Port.ToString(CultureInfo.InvariantCulture);
-                _group = new NetsGroup(name + " " + Guid.NewGuid(), NetsGroupOptions.InitLocal, 0, new Dictionary<string, string>());
-                _group.Log += (severity, text) =>
+                bool freePort = Port == 0;
+                while (true)
                 {
-                    if (severity == LogSeverity.Error)
+                    if (freePort)
                     {
-                        Console.Error.WriteLine(name + ": " + text);
+                        Port = StandInHost.FreePort();
                     }
-                };
-                try
-                {
-                    _subsystem = _group.CreateSubsystem((uint)_subsystemId, name, NetsNotificationModel.Event, this);
-                    _subsystem.CreateListeningSession(Port, NetsPortSecurity.NoSecurityChecks, IPAddress.Loopback, new NetsSessionProperties(), this);
+                    try
+                    {
+                        listen();
+                        return;
+                    }
+                    catch (NetsException ex) when (freePort && ex.ErrorCode == NetsErrorCode.AddressInUse)
+                    {
+                    }
                 }
-                catch (NetsException)
-                {
-                    _group.Close();
-                    _group = null;
-                    _subsystem = null;
-                    throw;
-                }
-                _stopped = new ManualResetEvent(false);
-                NetsSubsystem subsystem = _subsystem;
-                ManualResetEvent stopped = _stopped;
-                new Thread(() => dispatch(subsystem, stopped)) { IsBackground = true, Name = name }.Start();
             }
+        }
+
+        private void listen()
+        {
+            string name = GetType().Name + " " + Port.ToString(CultureInfo.InvariantCulture);
+            _group = new NetsGroup(name + " " + Guid.NewGuid(), NetsGroupOptions.InitLocal, 0, new Dictionary<string, string>());
+            _group.Log += (severity, text) =>
+            {
+                if (severity == LogSeverity.Error)
+                {
+                    Console.Error.WriteLine(name + ": " + text);
+                }
+            };
+            try
+            {
+                _subsystem = _group.CreateSubsystem((uint)_subsystemId, name, NetsNotificationModel.Event, this);
+                _subsystem.CreateListeningSession(Port, NetsPortSecurity.NoSecurityChecks, IPAddress.Loopback, new NetsSessionProperties(), this);
+            }
+            catch (NetsException)
+            {
+                _group.Close();
+                _group = null;
+                _subsystem = null;
+                throw;
+            }
+            _stopped = new ManualResetEvent(false);
+            NetsSubsystem subsystem = _subsystem;
+            ManualResetEvent stopped = _stopped;
+            new Thread(() => dispatch(subsystem, stopped)) { IsBackground = true, Name = name }.Start();
         }
 
         /// <summary>

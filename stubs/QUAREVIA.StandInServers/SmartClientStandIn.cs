@@ -29,11 +29,11 @@ namespace QUAREVIA.StandInServers
 
         private readonly IList<ListedTrader> _traders;
         private readonly StandInSettings _settings;
-        private readonly string _authServiceUrl;
+        private readonly Func<string> _authServiceUrl;
         private readonly List<string> _errorReports = new List<string>();
         private readonly List<string> _demoLoginRequests = new List<string>();
 
-        public SmartClientStandIn(IList<ListedTrader> traders, StandInSettings settings, string authServiceUrl)
+        public SmartClientStandIn(IList<ListedTrader> traders, StandInSettings settings, Func<string> authServiceUrl)
         {
             _traders = traders;
             _settings = settings;
@@ -91,7 +91,7 @@ namespace QUAREVIA.StandInServers
                 ErrorCode = error(0, string.Empty),
                 GatewayServers = new[] { gateway },
                 GatewayService = gateway,
-                LoginServers = new[] { _authServiceUrl },
+                LoginServers = new[] { _authServiceUrl() },
                 NewsServers = new string[0],
                 Location = trader.Location,
                 ServiceVersion = "1.0",

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -34,25 +35,45 @@ namespace QUAREVIA.StandInServers
         private static readonly ConcurrentDictionary<Tuple<Type, string, string>, XmlSerializer> _serializers =
             new ConcurrentDictionary<Tuple<Type, string, string>, XmlSerializer>();
 
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly string _baseUrl;
+        private HttpListener _listener = new HttpListener();
+        private int _port;
 
+        /// <summary>
+        /// The web services on the given port; a port 0 is a free port, another one if it is taken before it is bound.
+        /// </summary>
         public SoapStandIn(int port, IList<ListedTrader> traders, StandInSettings settings)
         {
-            _baseUrl = "http://127.0.0.1:" + port.ToString(CultureInfo.InvariantCulture);
-            _listener.Prefixes.Add(_baseUrl + "/");
+            _port = port;
             AuthService = new AuthServiceStandIn(traders, settings);
-            SmartClient = new SmartClientStandIn(traders, settings, AuthServiceUrl);
+            SmartClient = new SmartClientStandIn(traders, settings, () => AuthServiceUrl);
         }
 
         public AuthServiceStandIn AuthService { get; private set; }
         public SmartClientStandIn SmartClient { get; private set; }
-        public string AuthServiceUrl { get { return _baseUrl + AuthServicePath; } }
-        public string SmartClientUrl { get { return _baseUrl + SmartClientPath; } }
+        public string AuthServiceUrl { get { return BaseUrl + AuthServicePath; } }
+        public string SmartClientUrl { get { return BaseUrl + SmartClientPath; } }
+        private string BaseUrl { get { return "http://127.0.0.1:" + _port.ToString(CultureInfo.InvariantCulture); } }
 
         public void Start()
         {
-            _listener.Start();
+            bool freePort = _port == 0;
+            while (true)
+            {
+                if (freePort)
+                {
+                    _port = StandInHost.FreePort();
+                }
+                _listener.Prefixes.Add(BaseUrl + "/");
+                try
+                {
+                    _listener.Start();
+                    break;
+                }
+                catch (SocketException) when (freePort)
+                {
+                    _listener = new HttpListener();
+                }
+            }
             new Thread(listen) { IsBackground = true, Name = "SOAP stand-in" }.Start();
         }
 
@@ -88,7 +109,7 @@ namespace QUAREVIA.StandInServers
                 if (service == null)
                     write(context, HttpStatusCode.NotFound, new XDocument(new XElement("error", "No service at " + path)));
                 else if (context.Request.HttpMethod == "GET")
-                    write(context, HttpStatusCode.OK, discoveryDocument(service, _baseUrl + path));
+                    write(context, HttpStatusCode.OK, discoveryDocument(service, BaseUrl + path));
                 else
                     write(context, HttpStatusCode.OK, answer(service, XDocument.Load(context.Request.InputStream)));
             }

@@ -10,21 +10,16 @@ namespace QUAREVIA.StandInServers
     public sealed class StandInHost : IDisposable
     {
         /// <summary>
-        /// Hosts the stand-ins on the given ports; a port 0 is a free port, except for the data server (0: none).
+        /// Hosts the stand-ins on the given ports; a port 0 is a free port, the one that the stand-in bound when it started.
         /// </summary>
         public StandInHost(int soapPort = 0, int gatewayPort = 0, int imsPort = 0, int dataServerPort = 0)
         {
             Traders = ListedTrader.Load();
-            Settings = new StandInSettings
-            {
-                GatewayPort = orFreePort(gatewayPort),
-                ImsPort = orFreePort(imsPort),
-                DataServerPort = dataServerPort
-            };
-            Soap = new SoapStandIn(orFreePort(soapPort), Traders, Settings);
-            Gateway = new GatewayStandIn(Settings.GatewayPort, Settings.GatewaySubsystem, GatewayTrader.Load(Traders));
-            Ims = new ImsStandIn(Settings.ImsPort, Soap.AuthService);
-            DataServer = dataServerPort == 0 ? null : new DataServerStandIn(dataServerPort);
+            Settings = new StandInSettings();
+            Soap = new SoapStandIn(soapPort, Traders, Settings);
+            Gateway = new GatewayStandIn(gatewayPort, Settings.GatewaySubsystem, GatewayTrader.Load(Traders));
+            Ims = new ImsStandIn(imsPort, Soap.AuthService);
+            DataServer = new DataServerStandIn(dataServerPort);
         }
 
         public IList<ListedTrader> Traders { get; private set; }
@@ -39,18 +34,15 @@ namespace QUAREVIA.StandInServers
             Soap.Start();
             Gateway.Start();
             Ims.Start();
-            if (DataServer != null)
-            {
-                DataServer.Start();
-            }
+            DataServer.Start();
+            Settings.GatewayPort = Gateway.Port;
+            Settings.ImsPort = Ims.Port;
+            Settings.DataServerPort = DataServer.Port;
         }
 
         public void Dispose()
         {
-            if (DataServer != null)
-            {
-                DataServer.Dispose();
-            }
+            DataServer.Dispose();
             Ims.Dispose();
             Gateway.Dispose();
             Soap.Dispose();
@@ -63,11 +55,6 @@ namespace QUAREVIA.StandInServers
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
-        }
-
-        private static int orFreePort(int port)
-        {
-            return port == 0 ? FreePort() : port;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace QUAREVIA.Trader.Api.Tests
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
         private const string DownUrl = "http://127.0.0.1:1/SmartClient.asmx";
 
-        private readonly SoapStandIn _standIn = new SoapStandIn(StandInHost.FreePort(), ListedTrader.Load(), new StandInSettings());
+        private readonly SoapStandIn _standIn = new SoapStandIn(0, ListedTrader.Load(), new StandInSettings());
 
         public SmartClientTests()
         {

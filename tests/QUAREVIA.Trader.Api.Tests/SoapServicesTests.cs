@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using QUAREVIA.StandInServers;
 using QUAREVIA.Trader.Core.ComponentFramework;
@@ -34,11 +32,7 @@ namespace QUAREVIA.Trader.Api.Tests
             // The commands reach the proxy as the "AuthServiceProxy" component.
             ComponentManager.Container.RegisterInstance<IAuthServiceProxy>("AuthServiceProxy", new AuthServiceProxyImpl());
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _standIn = new SoapStandIn(port, ListedTrader.Load(), _settings);
+            _standIn = new SoapStandIn(0, ListedTrader.Load(), _settings);
             _standIn.Start();
         }
 

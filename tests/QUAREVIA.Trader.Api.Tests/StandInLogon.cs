@@ -15,7 +15,7 @@ namespace QUAREVIA.Trader.Api.Tests
     {
         public static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
-        public readonly StandInHost Servers = new StandInHost(dataServerPort: StandInHost.FreePort());
+        public readonly StandInHost Servers = new StandInHost();
         public readonly ISessionManager SessionManager;
         public readonly SerialSynchronizationContext Context = new SerialSynchronizationContext();
 
