@@ -30,6 +30,7 @@ namespace QUAREVIA.Trader.Api.Tests
         public void ApplicationIdIsKeptInTheApplicationSettingsFile()
         {
             ILogger logger = LoggerHome.GetComponent();
+            Directory.Delete(_settings.SettingsFolder);
             Assert.Equal(string.Empty, new ApplicationSettings(_settings, logger).ApplicationId);
 
             new ApplicationSettings(_settings, logger).ApplicationId = "trader-42";

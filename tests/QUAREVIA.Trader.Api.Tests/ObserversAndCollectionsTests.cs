@@ -69,6 +69,9 @@ namespace QUAREVIA.Trader.Api.Tests
 
             mru.SetMostRecentItem(4);
             Assert.Equal(new[] { 4, 1, 3 }, mru.ToArray());
+
+            mru.Add(5);
+            Assert.Equal(new[] { 4, 1, 5 }, mru.ToArray());
         }
 
         [Fact]
@@ -81,8 +84,9 @@ namespace QUAREVIA.Trader.Api.Tests
             numbers.Add(6);
             numbers.Add(6);
             numbers.Remove(2);
+            numbers[0] = 8;
 
-            Assert.Equal(new[] { 4, 6 }, even.ToArray());
+            Assert.Equal(new[] { 8, 4, 6 }, even.ToArray());
         }
 
         [Fact]

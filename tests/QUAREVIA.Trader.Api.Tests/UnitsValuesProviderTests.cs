@@ -49,10 +49,10 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(1, applied);
             Assert.True(_provider.IsValid);
             Assert.True(_provider.IsFileAlreadyLoaded(_file));
-            Assert.Equal(5, _provider.GetLotsInUnit("F.US.EP.Z6"));
+            Assert.Equal(5, _provider.GetLotsInUnit("F.US.EPZ26"));
             Assert.Equal(10, _provider.GetLotsInUnit("T-BOND"));
             Assert.Equal(10, _provider.GetLotsInUnit("CUR:T-BOND"));
-            Assert.Null(_provider.GetLotsInUnit("F.US.CL.Z6"));
+            Assert.Null(_provider.GetLotsInUnit("F.US.CLZ26"));
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace QUAREVIA.Trader.Api.Tests
 
             Assert.Equal("first", File.ReadAllText(Path.Combine(_root, "target", "a.txt")));
             Assert.Equal("second", File.ReadAllText(Path.Combine(_root, "target", "nested", "a.txt")));
+            Assert.Equal(0, Zipper.DeleteFilesFromArchiveByMask(zip, "*.txt"));
         }
 
         [Fact]

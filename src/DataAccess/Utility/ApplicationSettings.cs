@@ -80,7 +80,7 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 
         private void checkSettingDirectoryExist()
         {
-            var directory = Path.GetDirectoryName(_pathProvider.SettingsFolder);
+            var directory = _pathProvider.SettingsFolder;
             if (!Directory.Exists(directory))
             {
                 try

@@ -33,6 +33,7 @@ namespace QUAREVIA.Framework.Domain.Data.Collections
         protected override void InsertItemOnOverflow(int index, T item)
         {
             RemoveItem(Count - 1);
+            if (index > Count) index = Count;
             InsertItem(index, item);
         }
     }

@@ -253,20 +253,15 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
         }
 
         /// <summary>
-        /// The commodity stem of a gateway symbol: the symbol up to its contract part (<c>F.US.EP.Z6</c> gives <c>F.US.EP</c>).
+        /// The commodity stem of a gateway symbol: the contract name less its month code and year digits
+        /// (<c>F.US.ENQM27</c> gives <c>F.US.ENQ</c>); a name without them is its own stem.
         /// </summary>
         private static string getSymbolStem( string fullGatewayName )
         {
-            int index = -1;
-            for( int separators = 0; separators < STEM_SEPARATORS; ++separators )
-            {
-                index = fullGatewayName.IndexOf( '.', index + 1 );
-                if( index < 0 )
-                {
-                    return fullGatewayName;
-                }
-            }
-            return fullGatewayName.Substring( 0, index );
+            string withoutYear = fullGatewayName.TrimEnd( YEAR_DIGITS );
+            return withoutYear.Length > 0 && withoutYear.Length < fullGatewayName.Length
+                       ? withoutYear.Substring( 0, withoutYear.Length - 1 )
+                       : fullGatewayName;
         }
 
         private static bool matches( UnitItem item, string name )
@@ -300,7 +295,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
         private const string COMMODITY_ATTRIBUTE = "Commodity";
         private const string LOTS_IN_UNIT_ATTRIBUTE = "LotsInUnit";
         private const char PREFIX_SEPARATOR = ':';
-        private const int STEM_SEPARATORS = 3;
+        private static readonly char[] YEAR_DIGITS = "0123456789".ToCharArray();
 
         #endregion
 

@@ -618,7 +618,17 @@ namespace QUAREVIA.Framework.Core.Utility
 		private static void commitUpdateAndPreserveAccessControl(ZipFile zipFile)
 			{
 			// Preserve user and group rights if commit updated the file:
-			var fileSecurity = new System.Security.AccessControl.FileSecurity(zipFile.Name, System.Security.AccessControl.AccessControlSections.Access);
+			System.Security.AccessControl.FileSecurity fileSecurity;
+			try
+				{
+				fileSecurity = new System.Security.AccessControl.FileSecurity(zipFile.Name, System.Security.AccessControl.AccessControlSections.Access);
+				}
+			catch (PlatformNotSupportedException)
+				{
+				// No access control here (Mono): commit without it.
+				zipFile.CommitUpdate();
+				return;
+				}
 			zipFile.CommitUpdate();
 			fileSecurity.SetAccessRuleProtection(isProtected: false, preserveInheritance: true);
 			File.SetAccessControl(zipFile.Name, fileSecurity);

@@ -162,6 +162,15 @@ namespace QUAREVIA.Framework.Domain.Data.Collections
         {
             var filteredIndex = _filteredIndices.IndexOf(index);
 
+            if (filteredIndex == -1 && isMatched(item))
+            {
+                filteredIndex = getInsertionIndex(index);
+                _filteredIndices.Insert(filteredIndex, index);
+                onFilteredCollectionItemOperationCompleted(
+                    new ItemOperationCompletedEventArgs<T>(filteredIndex, item, ItemOperation.Insert));
+                return;
+            }
+
             if (filteredIndex == -1)
                 return;
 
