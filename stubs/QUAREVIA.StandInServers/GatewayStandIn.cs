@@ -54,6 +54,7 @@ namespace QUAREVIA.StandInServers
             public GatewayTrader Trader;
             public Stage Stage;
             public int SessionId;
+            public string Token;
             public string Key;
         }
 
@@ -88,6 +89,16 @@ namespace QUAREVIA.StandInServers
         public string[] LoggedOnTraders
         {
             get { lock (_sessions) { return loggedOn(null).Select(s => s.Trader.Listed.Name).ToArray(); } }
+        }
+
+        /// <summary>The trader of the logged-on session with this session id and token (as the logon result gave them); null: none.</summary>
+        public ListedTrader LoggedOnTrader(string sessionId, string sessionToken)
+        {
+            lock (_sessions)
+            {
+                Session session = loggedOn(null).FirstOrDefault(s => s.SessionId.ToString(CultureInfo.InvariantCulture) == sessionId && s.Token == sessionToken);
+                return session == null ? null : session.Trader.Listed;
+            }
         }
 
         /// <summary>How many queries and inquiries were left unanswered.</summary>
@@ -405,6 +416,7 @@ namespace QUAREVIA.StandInServers
         {
             GatewayTrader trader = session.Trader;
             session.SessionId = ++_lastSessionId;
+            session.Token = Guid.NewGuid().ToString("N");
             session.Stage = Stage.LoggedOn;
             send(session, new GatewayLogonServer
             {
@@ -413,7 +425,7 @@ namespace QUAREVIA.StandInServers
                     Status = trader.PasswordExpired ? GatewayLogonStatus.LogonSuccessInHoldMode : GatewayLogonStatus.GatewayLogonSuccess,
                     TraderId = trader.Listed.Id.ToString(CultureInfo.InvariantCulture),
                     GatewayVersion = Version,
-                    SessionToken = Guid.NewGuid().ToString("N"),
+                    SessionToken = session.Token,
                     LocationId = LOCATION_ID,
                     InactivityTimeout = trader.InactivityTimeout,
                     IsLastChunk = GatewayBoolean.Item1,

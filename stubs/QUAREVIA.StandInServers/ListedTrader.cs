@@ -14,8 +14,12 @@ namespace QUAREVIA.StandInServers
         public int Id { get; set; }
         public string Location { get; set; }
 
+        /// <summary>Ids of the feature enablements that the SmartClient gives the trader.</summary>
+        public int[] Features { get; set; }
+
         /// <summary>
-        /// Reads a traders file: one trader a line, "name password id location" separated by tabs or spaces; # starts a comment.
+        /// Reads a traders file: one trader a line, "name password id location features" separated by tabs or spaces (features:
+        /// enablement ids separated by commas, "-": none); # starts a comment.
         /// Without a path, reads traders.txt beside this assembly.
         /// </summary>
         public static IList<ListedTrader> Load(string path = null)
@@ -29,7 +33,8 @@ namespace QUAREVIA.StandInServers
                     Name = fields[0],
                     Password = fields[1],
                     Id = int.Parse(fields[2], CultureInfo.InvariantCulture),
-                    Location = fields[3]
+                    Location = fields[3],
+                    Features = fields[4].Split(new[] { ',', '-' }, StringSplitOptions.RemoveEmptyEntries).Select(id => int.Parse(id, CultureInfo.InvariantCulture)).ToArray()
                 })
                 .ToList();
         }

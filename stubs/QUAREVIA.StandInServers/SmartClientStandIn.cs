@@ -1,6 +1,6 @@
 // Stand-in for the trading platform's SmartClient web service: login information pointing at the stand-in gateway and
-// AuthService of this machine, feature enablements from a small data set, demo login requests, batch order parsing
-// and error reports.
+// AuthService of this machine, the feature enablements of each trader (traders.txt), demo login requests, batch order
+// parsing and error reports, for the sessions that the stand-in gateway issued.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -40,6 +40,9 @@ namespace QUAREVIA.StandInServers
             _authServiceUrl = authServiceUrl;
         }
 
+        /// <summary>The trader of a gateway session (id and token) that the stand-ins issued; null: none (the host sets it).</summary>
+        public Func<string, string, ListedTrader> GatewaySession { get; set; }
+
         public string Namespace { get { return "http://quarevia.com/webservices/"; } }
         public string BindingName { get { return "SmartClientServicesSoap"; } }
 
@@ -62,7 +65,7 @@ namespace QUAREVIA.StandInServers
                     return loginInformation(request.Text("username"));
                 case "GetFeatureEnablements_2":
                     return isSession(request)
-                        ? new GetFeatureEnablementsResult { FeatureEnablements = _featureEnablements }
+                        ? new GetFeatureEnablementsResult { FeatureEnablements = _featureEnablements.Where(f => trader(request).Features.Contains(f.ID)).ToArray() }
                         : new GetFeatureEnablementsResult { Error = error(NotLoggedOnError, "The session is not logged on.") };
                 case "RequestDemoLogin_4_1":
                     return requestDemoLogin(request.Text("firstName"), request.Text("lastName"), request.Text("email"));
@@ -141,9 +144,14 @@ namespace QUAREVIA.StandInServers
             return result;
         }
 
-        private static bool isSession(SoapRequest request)
+        private bool isSession(SoapRequest request)
         {
-            return !string.IsNullOrEmpty(request.Text("sessionId")) && !string.IsNullOrEmpty(request.Text("sessionToken"));
+            return trader(request) != null;
+        }
+
+        private ListedTrader trader(SoapRequest request)
+        {
+            return GatewaySession == null ? null : GatewaySession(request.Text("sessionId"), request.Text("sessionToken"));
         }
 
         private static SmartClientWebServiceError error(int number, string message)

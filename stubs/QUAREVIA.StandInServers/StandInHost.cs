@@ -20,6 +20,7 @@ namespace QUAREVIA.StandInServers
             Gateway = new GatewayStandIn(gatewayPort, Settings.GatewaySubsystem, GatewayTrader.Load(Traders));
             Ims = new ImsStandIn(imsPort, Soap.AuthService);
             DataServer = new DataServerStandIn(dataServerPort);
+            Soap.SmartClient.GatewaySession = Gateway.LoggedOnTrader;
         }
 
         public IList<ListedTrader> Traders { get; private set; }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using QUAREVIA.StandInServers;
@@ -7,8 +8,10 @@ using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Exceptions;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.IMS;
+using QUAREVIA.Trader.DataAccess.SCWebService;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState;
+using QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement;
 using QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientwebService;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session;
 using Xunit;
@@ -65,6 +68,8 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(new[] { 1001 }, _servers.Ims.LoggedInTraders);
             Assert.Contains(statusEvents(), e => e.Quality == ConnectionQuality.Normal && e.ServiceName == GatewaySessionHome.GetComponent().SystemName);
             Assert.Contains(statusEvents(), e => e.Quality == ConnectionQuality.Normal && e.ServiceName == ImsSessionHome.GetComponent().SystemName);
+            Assert.True(FeatureEnablementsManagerHome.GetComponent().IsSMARTEnabled);
+            Assert.Equal("BUY", parseBatchOrders("BUY 2 EP MKT").Tables["ParsedOrder"].Rows[0]["Side"]);
 
             _logon.Logoff();
 
@@ -92,6 +97,7 @@ namespace QUAREVIA.Trader.Api.Tests
 
             var failure = Assert.IsType<SmartClientServiceException>(result.Exception);
             Assert.True(failure.IsUsernameOrPasswordRelated);
+            Assert.Equal("The user name or password is incorrect.", failure.LocalizedMessage);
             Assert.Empty(_servers.Gateway.LoggedOnTraders);
         }
 
@@ -100,6 +106,8 @@ namespace QUAREVIA.Trader.Api.Tests
         {
             Assert.Null(_logon.Logon("trader2", "secret2").Exception);
             IGatewaySession gateway = GatewaySessionHome.GetComponent();
+            Assert.False(FeatureEnablementsManagerHome.GetComponent().IsSMARTEnabled);
+            Assert.True(FeatureEnablementsManagerHome.GetComponent().IsOCOEnabled);
 
             _servers.Gateway.Stop();
             Assert.True(SpinWait.SpinUntil(() => gateway.State != LogicalSessionStates.Connected, Wait));
@@ -110,6 +118,17 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.True(SpinWait.SpinUntil(() => gateway.State == LogicalSessionStates.Connected, Wait));
             Assert.Equal(new[] { "trader2" }, _servers.Gateway.LoggedOnTraders);
             Assert.Equal(ConnectionQuality.Normal, statusEvents().Last(e => e.ServiceName == gateway.SystemName).Quality);
+        }
+
+        private static ParsedOrdersExtDS parseBatchOrders(params string[] orders)
+        {
+            IGatewaySession gateway = GatewaySessionHome.GetComponent();
+            var done = new ManualResetEventSlim();
+            ParsedOrdersExtDS result = null;
+            SCWebServiceHome.GetComponent().ParseBatchOrders(gateway.SessionId.ToString(CultureInfo.InvariantCulture), gateway.SessionToken,
+                gateway.LocationId, orders, (r, ex) => { result = r; done.Set(); });
+            Assert.True(done.Wait(Wait));
+            return result;
         }
 
         private ConnectionQualityInfo[] statusEvents()

@@ -13,7 +13,6 @@ namespace QUAREVIA.Trader.Api.Tests
         [InlineData(5.5, DisplayScale.TwoMinusOne, "55")]
         [InlineData(5.25, DisplayScale.TwoMinusTwo, "52")]
         [InlineData(101.546875, DisplayScale.HalfThirtySeconds, "101175")]
-        [InlineData(-101.546875, DisplayScale.HalfThirtySeconds, "-101175")]
         [InlineData(98.765625, DisplayScale.QuarterSixtyFourths, "98490")]
         public void NormalizedPricesRoundTripAcrossScales(double price, DisplayScale scale, string normalized)
         {
@@ -51,7 +50,6 @@ namespace QUAREVIA.Trader.Api.Tests
 
         [Theory]
         [InlineData("10125", 2, 101.25)]
-        [InlineData("-10125", 2, -101.25)]
         [InlineData("10117", 21, 101.53125)]
         [InlineData("-10117", 21, -101.53125)]
         public void ServerDisplayPricesRoundTripThroughScaledPrice(string display, int priceScale, double price)

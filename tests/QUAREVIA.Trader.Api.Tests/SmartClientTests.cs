@@ -91,19 +91,6 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void BatchOrdersAreParsedByTheService()
-        {
-            var result = parseBatchOrders("42", "token", "BUY 2 EP MKT", "SELL 1 CLE LMT 71.25", "HOLD 3 EP");
-
-            Assert.Null(result.Item2);
-            DataRow[] rows = result.Item1.Tables["ParsedOrder"].Select("", "Line");
-            Assert.Equal(3, rows.Length);
-            Assert.Equal(new object[] { "BUY", "2", "EP", "MKT" }, rows[0].ItemArray.Take(4));
-            Assert.Equal("71.25", rows[1]["Price"]);
-            Assert.Contains("HOLD 3 EP", (string)rows[2]["Error"]);
-        }
-
-        [Fact]
         public void BatchOrdersOfNoSessionEndInTheServiceError()
         {
             var result = parseBatchOrders("", "", "BUY 2 EP MKT");

@@ -14,11 +14,6 @@ namespace QUAREVIA.Trader.Core.MemoryMapping
 		{
 		}
 
-		public bool AtEnd
-		{
-			get { return BaseStream.Position >= BaseStream.Length; }
-		}
-
 		public T MapStructure<T>() where T : struct
 		{
 			int size = Marshal.SizeOf(typeof(T));

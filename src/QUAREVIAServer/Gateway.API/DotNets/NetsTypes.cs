@@ -125,14 +125,6 @@ namespace QUAREVIA.DotNets
             get { return _errorCode; }
         }
 
-        /// <summary>
-        /// Close reason given by the peer when <see cref="ErrorCode"/> is <see cref="NetsErrorCode.SessionClosedByPeer"/>.
-        /// </summary>
-        public NetsDisconnectCode DisconnectCode
-        {
-            get { return _disconnectCode; }
-        }
-
         public override string ToString()
         {
             return _errorCode == NetsErrorCode.SessionClosedByPeer ? _errorCode + " (" + _disconnectCode + ")" : _errorCode.ToString();

@@ -25,11 +25,6 @@ namespace QUAREVIA.DotNets.Payload
         public bool IsConnected { get { return _nativeData.bConnected != 0; } }
 
         /// <summary>
-        /// When a message was last sent on the connection (UTC).
-        /// </summary>
-        public DateTime LastSentTime { get { return DateTime.FromFileTimeUtc(_nativeData.ftLastSent); } }
-
-        /// <summary>
         /// When a message was last received on the connection (UTC).
         /// </summary>
         public DateTime LastReceivedTime { get { return DateTime.FromFileTimeUtc(_nativeData.ftLastReceived); } }

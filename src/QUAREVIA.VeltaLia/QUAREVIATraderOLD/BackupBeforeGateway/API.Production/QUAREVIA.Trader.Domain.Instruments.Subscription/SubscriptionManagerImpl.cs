@@ -25,8 +25,8 @@ using Unity;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 	/// <summary>
-	/// Keeps the subscription state of the instruments: the contract status of each contract number, the master
-	/// table and the subscription level each instrument asked for; resolves symbols through the metadata server
+	/// Keeps the subscription state of the instruments: the contract status of each contract number and the master
+	/// table; resolves symbols through the metadata server
 	/// (IMS): a request of each symbol is sent once the IMS session is connected (again after a relogon), its
 	/// answer goes to the metadata access and the instrument manager, then to the callbacks of the symbol.
 	/// A subscription level an instrument asks for runs as the instrument's InstrumentSubscription: its tasks send the
@@ -36,7 +36,6 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 		private readonly object _syncRoot = new object();
 		private readonly ILogger _logger;
 		private readonly Dictionary<uint, ContractStatus> _contractStatuses = new Dictionary<uint, ContractStatus>();
-		private readonly Dictionary<IInstrument, InstrumentSubscriptionLevel> _requestedLevels = new Dictionary<IInstrument, InstrumentSubscriptionLevel>();
 		private readonly Dictionary<InstrumentResolutionRequestItemKey, List<InstrumentResolutionRequestItem>> _resolutionRequests = new Dictionary<InstrumentResolutionRequestItemKey, List<InstrumentResolutionRequestItem>>();
 		private readonly Dictionary<uint, InstrumentResolutionRequestItemKey> _sentRequests = new Dictionary<uint, InstrumentResolutionRequestItemKey>();
 		private readonly InstrumentSubscriptionCollection _subscriptions = new InstrumentSubscriptionCollection();
@@ -52,13 +51,6 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 
 		public void ProcessSubscriptionRequest(IInstrument instrument, InstrumentSubscriptionLevel subscriptionLevel) {
 			QUAREVIAUtils.VerifyArgumentNotNull(instrument, "instrument");
-			lock(_syncRoot) {
-				if(subscriptionLevel == InstrumentSubscriptionLevel.Unsubscribe) {
-					_requestedLevels.Remove(instrument);
-				} else {
-					_requestedLevels[instrument] = subscriptionLevel;
-				}
-			}
 			if(_logger.IsDebugEnabled) {
 				_logger.Debug(string.Format("SubscriptionManager: {0} requested {1}.", instrument.FullNameInGatewayFormat, subscriptionLevel));
 			}
