@@ -2,8 +2,10 @@
 // stop orders, fills market orders at the stand-in's price of the instrument (the price table of gateway.txt), parks orders
 // placed parked until they are activated (one, or all that match activate-all filters), modifies and cancels working
 // orders (one, or all that match cancel-all filters), fills working limit and stop orders the stand-in's price reaches
-// (cancelling the other orders of an OCO pair), and rejects orders for an instrument or order type the account's enablements (allowedinstruments,
-// orderenablements of gateway.txt) do not allow; each change is answered with an order event (OS with its transactions and fills);
+// (cancelling the other orders of an OCO pair, or sending the contingent orders of an OPO primary to work), and rejects orders for an
+// instrument, order type or duration the account's enablements (allowedinstruments, orderenablements of gateway.txt) do not allow; a
+// modify or cancel of a filled or cancelled order is refused with its modify or cancel rejected transaction; each change is answered with
+// an order event (OS with its transactions and fills); its fills join the current-day fills (getcurrentdayfills) of its tables;
 // current-day and historical order queries are answered with the orders of the book.
 using System;
 using System.Collections.Generic;
@@ -26,7 +28,7 @@ namespace QUAREVIA.StandInServers
         {
             public GatewayTrader Trader;
             public GatewayOrderStatusMessage Status;
-            /// <summary>The OCO compound order the order is a leg of, null for a single order.</summary>
+            /// <summary>The OCO or OPO compound order the order is a leg of, null for a single order.</summary>
             public GatewayPlaceCompoundOrder Compound;
             public readonly List<GatewayTransactionState> Transactions = new List<GatewayTransactionState>();
             /// <summary>How many of the transactions went out in order events.</summary>
@@ -76,6 +78,13 @@ namespace QUAREVIA.StandInServers
                     return null;
                 }
                 OATYPE type = cancel ? OATYPE.CANCELORDER : OATYPE.MODIFYORDER;
+                if (order != null && (order.Status.OrderStatus == GatewayOrderState.Filled || order.Status.OrderStatus == GatewayOrderState.Cancelled))
+                {
+                    GatewayTransactionState refused = transaction(order, cancel ? TSTypeTstat.TSTAT_CANCEL_REJECTED : TSTypeTstat.TSTAT_MODIFY_REJECTED);
+                    refused.RejectCode = NotWorkingCode;
+                    refused.Message = "Order " + change.OrderIdText + " is not working.";
+                    return new GatewayOrderEvent { OS = new[] { status(order) } };
+                }
                 if (order == null || order.Status.OrderStatus != GatewayOrderState.InOrderBook)
                 {
                     return reject(guid, type, NotWorkingCode, "Order " + change.OrderIdText + " is not working.");
@@ -109,7 +118,7 @@ namespace QUAREVIA.StandInServers
                         changed.AddRange(cancelOthers(order));
                     }
                 }
-                return changed.GroupBy(order => order.Trader.Listed.Name)
+                return changed.Distinct().GroupBy(order => order.Trader.Listed.Name)
                     .ToDictionary(orders => orders.Key, orders => new GatewayOrderEvent { OS = orders.Select(status).ToArray() });
             }
         }
@@ -159,13 +168,22 @@ namespace QUAREVIA.StandInServers
             return order;
         }
 
-        /// <summary>Cancels the working orders of the OCO pair of a filled order; returns them.</summary>
+        /// <summary>Cancels the working orders of the OCO pair of a filled order, or sends the contingent orders of a filled OPO primary to work; returns them.</summary>
         private IEnumerable<Order> cancelOthers(Order filled)
         {
-            Order[] others = _orders.Where(o => o != filled && o.Compound != null && o.Compound == filled.Compound && o.Status.OrderStatus == GatewayOrderState.InOrderBook).ToArray();
+            bool places = filled.Compound != null && filled.Compound.CompoundOrderType == GatewayCompoundOrderType.OrderPlacesOrder;
+            Order[] others = _orders.Where(o => o != filled && o.Compound != null && o.Compound == filled.Compound
+                                                && o.Status.OrderStatus == (places ? GatewayOrderState.Contingent : GatewayOrderState.InOrderBook)).ToArray();
             foreach (Order other in others)
             {
-                cancelOrder(other);
+                if (places)
+                {
+                    activateOrder(other);
+                }
+                else
+                {
+                    cancelOrder(other);
+                }
             }
             return others;
         }
@@ -176,14 +194,16 @@ namespace QUAREVIA.StandInServers
         }
 
         /// <summary>
-        /// Places the legs of an OCO order (each an order placed in it); rejects the whole order when one leg is not allowed.
+        /// Places the legs of an OCO order (each an order placed in it), or of an OPO order (the first works, the others wait contingent
+        /// until it fills); rejects the whole order when one leg is not allowed.
         /// </summary>
         private GatewayOrderEvent placeCompound(GatewayTrader trader, GatewayPlaceCompoundOrder compound)
         {
             GatewayPlaceOrder[] legs = compound.CompoundOrders.Select(leg => leg.Item).OfType<GatewayPlaceOrder>().ToArray();
-            if (compound.CompoundOrderType != GatewayCompoundOrderType.OrderCancelsOrder || legs.Length != compound.CompoundOrders.Length)
+            if (compound.CompoundOrderType != GatewayCompoundOrderType.OrderCancelsOrder && compound.CompoundOrderType != GatewayCompoundOrderType.OrderPlacesOrder
+                || legs.Length != compound.CompoundOrders.Length)
             {
-                return reject(compound.PlaceCompoundOrderGuid, OATYPE.PLACEORDER, NotEnabledCode, "Only OCO orders of new orders are supported.");
+                return reject(compound.PlaceCompoundOrderGuid, OATYPE.PLACEORDER, NotEnabledCode, "Only OCO and OPO orders of new orders are supported.");
             }
             string reason = legs.Select(leg => notAllowed(trader, leg)).FirstOrDefault(text => text != null);
             if (reason != null)
@@ -195,6 +215,10 @@ namespace QUAREVIA.StandInServers
             foreach (Order order in orders)
             {
                 order.Compound = compound;
+                if (compound.CompoundOrderType == GatewayCompoundOrderType.OrderPlacesOrder && order != orders[0])
+                {
+                    order.Status.OrderStatus = GatewayOrderState.Contingent;
+                }
             }
             foreach (CORDERType leg in compound.CompoundOrders)
             {
@@ -212,6 +236,7 @@ namespace QUAREVIA.StandInServers
             return fcm == null ? "Account " + account + " is not the trader's."
                 : !_tables.Find("allowedinstruments", "acctid", account).Any(row => row[1] == instrument) ? "Instrument " + instrument + " is not enabled for account " + account + "."
                 : !enabledTypes(fcm.FcmId, instrument).Contains(orderType(place)) ? "Order type " + place.OrderItem.GetType().Name.Replace("Gateway", string.Empty) + " is not enabled for " + instrument + "."
+                : !durationEnabled(fcm.FcmId, instrument, place) ? "The order's duration is not enabled for " + place.OrderItem.GetType().Name.Replace("Gateway", string.Empty) + " on " + instrument + "."
                 : null;
         }
 
@@ -271,6 +296,18 @@ namespace QUAREVIA.StandInServers
         {
             string[] row = _tables.Find("orderenablements", "fcmid", fcmId).FirstOrDefault(r => r[1] == instrument);
             return row == null ? new string[0] : row[2].Split(';').Skip(1).Select(block => block.Split(',')[0]);
+        }
+
+        /// <summary>
+        /// Whether the FCM enables the order's duration (a day order without one) for its type on the instrument: the type's blocks give
+        /// the durations as hex bitmaps (1 DAY, 2 GTC, 4 GTD, 8 MOO, 10 FAK, 20 FOK, 40 MOC, 80 GTT).
+        /// </summary>
+        private bool durationEnabled(string fcmId, string instrument, GatewayPlaceOrder place)
+        {
+            string[] row = _tables.Find("orderenablements", "fcmid", fcmId).First(r => r[1] == instrument);
+            int bit = 1 << new[] { 0, 1, 2, 4, 5, 3, 6, 7 }[(int)(place.Duration == null ? GatewayDurationType.DAY : place.Duration.Type)];
+            return row[2].Split(';').Skip(1).Select(block => block.Split(',')).Where(block => block[0] == orderType(place))
+                .SelectMany(block => block.Skip(1)).Any(durations => (int.Parse(durations.Split('.')[0], NumberStyles.HexNumber) & bit) != 0);
         }
 
         private string price(string instrument)
@@ -335,6 +372,14 @@ namespace QUAREVIA.StandInServers
                     TimeStamp = state.TimeStamp
                 }
             };
+            GatewayTransactionTrade trade = state.Trades[0];
+            _tables.Add("getcurrentdayfills", new Dictionary<string, string>
+            {
+                { "gwacctid", place.AccountId.Value }, { "contract", trade.FullSymbol }, { "ctype", trade.ContractType }, { "currency", trade.Currency },
+                { "qty", trade.Size }, { "side", item.Side == GatewayOrderSide.Buy ? "B" : "S" }, { "gmttime", trade.TradeDate }, { "price", trade.DoublePrice },
+                { "gwtradeid", trade.TradeId }, { "gworderid", order.Status.OrderId }, { "gwtransid", state.TransactionId },
+                { "stmtdate", trade.StatementDate }, { "dprice", trade.DisplayPrice }, { "trader_name", order.Trader.Listed.Name }
+            });
             order.Status.OrderStatus = GatewayOrderState.Filled;
             order.Status.FillSize = item.Size;
             order.Status.FillsCount = "1";

@@ -1,7 +1,8 @@
 // Stand-in for the trading platform's order-routing gateway: logs the listed traders on and off over NETS with the
 // gateway XML messages (password requests for the password and, when the trader has them, a one-time and a text
 // password; the trader agreement; password change; logoff), gives their FCMs and accounts from gateway.txt, answers the
-// data list queries and collateral inquiries from the data lists of gateway.txt (GatewayTables) for the trader's accounts,
+// data list queries and collateral inquiries from the data lists of gateway.txt (GatewayTables; the current-day fills with
+// those of its order book) for the trader's accounts,
 // answers order actions and current-day order queries from its order book (GatewayOrderBook), leaves the kinds of them it is told to unanswered, and
 // sends forced logoffs, environment changes, balance changes and price changes (filling the orders they reach) on demand.
 using System;

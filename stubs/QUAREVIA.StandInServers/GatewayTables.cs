@@ -1,5 +1,6 @@
 // Stand-in: the data lists of the trading platform's gateway (balances, positions, fills, enablements, currency rates,
-// risk parameters, collateral) that the stand-in gateway answers the data list queries from (read from gateway.txt).
+// risk parameters, collateral) that the stand-in gateway answers the data list queries from (read from gateway.txt; its order
+// book adds the fills it makes).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -67,6 +68,15 @@ namespace QUAREVIA.StandInServers
                     row[columns.IndexOf(column)] = value;
                 }
                 return rows.Length;
+            }
+        }
+
+        /// <summary>Adds a row to a table: its values by column name (a column not given is empty).</summary>
+        public void Add(string table, IDictionary<string, string> values)
+        {
+            lock (_rows)
+            {
+                _rows[table].Add(_columns[table].Select(column => values.ContainsKey(column) ? values[column] : string.Empty).ToArray());
             }
         }
 

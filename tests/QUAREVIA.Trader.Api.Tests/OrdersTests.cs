@@ -7,6 +7,7 @@ using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
+using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
 using Xunit;
 
 namespace QUAREVIA.Trader.Api.Tests
@@ -79,15 +80,34 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(6050m, sellOrder.AverageFillPrice.DecimalPrice);
         }
 
+        [Fact]
+        public void TheContingentOrderOfAnOpoOrderWorksOnceThePrimaryFills()
+        {
+            PlaceOrderMessage primary = limitOrder("F.US.EPZ26", OrderSide.Buy, 5950m);
+            PlaceOrderMessage contingent = limitOrder("F.US.EPZ26", OrderSide.Sell, 6050m);
+            onContext(() => _orders.PlaceCompoundOrder(CompoundOrderType.OrderPlacesOrder, Guid.Empty, new[] { primary, contingent }));
+            IOrder primaryOrder = _orders.GetOrderBiz(new OrderKey(primary.OrderGuid, ACCOUNT));
+            IOrder contingentOrder = _orders.GetOrderBiz(new OrderKey(contingent.OrderGuid, ACCOUNT));
+            waitFor(primaryOrder, OrderState.InOrderBook);
+            waitFor(contingentOrder, OrderState.Contingent);
+
+            _logon.Servers.Gateway.SetPrice("F.US.EP", 5949m);
+
+            waitFor(primaryOrder, OrderState.Filled);
+            waitFor(contingentOrder, OrderState.InOrderBook);
+        }
+
         [Theory]
         [InlineData("F.US.CLZ26", 71.0, "Instrument F.US.CL is not enabled for account 500101.")]
         [InlineData("F.US.ZNZ26", null, "Order type MarketOrder is not enabled for F.US.ZN.")]
-        public void AnOrderTheAccountMayNotPlaceIsRejectedWithTheGatewaysReason(string symbol, double? limitPrice, string reason)
+        [InlineData("F.US.EPZ26", null, "The order's duration is not enabled for MarketOrder on F.US.EP.", OrderDuration.GoodTillCancelled)]
+        public void AnOrderTheAccountMayNotPlaceIsRejectedWithTheGatewaysReason(string symbol, double? limitPrice, string reason, OrderDuration duration = OrderDuration.Day)
         {
+            waitFor(place("F.US.CLZ26", OrderSide.Buy, 71m), OrderState.RejectedByGateway); // a reject before does not hide the next one
             OrderRejectInfo rejected = null;
             _orders.OrderRejected += info => rejected = info;
 
-            IOrder order = place(symbol, OrderSide.Buy, (decimal?)limitPrice);
+            IOrder order = place(symbol, OrderSide.Buy, (decimal?)limitPrice, false, duration);
 
             waitFor(order, OrderState.RejectedByGateway);
             Assert.True(SpinWait.SpinUntil(() => rejected != null, StandInLogon.Wait), "no reject came");
@@ -104,6 +124,8 @@ namespace QUAREVIA.Trader.Api.Tests
             waitFor(limit, OrderState.Cancelled);
             OrderRejectInfo rejected = null;
             _orders.OrderRejected += info => rejected = info;
+            ITransaction alert = null;
+            _orders.OrderAlertReceived += transaction => alert = transaction;
 
             var modify = new ModifyOrderMessage(limit.OriginalIdFromGateway, limit.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics);
             modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(5990.5m));
@@ -111,6 +133,7 @@ namespace QUAREVIA.Trader.Api.Tests
 
             Assert.True(SpinWait.SpinUntil(() => rejected != null, StandInLogon.Wait), "no reject came");
             Assert.Equal(Convert.ToInt32(GatewayOrderBook.NotWorkingCode), rejected.RejectCode);
+            Assert.Equal(OrderTransactionType.ModifyRejected, alert.Type);
             Assert.Equal(OrderState.Cancelled, limit.State);
             Assert.Equal(6000m, limit.LimitPrice.DecimalPrice);
         }
@@ -136,27 +159,27 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(OrderState.InOrderBook, sell.State);
         }
 
-        /// <summary>Places a one-lot day order (see <see cref="limitOrder"/>).</summary>
-        private IOrder place(string symbol, OrderSide side, decimal? limitPrice, bool parked = false)
+        /// <summary>Places a one-lot order (see <see cref="limitOrder"/>).</summary>
+        private IOrder place(string symbol, OrderSide side, decimal? limitPrice, bool parked = false, OrderDuration duration = OrderDuration.Day)
         {
-            PlaceOrderMessage message = limitOrder(symbol, side, limitPrice, parked);
+            PlaceOrderMessage message = limitOrder(symbol, side, limitPrice, parked, duration);
             onContext(() => _orders.SendOrderAction(message));
             IOrder order = _orders.GetOrderBiz(new OrderKey(message.OrderGuid, ACCOUNT));
             Assert.NotNull(order);
             return order;
         }
 
-        /// <summary>A one-lot day order: a limit order at the price, or a market order without one; parked when asked.</summary>
-        private static PlaceOrderMessage limitOrder(string symbol, OrderSide side, decimal? limitPrice, bool parked = false)
+        /// <summary>A one-lot order (by default a day order): a limit order at the price, or a market order without one; parked when asked.</summary>
+        private static PlaceOrderMessage limitOrder(string symbol, OrderSide side, decimal? limitPrice, bool parked = false, OrderDuration duration = OrderDuration.Day)
         {
             var message = new PlaceOrderMessage(ACCOUNT, symbol, 1, side, false, parked, _metrics, DateTime.UtcNow);
             if (limitPrice.HasValue)
             {
-                message.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(limitPrice.Value), OrderDuration.Day);
+                message.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(limitPrice.Value), duration);
             }
             else
             {
-                message.NewMarketOrder(OrderDuration.Day, default(DateTime));
+                message.NewMarketOrder(duration, default(DateTime));
             }
             return message;
         }

@@ -56,6 +56,9 @@ namespace QUAREVIA.Trader.Api.Tests
             waitFor(() => position.NetPosition == 1 && position.ProfitLoss == (6020m - 6012.25m) * 50);
             Assert.Equal(new[] { 1, 0 }, call(() => position.GetMatchedTrades().Select(t => t.LongValue).ToList()));
             Assert.Equal(new decimal?[] { 6012.25m }, call(() => position.GetUnmatchedTrades().Select(t => t.TradePrice).ToList()));
+            List<ITrade> trades = null;
+            call(() => _accounts.RequestForCurrentDayTrades(_accounts.GetAccount(ACCOUNT), list => trades = list));
+            waitFor(() => trades != null && trades.Count == 2); // the session's fills are among the gateway's current-day fills
             IActiveCollection<IRealtimeInstrumentPosition> matched = call(() => _accounts.GetPositionsWithMatchedTrades(
                 new InstrumentPositionByAccountIdFilter(ACCOUNT), InstrumentPositionByAccountAndFullSymbolSort.Instance, PositionCollectionUpdateType.Any));
             waitFor(() => matched.Count == 1 && matched[0].Position == position && _accounts.GetPositionsWithUnmatchedTrades().Any(p => p.Position == position));

@@ -210,7 +210,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction
         /// <param name="placeGuid">Update GUID value.</param>
         public PlaceOrderMessage(int accountId, string symbol, int size, OrderSide side, bool synthetic, bool parked, OrderMetrics metrics, DateTime orderPlacementTime, Guid placeGuid)
         {
-            QUAREVIAUtils.VerifyArgument(size >= 0, "Can't create new order with zero/negative size");
+            QUAREVIAUtils.VerifyArgument(size > 0, "Can't create new order with zero/negative size");
             QUAREVIAUtils.VerifyArgumentNotNull(symbol, "Can't create new order with empty symbol");
 
             if (!placeGuid.Equals(Guid.Empty))
