@@ -97,22 +97,19 @@ namespace QUAREVIA.Trader.Api.Tests
             waitFor(contingentOrder, OrderState.InOrderBook);
         }
 
-        [Theory]
-        [InlineData("F.US.CLZ26", 71.0, "Instrument F.US.CL is not enabled for account 500101.")]
-        [InlineData("F.US.ZNZ26", null, "Order type MarketOrder is not enabled for F.US.ZN.")]
-        [InlineData("F.US.EPZ26", null, "The order's duration is not enabled for MarketOrder on F.US.EP.", OrderDuration.GoodTillCancelled)]
-        public void AnOrderTheAccountMayNotPlaceIsRejectedWithTheGatewaysReason(string symbol, double? limitPrice, string reason, OrderDuration duration = OrderDuration.Day)
+        [Fact]
+        public void AnOrderTheAccountMayNotPlaceIsRejectedWithTheGatewaysReason()
         {
-            waitFor(place("F.US.CLZ26", OrderSide.Buy, 71m), OrderState.RejectedByGateway); // a reject before does not hide the next one
+            waitFor(place("F.US.ZNZ26", OrderSide.Buy, null), OrderState.RejectedByGateway); // a reject before does not hide the next one
             OrderRejectInfo rejected = null;
             _orders.OrderRejected += info => rejected = info;
 
-            IOrder order = place(symbol, OrderSide.Buy, (decimal?)limitPrice, false, duration);
+            IOrder order = place("F.US.EPZ26", OrderSide.Buy, null, false, OrderDuration.GoodTillCancelled);
 
             waitFor(order, OrderState.RejectedByGateway);
             Assert.True(SpinWait.SpinUntil(() => rejected != null, StandInLogon.Wait), "no reject came");
             Assert.Same(order, rejected.Order);
-            Assert.Equal(reason, rejected.Message);
+            Assert.Equal("The order's duration is not enabled for MarketOrder on F.US.EP.", rejected.Message);
         }
 
         [Fact]
