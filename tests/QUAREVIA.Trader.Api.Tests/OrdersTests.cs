@@ -93,6 +93,8 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.True(SpinWait.SpinUntil(() => rejected != null, StandInLogon.Wait), "no reject came");
             Assert.Same(order, rejected.Order);
             Assert.Equal(reason, rejected.Message);
+            // a second order rejected at its place reaches its own order too
+            waitFor(place(symbol, OrderSide.Sell, (decimal?)limitPrice), OrderState.RejectedByGateway);
         }
 
         [Fact]

@@ -529,7 +529,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
                     onOrderRejected(order, message.RejectCode, message.MessageBody);
                     raiseAllOrdersCollectionChanged(order);
                 }
-                if (order.GetMostRecentIdFromGateway() == message.OriginalClientOrderId)
+                if (message.OriginalClientOrderId.IsValid && order.GetMostRecentIdFromGateway() == message.OriginalClientOrderId)
                 {
                     return;
                 }
