@@ -92,7 +92,7 @@ namespace QUAREVIA.Example
                     }
                 }
 
-                placeOrders(OrderManagerHome.GetComponent());
+                placeOrders(OrderManagerHome.GetComponent(), ComponentHome<IAccountManager>.GetComponent().GetAccountList().First().AccountId);
                 Console.WriteLine("Server time: {0:yyyy-MM-dd HH:mm:ss.fff} UTC", ComponentHome<ITimeManager>.GetComponent().GetUtcTime());
                 streamQuotes("F.US.EPH27");
                 foreach (IAccount account in ComponentHome<IAccountManager>.GetComponent().GetAccountList())
@@ -114,37 +114,42 @@ namespace QUAREVIA.Example
 
             ComponentManager.Stop();
             ComponentManager.Shutdown();
+            // the static log's writer thread, which the library's components write to, ends only here
+            QUAREVIA.Framework.Core.Utility.Log.Shutdown();
             Console.WriteLine("Framework stopped.");
             return exitCode;
         }
 
         /// <summary>
-        /// Places a limit order, moves its price and cancels it, then buys two at market and sells one, and places a market
-        /// order that the gateway rejects, printing each order state received.
+        /// Places on the account a limit order, moves its price and cancels it, then buys two at market and sells one, and
+        /// places a market order that the gateway rejects, printing each order state received; a rejected order stays as it is.
         /// </summary>
-        private static void placeOrders(IOrderManager orders)
+        private static void placeOrders(IOrderManager orders, int account)
         {
             orders.TransactionReceived += t => Console.WriteLine("Order {0} {1}: {2} -> {3}{4}", t.Order.OriginalIdFromGateway, t.Symbol, t.Type,
                 t.Order.State, t.FillSize > 0 ? string.Format(", filled {0} at {1}", t.FillSize, t.FillPrice.DecimalPrice) : "");
             orders.OrderRejected += r => Console.WriteLine("Rejected: " + r.Message);
             var metrics = new OrderMetrics("example");
-            var limit = new PlaceOrderMessage(500101, "F.US.EPZ26", 1, OrderSide.Buy, false, false, metrics, DateTime.UtcNow);
+            var limit = new PlaceOrderMessage(account, "F.US.EPZ26", 1, OrderSide.Buy, false, false, metrics, DateTime.UtcNow);
             limit.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(6000m), OrderDuration.Day);
             orders.SendOrderAction(limit);
-            IOrder order = orders.GetOrderBiz(new OrderKey(limit.OrderGuid, 500101));
-            SpinWait.SpinUntil(() => order.State == OrderState.InOrderBook, Wait);
-            var modify = new ModifyOrderMessage(order.OriginalIdFromGateway, order.GuidFromClient, 500101, DateTime.UtcNow, metrics);
-            modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(5990.5m));
-            orders.SendOrderAction(modify);
-            SpinWait.SpinUntil(() => order.LimitPrice.DecimalPrice == 5990.5m, Wait);
-            orders.SendOrderAction(new CancelOrderMessage(order.OriginalIdFromGateway, order.GuidFromClient, 500101, DateTime.UtcNow, metrics));
-            SpinWait.SpinUntil(() => order.State == OrderState.Cancelled, Wait);
+            IOrder order = orders.GetOrderBiz(new OrderKey(limit.OrderGuid, account));
+            SpinWait.SpinUntil(() => order.State == OrderState.InOrderBook || order.State == OrderState.RejectedByGateway, Wait);
+            if (order.State == OrderState.InOrderBook)
+            {
+                var modify = new ModifyOrderMessage(order.OriginalIdFromGateway, order.GuidFromClient, account, DateTime.UtcNow, metrics);
+                modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(5990.5m));
+                orders.SendOrderAction(modify);
+                SpinWait.SpinUntil(() => order.LimitPrice.DecimalPrice == 5990.5m, Wait);
+                orders.SendOrderAction(new CancelOrderMessage(order.OriginalIdFromGateway, order.GuidFromClient, account, DateTime.UtcNow, metrics));
+                SpinWait.SpinUntil(() => order.State == OrderState.Cancelled, Wait);
+            }
             foreach (var trade in new[] { Tuple.Create("F.US.EPZ26", OrderSide.Buy, 2), Tuple.Create("F.US.EPZ26", OrderSide.Sell, 1), Tuple.Create("F.US.CLZ26", OrderSide.Sell, 1) })
             {
-                var market = new PlaceOrderMessage(500101, trade.Item1, trade.Item3, trade.Item2, false, false, metrics, DateTime.UtcNow);
+                var market = new PlaceOrderMessage(account, trade.Item1, trade.Item3, trade.Item2, false, false, metrics, DateTime.UtcNow);
                 market.NewMarketOrder(OrderDuration.Day, default(DateTime));
                 orders.SendOrderAction(market);
-                IOrder placed = orders.GetOrderBiz(new OrderKey(market.OrderGuid, 500101));
+                IOrder placed = orders.GetOrderBiz(new OrderKey(market.OrderGuid, account));
                 SpinWait.SpinUntil(() => placed.State == OrderState.Filled || placed.State == OrderState.RejectedByGateway, Wait);
             }
         }

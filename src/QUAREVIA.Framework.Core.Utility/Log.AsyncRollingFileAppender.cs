@@ -109,15 +109,18 @@ namespace QUAREVIA.Framework.Core.Utility
 
         private void appendLoggingEvents()
         {
-            while (!_shuttingDown && _logAvailableEvent.WaitOne())
+            bool lastPass = false;
+            while (!lastPass && _logAvailableEvent.WaitOne())
             {
+                // on shutdown, one more pass writes the events logged before it
+                lastPass = _shuttingDown;
                 lock (_syncObject)
                 {
                     while (_eventInputQueue.Count > 0 && !_forceStop)
                         _eventOutputQueue.Enqueue(_eventInputQueue.Dequeue());
                 }
 
-                if (_shuttingDown || _forceStop)
+                if (_forceStop)
                     break;
 
                 if (_logOutputQueueSize)

@@ -4,6 +4,7 @@ using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
+using Unity;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -45,7 +46,17 @@ namespace QUAREVIA.Trader.Api.Tests
                 string line = "J1 logger line " + System.Guid.NewGuid();
                 logger.Info(line);
 
-                Assert.True(LogFiles.WaitForText(logger.LogFilesFolder, "*.log", line), "the line did not reach " + logger.LogFilesFolder);
+                string folder = ComponentManager.Container.Resolve<IPathProvider>("PathProvider").LogFilesFolder;
+                Assert.True(LogFiles.WaitForText(folder, "QUAREVIA.Trader.Api.log.*", line), "the line did not reach " + folder);
+
+                // a log older than the kept days is deleted when the Logger starts
+                string oldLog = Path.Combine(folder, "QUAREVIA.Trader.Api.log.20000101");
+                File.WriteAllText(oldLog, line);
+                File.SetLastWriteTime(oldLog, System.DateTime.Today.AddDays(-40));
+                ComponentManager.Stop();
+                ComponentManager.Shutdown();
+                ComponentManager.LoadDefault();
+                Assert.False(File.Exists(oldLog));
             }
             finally
             {

@@ -19,6 +19,12 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(AppDomain.CurrentDomain.SetupInformation.ApplicationBase.TrimEnd(Path.DirectorySeparatorChar),
                          Path.GetDirectoryName(file));
             Assert.True(LogFiles.WaitForText(Path.GetDirectoryName(file), Path.GetFileName(file), line), "the line did not reach " + file);
+
+            // Log.Shutdown writes the lines logged before it
+            for (int i = 1; i <= 2000; i++)
+                Log.Info("{0} #{1}", line, i);
+            Log.Shutdown();
+            Assert.Contains(line + " #2000", File.ReadAllText(file));
         }
     }
 }
