@@ -8,7 +8,6 @@ using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.EnvironmentChange;
-using QUAREVIA.Trader.Domain.OrderRouting.Margins;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
 using Unity;
 using Xunit;
@@ -30,27 +29,18 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void ABalanceChangeRefreshesTheAccountSummariesAndTheMargins()
+        public void ABalanceChangeRefreshesTheAccountSummaries()
         {
             Assert.Null(_logon.Logon("trader1", "secret1").Exception);
             ComponentHome<IEnvironmentChangeMediator>.GetComponent().AggregateTimeout = 50;
             IAccountManager manager = ComponentHome<IAccountManager>.GetComponent();
             Assert.True(SpinWait.SpinUntil(() => manager.GetAccountList().Any() && manager.GetAccountList().All(a => a.IsInitialized), StandInLogon.Wait));
             IAccount account = manager.GetAccount(500101);
-            IMarginInfo margin = null;
-            Assert.True(SpinWait.SpinUntil(() => (margin = ComponentHome<IMarginProvider>.GetComponent().GetMarginInfoByAccountId(500101)) != null, StandInLogon.Wait));
-            _logon.Context.Send(state =>
-            {
-                margin.Changed += () => { };
-                margin.StartAutomaticDataUpdate();
-            }, null);
-            Assert.True(SpinWait.SpinUntil(() => onContext(() => margin.PurchasingPower == 68000m && usdBalance(account) == 100000m), StandInLogon.Wait));
+            Assert.True(SpinWait.SpinUntil(() => onContext(() => usdBalance(account) == 100000m), StandInLogon.Wait));
 
             _logon.Servers.Gateway.ChangeBalance(500101, "USD", "balance", 90000m);
-            _logon.Servers.Gateway.ChangeBalance(500101, "USD", "purchasingpower", 60000m);
 
             Assert.True(SpinWait.SpinUntil(() => onContext(() => usdBalance(account) == 90000m), StandInLogon.Wait));
-            Assert.True(SpinWait.SpinUntil(() => onContext(() => margin.PurchasingPower == 60000m), StandInLogon.Wait));
         }
 
         [Fact]

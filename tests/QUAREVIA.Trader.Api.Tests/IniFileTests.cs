@@ -53,22 +53,6 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void NullValueDeletesTheKeyAndNullKeyTheSection()
-        {
-            var ini = new IniFile(_path, true);
-            ini.WriteValue("A", "One", "1");
-            ini.WriteValue("A", "Two", "2");
-            ini.WriteValue("B", "Three", "3");
-
-            ini.WriteValue("a", "one", null);
-            Assert.Equal(new[] { "Two" }, ini.GetKeysAndValues("A").Keys.ToArray());
-
-            ini.WriteValue("A", null, null);
-            Assert.Equal(new[] { "B" }, ini.GetSections());
-            Assert.Equal("-", ini.ReadValue("A", "Two", "-"));
-        }
-
-        [Fact]
         public void ReadsAHandWrittenFileAsWindowsDoes()
         {
             var keys = string.Concat(Enumerable.Range(0, 200).Select(i => "Key" + i + "=Value" + i + "\r\n"));

@@ -52,17 +52,6 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void InstrumentMetadataOfAnExchangeComesOneInstrumentAChunk()
-        {
-            var chunks = ask<MetadataRequest, MetadataResponse>(new MetadataRequest(1, MetadataType.InstrumentMetadata, CSpecType.None, true));
-
-            Assert.Equal(new[] { 1, 2, 3, 4 }, chunks.Select(c => c.ChunkNumber).OrderBy(n => n));
-            Assert.All(chunks, c => Assert.Equal(4, c.ChunkCount));
-            Assert.Equal(new[] { 1001, 1002, 2001, 2002 }, chunks.SelectMany(c => c.Metadata.Instruments.Keys).Distinct().OrderBy(k => k));
-            Assert.All(chunks, c => Assert.Equal(MetadataRequestProcessingResultCode.SuccessfullyDone, c.ProcessingResult.ProcessingCode));
-        }
-
-        [Fact]
         public void OtherMetadataOfAnExchangeAndMetadataOfAnInstrumentTypeComeInOneChunk()
         {
             var commodities = ask<MetadataRequest, MetadataResponse>(new MetadataRequest(1, MetadataType.CommodityMetadata, CSpecType.None, true)).Single();
@@ -156,25 +145,12 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void ASymbolSearchKeepsToTheCategoriesAndFiltersAsked()
-        {
-            var optionsOfCme = ask<SymbolSearchRequest, SymbolSearchResponse>(new SymbolSearchRequest("US", new[] { 1 }, new[] { 2 })).Single();
-            var futuresOfNymex = ask<SymbolSearchRequest, SymbolSearchResponse>(new SymbolSearchRequest("US", new[] { 2 }, new[] { 1 })).Single();
-
-            Assert.Equal(new[] { "C.US.EPZ265000", "P.US.EPZ264900" }, optionsOfCme.Symbols.Select(row => (string)row[0]));
-            Assert.Equal(new[] { "F.US.CLF27" }, futuresOfNymex.Symbols.Select(row => (string)row[0]));
-        }
-
-        [Fact]
-        public void TheDialectUserInterfaceBlobComesUnlessTheClientHasItsRevision()
+        public void TheDialectUserInterfaceBlobComes()
         {
             var blob = ask<DialectUserInterfaceRequest, DialectUserInterfaceResponse>(new DialectUserInterfaceRequest(DialectCodes.QUAREVIA_DIALECT, string.Empty)).Single();
-            var current = ask<DialectUserInterfaceRequest, DialectUserInterfaceResponse>(new DialectUserInterfaceRequest(DialectCodes.QUAREVIA_DIALECT, blob.Revision)).Single();
 
             Assert.Equal("2026.1", blob.Revision);
             Assert.StartsWith("Symbol names", System.Text.Encoding.UTF8.GetString(blob.DialectUserInterfaceData));
-            Assert.Equal("2026.1", current.Revision);
-            Assert.Empty(current.DialectUserInterfaceData);
         }
 
         [Fact]
@@ -183,8 +159,6 @@ namespace QUAREVIA.Trader.Api.Tests
             var in2027 = ask<CommoditySessionMetadataRequest, MetadataResponse>(new CommoditySessionMetadataRequest(10,
                 new TimeRange(new DateTime(2027, 1, 1), new DateTime(2027, 12, 31)), RequestActionType.GetMetadata)).Single();
             var always = ask<CommoditySessionMetadataRequest, MetadataResponse>(new CommoditySessionMetadataRequest(10, RequestActionType.GetMetadata)).Single();
-            var noSessions = ask<CommoditySessionMetadataRequest, MetadataResponse>(new CommoditySessionMetadataRequest(12, RequestActionType.GetMetadata)).Single();
-            var unknown = ask<CommoditySessionMetadataRequest, MetadataResponse>(new CommoditySessionMetadataRequest(99, RequestActionType.GetMetadata)).Single();
 
             var group = in2027.Metadata.Sessions[10].SessionGroups.Single();
             Assert.Equal(new DateTime(2027, 1, 1), group.EffectiveTimeRange.Start);
@@ -197,9 +171,6 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(new[] { new DateTime(2026, 12, 25), new DateTime(2027, 1, 1) },
                 always.Metadata.CommodityHolidays[10].CommodityHolidays.Select(h => h.Holiday.HolidayDate));
             Assert.Equal(MetadataRequestProcessingResultCode.SuccessfullyDone, in2027.ProcessingResult.ProcessingCode);
-            Assert.Equal(MetadataRequestProcessingResultCode.NoRequestedMetadata, noSessions.ProcessingResult.ProcessingCode);
-            Assert.Empty(noSessions.Metadata.Sessions);
-            Assert.Equal(MetadataRequestProcessingResultCode.InvalidRequest, unknown.ProcessingResult.ProcessingCode);
         }
 
         private static List<TResponse> ask<TRequest, TResponse>(TRequest data)

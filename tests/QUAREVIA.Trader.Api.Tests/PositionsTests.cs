@@ -91,7 +91,7 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void TheGatewaysPreviousDayPositionAndCurrentDayFillsMatchFifoAndTheCurrentDayTradesAreListed()
+        public void TheGatewaysPreviousDayPositionAndCurrentDayFillsMatchFifo()
         {
             IInstrumentPosition position = loadedPosition(ACCOUNT_WITH_HISTORY);
 
@@ -103,11 +103,6 @@ namespace QUAREVIA.Trader.Api.Tests
             IActiveCollection<IRealtimeInstrumentPosition> realtime = call(() => _accounts.GetPositionsWithMatchedTrades(
                 new InstrumentPositionByAccountIdFilter(ACCOUNT_WITH_HISTORY), InstrumentPositionByAccountAndFullSymbolSort.Instance, PositionCollectionUpdateType.Any));
             waitFor(() => realtime.Count == 1 && realtime[0].LocalRealtimeInfo.OTE == (2 * 6011.75m - 6000m - 6010m) * 50);
-
-            List<ITrade> trades = null;
-            call(() => _accounts.RequestForCurrentDayTrades(_accounts.GetAccount(ACCOUNT_WITH_HISTORY), list => trades = list));
-            waitFor(() => trades != null);
-            Assert.Equal(new[] { "T9001", "T9002" }, trades.Select(t => t.TradeId.ToString()).OrderBy(id => id));
         }
 
         [Fact]

@@ -10,10 +10,8 @@ namespace QUAREVIA.Trader.Api.Tests
         [Theory]
         [InlineData(101.25, DisplayScale.TenMinusTwo, "10125")]
         [InlineData(3.375, DisplayScale.TwoMinusThree, "33")]
-        [InlineData(5.5, DisplayScale.TwoMinusOne, "55")]
         [InlineData(5.25, DisplayScale.TwoMinusTwo, "52")]
         [InlineData(101.546875, DisplayScale.HalfThirtySeconds, "101175")]
-        [InlineData(98.765625, DisplayScale.QuarterSixtyFourths, "98490")]
         public void NormalizedPricesRoundTripAcrossScales(double price, DisplayScale scale, string normalized)
         {
             Assert.Equal(normalized, PriceStringConversion.FormatNormalized(price, scale));

@@ -1,6 +1,4 @@
 using System;
-using System.Data;
-using System.Linq;
 using System.Threading;
 using QUAREVIA.StandInServers;
 using QUAREVIA.Trader.Core.ComponentFramework;

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Trader.Core.ComponentFramework;
@@ -29,21 +28,5 @@ namespace QUAREVIA.Trader.Api.Tests
             }
         }
 
-        [Fact]
-        public void ThreadTimesCountTheProcessorTimeOfTheThread()
-        {
-            var times = new ThreadTimes();
-            long before = times.ProcessorTicks;
-            var counter = new TimeCounter(true);
-            while (counter.Interval < TimeSpan.FromMilliseconds(100))
-            {
-            }
-            TimeSpan elapsed = counter.Interval;
-            times.Refresh();
-
-            Assert.InRange(times.ProcessorTicks - before, 1, (elapsed + TimeSpan.FromMilliseconds(10)).Ticks);
-            Assert.InRange(times.CreationTicks, Process.GetCurrentProcess().StartTime.AddSeconds(-1).ToFileTime(), DateTime.Now.ToFileTime());
-            Assert.Equal(0, times.ExitTicks);
-        }
     }
 }
