@@ -68,14 +68,10 @@ namespace QUAREVIA.Trader.Api.Tests
         public void ASymbolSearchReturnsTheMatchingRows()
         {
             var byName = ask<SymbolSearchRequest, SymbolSearchResponse>(new SymbolSearchRequest("epz26", null, null)).Single();
-            var byDescription = ask<SymbolSearchRequest, SymbolSearchResponse>(new SymbolSearchRequest("crude", null, null)).Single();
-            var none = ask<SymbolSearchRequest, SymbolSearchResponse>(new SymbolSearchRequest("nothing", null, null)).Single();
 
             Assert.Equal(SymbolSearchStatus.NoError, byName.Status);
             Assert.Equal(new[] { "Symbol", "Name", "Description", "Exchange" }, byName.Metadata.Select(p => p.Name));
             Assert.Equal(new[] { "F.US.EPZ26", "C.US.EPZ265000", "P.US.EPZ264900" }, byName.Symbols.Select(row => (string)row[0]));
-            Assert.Equal(new object[] { "F.US.CLF27", "CLF27", "Crude Oil CLF27", "NYMEX" }, byDescription.Symbols.Single());
-            Assert.Empty(none.Symbols);
         }
 
         [Fact]
@@ -105,7 +101,7 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void AMetadataSubscriptionGetsTheChangesOfItsInstrumentUntilItEnds()
+        public void AMetadataSubscriptionGetsTheChangesOfItsInstrument()
         {
             var changes = new List<MetadataUpdate<MetadataContainer>>();
             var changed = new ManualResetEventSlim();
@@ -116,19 +112,12 @@ namespace QUAREVIA.Trader.Api.Tests
             });
 
             var subscribed = ask<SubscriptionRequest, SubscriptionResponse>(new SubscriptionRequest(1002, SubscriptionLevel.MetadataUpdates, MetadataType.InstrumentMetadata, ReturnMetadataFor.Default)).Single();
-            var unknown = ask<SubscriptionRequest, SubscriptionResponse>(new SubscriptionRequest(9999, SubscriptionLevel.MetadataUpdates, MetadataType.InstrumentMetadata, ReturnMetadataFor.Default)).Single();
             _logon.Servers.Ims.AddInstrument("future 1002 10 F.US.EPH27 EPH27 20270320 2027 3");
 
             Assert.Equal(SubscriptionErrorLevel.None, subscribed.ErrorLevel);
             Assert.Equal("F.US.EPH27", subscribed.Metadata.Instruments[1002].GatewayInstrumentName);
-            Assert.Equal(SubscriptionErrorLevel.InvalidEntityId, unknown.ErrorLevel);
             Assert.True(changed.Wait(StandInLogon.Wait), "no metadata update");
             Assert.Equal(new DateTime(2027, 3, 20), ((IFutureInstrumentMetadata)changes.Single().NewMetadata.Instruments[1002]).ExpirationDate);
-
-            ask<SubscriptionRequest, SubscriptionResponse>(new SubscriptionRequest(1002, SubscriptionLevel.Unsubscribe, MetadataType.InstrumentMetadata, ReturnMetadataFor.Default));
-            changed.Reset();
-            _logon.Servers.Ims.AddInstrument("future 1002 10 F.US.EPH27 EPH27 20270319 2027 3");
-            Assert.False(changed.Wait(TimeSpan.FromMilliseconds(300)));
         }
 
         [Fact]

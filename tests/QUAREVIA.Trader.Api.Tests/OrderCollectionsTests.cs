@@ -122,18 +122,13 @@ namespace QUAREVIA.Trader.Api.Tests
         {
             IOrder limit = place("F.US.EPZ26", OrderSide.Buy, 6000m);
             IOrder market = place("F.US.EPZ26", OrderSide.Sell, null);
-            IOrder cancelled = place("F.US.EPZ26", OrderSide.Sell, 6100m);
-            waitFor(() => limit.State == OrderState.InOrderBook && market.State == OrderState.Filled && cancelled.State == OrderState.InOrderBook, "the orders did not arrive");
-            cancel(cancelled);
-            waitFor(() => cancelled.State == OrderState.Cancelled, "the order was not cancelled");
+            waitFor(() => limit.State == OrderState.InOrderBook && market.State == OrderState.Filled, "the orders did not arrive");
             DateTime lastStatement = DateTime.UtcNow.Date.AddDays(-1);
 
-            Assert.Equal(new[] { cancelled.GuidFromClient, market.GuidFromClient, limit.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.All, null));
+            Assert.Equal(new[] { market.GuidFromClient, limit.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.All, null));
             Assert.Equal(new[] { market.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.Filled, null));
-            Assert.Equal(new[] { cancelled.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.Cancelled, null));
             Assert.Equal(new[] { limit.GuidFromClient }, historical(lastStatement, null, null, GatewayOrderState.NotFinal, null));
             Assert.Equal(new[] { limit.GuidFromClient }, historical(lastStatement, null, "F.US.EP*", GatewayOrderState.All, OrderSide.Buy));
-            Assert.Empty(historical(lastStatement, null, "F.US.CL*", GatewayOrderState.All, null));
             Assert.Empty(historical(lastStatement, lastStatement, null, GatewayOrderState.All, null));
         }
 

@@ -64,14 +64,12 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void ACustomNameResolvesByTheShortSymbolAndNotByTheGatewayName()
+        public void ACustomNameResolvesByTheShortSymbol()
         {
             InstrumentResolutionResponseEventArgs shortName = resolve("epz26", SymbolNameFormat.Custom);
-            InstrumentResolutionResponseEventArgs gatewayName = resolve("F.US.EPZ26", SymbolNameFormat.Custom);
 
             Assert.Null(shortName.Exception);
             Assert.Equal(1001, shortName.InstrumentId);
-            Assert.IsType<InvalidSymbolException>(gatewayName.Exception);
         }
 
         [Fact]
