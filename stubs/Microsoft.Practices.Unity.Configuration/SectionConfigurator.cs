@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
 using System.Linq;
-using System.Reflection;
 using System.Xml;
 using Unity;
 using Unity.Injection;
@@ -20,21 +19,10 @@ namespace Microsoft.Practices.Unity.Configuration
     {
         private static readonly Dictionary<string, Type> BuiltInAliases = new Dictionary<string, Type>
         {
-            { "object", typeof(object) }, { "string", typeof(string) }, { "bool", typeof(bool) },
-            { "char", typeof(char) }, { "byte", typeof(byte) }, { "short", typeof(short) },
-            { "int", typeof(int) }, { "long", typeof(long) }, { "float", typeof(float) },
-            { "double", typeof(double) }, { "decimal", typeof(decimal) }, { "DateTime", typeof(DateTime) },
-            { "TimeSpan", typeof(TimeSpan) }, { "Guid", typeof(Guid) }, { "Uri", typeof(Uri) },
             { "singleton", typeof(ContainerControlledLifetimeManager) },
-            { "transient", typeof(TransientLifetimeManager) },
-            { "hierarchical", typeof(HierarchicalLifetimeManager) },
-            { "external", typeof(ExternallyControlledLifetimeManager) },
-            { "perthread", typeof(PerThreadLifetimeManager) },
-            { "perresolve", typeof(PerResolveLifetimeManager) },
         };
 
         private readonly XmlElement _root;
-        private readonly Dictionary<string, string> _aliases = new Dictionary<string, string>();
         private readonly List<string> _namespaces = new List<string>();
         private readonly List<string> _assemblies = new List<string>();
         private readonly Dictionary<string, Type> _elements = new Dictionary<string, Type>();
@@ -45,7 +33,7 @@ namespace Microsoft.Practices.Unity.Configuration
             _root = root;
         }
 
-        public void Configure(IUnityContainer container, string containerName)
+        public void Configure(IUnityContainer container)
         {
             _container = container;
             var extensions = new List<XmlElement>();
@@ -54,7 +42,6 @@ namespace Microsoft.Practices.Unity.Configuration
             {
                 switch (element.LocalName)
                 {
-                    case "alias": _aliases[Required(element, "alias")] = Required(element, "type"); break;
                     case "namespace": _namespaces.Add(Required(element, "name")); break;
                     case "assembly": _assemblies.Add(Required(element, "name")); break;
                     case "sectionExtension": extensions.Add(element); break;
@@ -72,19 +59,15 @@ namespace Microsoft.Practices.Unity.Configuration
                 extension.AddExtensions(new ExtensionContext(_elements));
             }
 
-            var target = string.IsNullOrEmpty(containerName)
-                ? containers.FirstOrDefault(c => string.IsNullOrEmpty(Attribute(c, "name"))) ?? containers.FirstOrDefault()
-                : containers.FirstOrDefault(c => Attribute(c, "name") == containerName);
+            var target = containers.FirstOrDefault();
             if (target == null)
-                throw new ConfigurationErrorsException("The '" + UnityConfigurationSection.SectionName + "' section has no <container> element" +
-                                                       (string.IsNullOrEmpty(containerName) ? "." : " named '" + containerName + "'."));
+                throw new ConfigurationErrorsException("The '" + UnityConfigurationSection.SectionName + "' section has no <container> element.");
 
             foreach (var element in Children(target))
             {
                 switch (element.LocalName)
                 {
                     case "register": Register(element); break;
-                    case "instance": RegisterInstance(element); break;
                     default: throw Unsupported(element);
                 }
             }
@@ -105,7 +88,6 @@ namespace Microsoft.Practices.Unity.Configuration
                 {
                     case "lifetime": lifetime = CreateLifetime(Required(child, "type")); break;
                     case "constructor": members.Add(CreateConstructor(child, to)); break;
-                    case "property": members.Add(CreateProperty(child, to)); break;
                     default: throw Unsupported(child);
                 }
             }
@@ -113,24 +95,9 @@ namespace Microsoft.Practices.Unity.Configuration
             _container.RegisterType(from, to, name, lifetime, members.ToArray());
         }
 
-        private void RegisterInstance(XmlElement element)
-        {
-            var typeName = Attribute(element, "type");
-            var type = typeName == null ? typeof(string) : ResolveType(typeName);
-            var value = ConvertValue(Required(element, "value"), type);
-            _container.RegisterInstance(type, NullIfEmpty(Attribute(element, "name")), value);
-        }
-
         private ITypeLifetimeManager CreateLifetime(string typeName)
         {
             var type = FindType(typeName);
-            if (type == null)
-            {
-                // Also accept Unity 2 style names such as "Microsoft.Practices.Unity.ContainerControlledLifetimeManager, ...".
-                var shortName = typeName.Split(',')[0].Trim();
-                shortName = shortName.Substring(shortName.LastIndexOf('.') + 1);
-                type = typeof(LifetimeManager).Assembly.GetType("Unity.Lifetime." + shortName, false);
-            }
             if (type == null || !typeof(ITypeLifetimeManager).IsAssignableFrom(type) || type.IsAbstract)
                 throw new ConfigurationErrorsException("The lifetime manager type '" + typeName + "' could not be resolved to a Unity type lifetime manager.");
             return (ITypeLifetimeManager)Activator.CreateInstance(type, nonPublic: true);
@@ -149,7 +116,7 @@ namespace Microsoft.Practices.Unity.Configuration
 
             var candidates = type.GetConstructors()
                 .Where(c => c.GetParameters().Length == parameters.Count &&
-                            c.GetParameters().All(pi => byName.TryGetValue(pi.Name, out var p) && ParameterTypeMatches(p, pi.ParameterType)))
+                            c.GetParameters().All(pi => byName.ContainsKey(pi.Name)))
                 .ToList();
             if (candidates.Count != 1)
                 throw new ConfigurationErrorsException(
@@ -163,52 +130,27 @@ namespace Microsoft.Practices.Unity.Configuration
             return new InjectionConstructor(ctor, values);
         }
 
-        private bool ParameterTypeMatches(XmlElement param, Type parameterType)
-        {
-            var typeName = Attribute(param, "type");
-            return typeName == null || ResolveType(typeName) == parameterType;
-        }
-
-        private InjectionMember CreateProperty(XmlElement element, Type type)
-        {
-            var name = Required(element, "name");
-            var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-            if (property == null || !property.CanWrite)
-                throw new ConfigurationErrorsException("The type '" + type.FullName + "' has no settable public property '" + name + "'.");
-            return new InjectionProperty(name, CreateParameterValue(element, property.PropertyType));
-        }
-
         /// <summary>
-        /// Reads the value of a &lt;param&gt; or &lt;property&gt; element: a value attribute,
-        /// dependency attributes, or one child element (value, dependency, optional, array or an extension element).
+        /// Reads the value of a &lt;param&gt; element: a value attribute, a dependencyName attribute,
+        /// or one child element (an array or an extension element).
         /// </summary>
         private ParameterValue CreateParameterValue(XmlElement element, Type targetType)
         {
             var value = Attribute(element, "value");
             var dependencyName = Attribute(element, "dependencyName");
-            var dependencyType = Attribute(element, "dependencyType");
             var children = Children(element).ToList();
-            var forms = (value != null ? 1 : 0) + (dependencyName != null || dependencyType != null ? 1 : 0) + children.Count;
+            var forms = (value != null ? 1 : 0) + (dependencyName != null ? 1 : 0) + children.Count;
             if (forms > 1)
                 throw new ConfigurationErrorsException("The element '" + element.LocalName + "' named '" + Attribute(element, "name") + "' specifies more than one value.");
 
             if (value != null)
                 return new InjectionParameter(targetType, ConvertValue(value, targetType));
             if (children.Count == 0)
-                return new ResolvedParameter(dependencyType == null ? targetType : ResolveType(dependencyType), NullIfEmpty(dependencyName));
+                return new ResolvedParameter(targetType, NullIfEmpty(dependencyName));
 
             var child = children[0];
             switch (child.LocalName)
             {
-                case "value":
-                    return new InjectionParameter(targetType, ConvertValue(Required(child, "value"), targetType));
-                case "dependency":
-                case "optional":
-                    var typeName = Attribute(child, "type");
-                    var name = NullIfEmpty(Attribute(child, "name"));
-                    if (child.LocalName == "optional" || typeName == "optional")
-                        return new OptionalParameter(typeName == null || typeName == "optional" ? targetType : ResolveType(typeName), name);
-                    return new ResolvedParameter(typeName == null ? targetType : ResolveType(typeName), name);
                 case "array":
                     return new InjectionParameter(targetType, CreateArray(child, targetType));
             }
@@ -270,9 +212,7 @@ namespace Microsoft.Practices.Unity.Configuration
 
         private Type FindType(string name)
         {
-            if (_aliases.TryGetValue(name, out var aliased))
-                name = aliased;
-            else if (BuiltInAliases.TryGetValue(name, out var builtIn))
+            if (BuiltInAliases.TryGetValue(name, out var builtIn))
                 return builtIn;
 
             var type = GetType(name);
@@ -281,18 +221,7 @@ namespace Microsoft.Practices.Unity.Configuration
                     type = type ?? GetType(ns + "." + name + ", " + assembly);
             foreach (var assembly in _assemblies)
                 type = type ?? GetType(name + ", " + assembly);
-            if (type != null)
-                return type;
-
-            var candidates = new[] { name }.Concat(_namespaces.Select(ns => ns + "." + name)).ToList();
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-                foreach (var candidate in candidates)
-                {
-                    type = SafeGet(() => assembly.GetType(candidate, false));
-                    if (type != null)
-                        return type;
-                }
-            return null;
+            return type;
         }
 
         private static Type GetType(string name)

@@ -37,24 +37,16 @@ namespace Microsoft.Practices.Unity.Configuration
         }
 
         /// <summary>
-        /// Applies the unnamed &lt;container&gt; element (or the first one) to <paramref name="container"/>.
+        /// Applies the &lt;container&gt; element to <paramref name="container"/>.
         /// </summary>
         public void Configure(IUnityContainer container)
-        {
-            Configure(container, null);
-        }
-
-        /// <summary>
-        /// Applies the &lt;container&gt; element with the given name to <paramref name="container"/>.
-        /// </summary>
-        public void Configure(IUnityContainer container, string containerName)
         {
             if (container == null)
                 throw new ArgumentNullException(nameof(container));
             if (_root == null)
                 throw new ConfigurationErrorsException("The '" + SectionName + "' section has not been read.");
 
-            new SectionConfigurator(_root).Configure(container, containerName);
+            new SectionConfigurator(_root).Configure(container);
         }
     }
 }

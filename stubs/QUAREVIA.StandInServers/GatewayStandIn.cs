@@ -75,12 +75,6 @@ namespace QUAREVIA.StandInServers
             _orderBook = new GatewayOrderBook(_tables);
         }
 
-        /// <summary>The data lists the queries are answered from; a change shows in the next answers.</summary>
-        public GatewayTables Tables
-        {
-            get { return _tables; }
-        }
-
         public IList<GatewayTrader> Traders
         {
             get { return _traders; }

@@ -125,18 +125,6 @@ namespace QUAREVIA.StandInServers
                 rows = _rows[query.qtype].Where(row => accountIndex < 0 || accounts.Contains(row[accountIndex]))
                     .Where(row => query.QLISTFLT == null || passes(query.QLISTFLT.QFLTEXPR, row, value)).Select(row => row.ToArray()).ToList();
             }
-            if (query.QLISTSORT != null && query.QLISTSORT.QSORTCOL != null)
-            {
-                IOrderedEnumerable<string[]> sorted = null;
-                foreach (QSORTCOLType sort in query.QLISTSORT.QSORTCOL)
-                {
-                    Func<string[], string> key = row => value(row, sort.colname);
-                    sorted = sorted == null
-                        ? (sort.dir == QSORTCOLTypeDir.desc ? rows.OrderByDescending(key, StringComparer.Ordinal) : rows.OrderBy(key, StringComparer.Ordinal))
-                        : (sort.dir == QSORTCOLTypeDir.desc ? sorted.ThenByDescending(key, StringComparer.Ordinal) : sorted.ThenBy(key, StringComparer.Ordinal));
-                }
-                rows = sorted;
-            }
             return new GatewayDataList
             {
                 ListType = query.qtype,

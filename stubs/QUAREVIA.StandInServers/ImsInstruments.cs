@@ -50,11 +50,6 @@ namespace QUAREVIA.StandInServers
             return result;
         }
 
-        public IEnumerable<IInstrumentMetadata> Instruments
-        {
-            get { return _instruments.Values; }
-        }
-
         /// <summary>
         /// The instrument of a symbol: its gateway name (F.US.EPZ26) for a legacy symbol, its short name (EPZ26) otherwise.
         /// </summary>

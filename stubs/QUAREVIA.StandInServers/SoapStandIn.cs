@@ -187,11 +187,6 @@ namespace QUAREVIA.StandInServers
             return element == null ? null : element.Value;
         }
 
-        public int Int(string name)
-        {
-            return int.Parse(Text(name), CultureInfo.InvariantCulture);
-        }
-
         public T Enum<T>(string name)
         {
             return (T)System.Enum.Parse(typeof(T), Text(name).Trim().Replace(' ', ','));
