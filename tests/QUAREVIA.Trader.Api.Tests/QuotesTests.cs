@@ -49,7 +49,7 @@ namespace QUAREVIA.Trader.Api.Tests
             onContext(cl.Add);
 
             waitFor(() => ep.Count(ep.Trades) == epTicks.Trades.Count() && ep.Count(ep.BidAsks) == epTicks.Quotes.Count(q => q.IsBidAsk)
-                && ep.Count(ep.Specials) > 0 && ep.Count(ep.Doms) == 2);
+                && ep.Count(ep.Doms) == 2);
             Assert.Equal(epTicks.Trades.Select(t => t.Price + "x" + t.Volume), ep.Items(ep.Trades).Select(t => t.Price + "x" + t.Volume));
             Assert.Equal(epTicks.Quotes.Where(q => q.IsBidAsk).Select(q => q.Price + "x" + q.Volume + "/" + q.Ask + "x" + q.AskVolume),
                 ep.Items(ep.BidAsks).Select(b => b.BestBid.Price + "x" + b.BestBid.Volume + "/" + b.BestAsk.Price + "x" + b.BestAsk.Volume));
@@ -61,17 +61,21 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal((decimal)epTicks.Open, ScaledPrice.GetDecimalPriceSafe(ep.Instrument.TodayBar.Open));
             Assert.Equal((decimal)epTicks.High, ScaledPrice.GetDecimalPriceSafe(ep.Instrument.TodayBar.High));
             Assert.Equal((decimal)epTicks.Low, ScaledPrice.GetDecimalPriceSafe(ep.Instrument.TodayBar.Low));
-            Assert.Contains(ep.Items(ep.Specials), special => special.Settlement == epTicks.Settlement);
 
             // CL is not enabled for DOM: its ticks come, no DOM
             waitFor(() => cl.Count(cl.Trades) == clTicks.Trades.Count());
             Assert.Equal(0, cl.Count(cl.Doms));
 
+            // the settlement comes at the end of the first quotes, which can be before the last handler is added: it comes again
+            _logon.Servers.DataServer.Replay();
+            waitFor(() => ep.Count(ep.Specials) > 0 && cl.Count(cl.Trades) == 2 * clTicks.Trades.Count());
+            Assert.Contains(ep.Items(ep.Specials), special => special.Settlement == epTicks.Settlement);
+
             onContext(ep.Remove);
             waitFor(() => ep.Instrument.SubscriptionLevel == InstrumentSubscriptionLevel.Unsubscribe);
             int epTrades = ep.Count(ep.Trades);
             _logon.Servers.DataServer.Replay();
-            waitFor(() => cl.Count(cl.Trades) == 2 * clTicks.Trades.Count());
+            waitFor(() => cl.Count(cl.Trades) == 3 * clTicks.Trades.Count());
             Assert.Equal(epTrades, ep.Count(ep.Trades));
         }
 
