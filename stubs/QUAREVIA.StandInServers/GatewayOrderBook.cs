@@ -1,7 +1,8 @@
 // Stand-in for the trading platform's order book behind the gateway: keeps the orders the traders place, works limit and
 // stop orders, fills market orders at the stand-in's price of the instrument (the price table of gateway.txt), parks orders
-// placed parked until they are activated (one, or all that match activate-all filters), modifies and cancels working
-// orders (one, or all that match cancel-all filters), fills working limit and stop orders the stand-in's price reaches
+// placed parked until they are activated (one, or all that match activate-all filters), modifies and cancels working, parked
+// and contingent orders (one, or the working and contingent ones that match cancel-all filters; cancelling an OPO primary cancels
+// the orders that wait on it), fills working limit and stop orders the stand-in's price reaches
 // (cancelling the other orders of an OCO pair, or sending the contingent orders of an OPO primary to work), and rejects orders for an
 // instrument, order type or duration the account's enablements (allowedinstruments, orderenablements of gateway.txt) do not allow; a
 // modify or cancel of a filled or cancelled order is refused with its modify or cancel rejected transaction; each change is answered with
@@ -85,11 +86,11 @@ namespace QUAREVIA.StandInServers
                     refused.Message = "Order " + change.OrderIdText + " is not working.";
                     return new GatewayOrderEvent { OS = new[] { status(order) } };
                 }
-                if (order == null || order.Status.OrderStatus != GatewayOrderState.InOrderBook)
+                if (order == null || !new[] { GatewayOrderState.InOrderBook, GatewayOrderState.ParkedByGateway, GatewayOrderState.Contingent }.Contains(order.Status.OrderStatus))
                 {
                     return reject(guid, type, NotWorkingCode, "Order " + change.OrderIdText + " is not working.");
                 }
-                return cancel ? cancelOrder(order) : modify(order, (GatewayModifyOrder)change);
+                return cancel ? new GatewayOrderEvent { OS = cancelOrder(order).Select(status).ToArray() } : modify(order, (GatewayModifyOrder)change);
             }
         }
 
@@ -124,7 +125,7 @@ namespace QUAREVIA.StandInServers
         }
 
         /// <summary>
-        /// Cancels the working orders, or activates the parked orders, that match one of the filters of a cancel-all or
+        /// Cancels the working and contingent orders, or activates the parked orders, that match one of the filters of a cancel-all or
         /// activate-all action: the account, parked or not, the side, the symbol (any when empty) and GTC only when asked.
         /// </summary>
         private GatewayOrderEvent group(object action)
@@ -136,23 +137,15 @@ namespace QUAREVIA.StandInServers
                 GatewayPlaceOrder place = order.Status.PlaceOrder;
                 var item = (GatewayOrderItem)place.OrderItem;
                 return place.AccountId.Value == filter.AccountId.Value
-                       && order.Status.OrderStatus == (filter.Parked == GatewayBoolean.Item1 ? GatewayOrderState.ParkedByGateway : GatewayOrderState.InOrderBook)
+                       && (filter.Parked == GatewayBoolean.Item1 ? order.Status.OrderStatus == GatewayOrderState.ParkedByGateway
+                           : order.Status.OrderStatus == GatewayOrderState.InOrderBook || cancelAll != null && order.Status.OrderStatus == GatewayOrderState.Contingent)
                        && (filter.Side != "Buy" && filter.Side != "Sell" || filter.Side == item.Side.ToString())
                        && (string.IsNullOrEmpty(filter.Symbol) || filter.Symbol == place.FullGatewayName)
                        && (filter.Which != "GoodTillCancelled" || (place.Duration != null && place.Duration.Type == GatewayDurationType.GTC));
             };
-            Order[] orders = _orders.Where(order => (filters ?? new GatewayOrdersFilter[0]).Any(filter => matches(order, filter))).ToArray();
-            foreach (Order order in orders)
-            {
-                if (cancelAll != null)
-                {
-                    cancelOrder(order);
-                }
-                else
-                {
-                    activateOrder(order);
-                }
-            }
+            Order[] orders = _orders.Where(order => (filters ?? new GatewayOrdersFilter[0]).Any(filter => matches(order, filter))).ToArray()
+                .SelectMany(order => cancelAll == null ? new[] { activateOrder(order) }
+                    : order.Status.OrderStatus == GatewayOrderState.Cancelled ? new Order[0] : cancelOrder(order)).ToArray();
             return new GatewayOrderEvent { OS = orders.Select(status).ToArray() };
         }
 
@@ -340,11 +333,18 @@ namespace QUAREVIA.StandInServers
             return new GatewayOrderEvent { OS = new[] { status(order) } };
         }
 
-        private GatewayOrderEvent cancelOrder(Order order)
+        /// <summary>Cancels the order, and the orders of its OPO order that wait on it; returns them.</summary>
+        private IEnumerable<Order> cancelOrder(Order order)
         {
-            order.Status.OrderStatus = GatewayOrderState.Cancelled;
-            transaction(order, TSTypeTstat.TSTAT_ACK_CANCELLED);
-            return new GatewayOrderEvent { OS = new[] { status(order) } };
+            Order[] cancelled = new[] { order }.Concat(order.Status.OrderStatus == GatewayOrderState.Contingent || order.Compound == null
+                                                           || order.Compound.CompoundOrderType != GatewayCompoundOrderType.OrderPlacesOrder ? new Order[0]
+                : _orders.Where(o => o.Compound == order.Compound && o.Status.OrderStatus == GatewayOrderState.Contingent)).ToArray();
+            foreach (Order one in cancelled)
+            {
+                one.Status.OrderStatus = GatewayOrderState.Cancelled;
+                transaction(one, TSTypeTstat.TSTAT_ACK_CANCELLED);
+            }
+            return cancelled;
         }
 
         /// <summary>Fills the whole order at the price.</summary>

@@ -81,20 +81,30 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
-        public void TheContingentOrderOfAnOpoOrderWorksOnceThePrimaryFills()
+        public void TheContingentOrderOfAnOpoOrderWorksOnceThePrimaryFillsAndIsCancelledWithIt()
         {
             PlaceOrderMessage primary = limitOrder("F.US.EPZ26", OrderSide.Buy, 5950m);
             PlaceOrderMessage contingent = limitOrder("F.US.EPZ26", OrderSide.Sell, 6050m);
+            PlaceOrderMessage cancelledPrimary = limitOrder("F.US.EPZ26", OrderSide.Buy, 5900m);
+            PlaceOrderMessage cancelledContingent = limitOrder("F.US.EPZ26", OrderSide.Sell, 6000m);
             onContext(() => _orders.PlaceCompoundOrder(CompoundOrderType.OrderPlacesOrder, Guid.Empty, new[] { primary, contingent }));
+            onContext(() => _orders.PlaceCompoundOrder(CompoundOrderType.OrderPlacesOrder, Guid.Empty, new[] { cancelledPrimary, cancelledContingent }));
             IOrder primaryOrder = _orders.GetOrderBiz(new OrderKey(primary.OrderGuid, ACCOUNT));
             IOrder contingentOrder = _orders.GetOrderBiz(new OrderKey(contingent.OrderGuid, ACCOUNT));
+            IOrder cancelledOrder = _orders.GetOrderBiz(new OrderKey(cancelledPrimary.OrderGuid, ACCOUNT));
+            IOrder waitingOrder = _orders.GetOrderBiz(new OrderKey(cancelledContingent.OrderGuid, ACCOUNT));
             waitFor(primaryOrder, OrderState.InOrderBook);
             waitFor(contingentOrder, OrderState.Contingent);
+            waitFor(cancelledOrder, OrderState.InOrderBook);
+            waitFor(waitingOrder, OrderState.Contingent);
 
             _logon.Servers.Gateway.SetPrice("F.US.EP", 5949m);
+            onContext(() => _orders.SendOrderAction(new CancelOrderMessage(cancelledOrder.OriginalIdFromGateway, cancelledOrder.GuidFromClient, ACCOUNT, DateTime.UtcNow, _metrics)));
 
             waitFor(primaryOrder, OrderState.Filled);
             waitFor(contingentOrder, OrderState.InOrderBook);
+            waitFor(cancelledOrder, OrderState.Cancelled);
+            waitFor(waitingOrder, OrderState.Cancelled);
         }
 
         [Fact]
