@@ -44,7 +44,14 @@ namespace QUAREVIA.Framework.Core.Utility
 		delegate void AsyncDelegate(Delegate del, object[] args);
 		private static void invokeDelegate(Delegate del, object[] args)
 		{
-			del.DynamicInvoke(args);
+			try
+			{
+				del.DynamicInvoke(args);
+			}
+			catch (Exception e)
+			{
+				ReportDelegateInvocationError(del, e);
+			}
 		}
 		private static void processAsyncCallComplete(IAsyncResult ar)
 		{
