@@ -69,8 +69,8 @@ namespace QUAREVIA.Framework.Core.Utility
 			if (value == null)
 				return false;
 
-			return _first.Equals(value._first)
-				&& _second.Equals(value._second);
+			return EqualityComparer<TFirst>.Default.Equals(_first, value._first)
+				&& EqualityComparer<TSecond>.Default.Equals(_second, value._second);
 		}
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace QUAREVIA.Framework.Core.Utility
 		/// <returns>Hash code value.</returns>
 		public override int GetHashCode()
 		{
-			return _first.GetHashCode() * _second.GetHashCode();
+			return EqualityComparer<TFirst>.Default.GetHashCode(_first) * EqualityComparer<TSecond>.Default.GetHashCode(_second);
 		}
 
 		/// <summary>
