@@ -106,6 +106,9 @@ namespace QUAREVIA.Framework.Core.Utility
 				"Requested index {0} is out of range in RevolverCache, it contains only {1} items.",
 				index, _count));
 
+			if (index == _length)
+				return;
+
 			if (_count != _length)
 				_count++;
 
