@@ -92,6 +92,14 @@ namespace QUAREVIA.Framework.Domain.Data.Collections
         protected override void SetItem(int index, T item)
         {
             var oldItem = base[index];
+            if (_shallContainUniqueItems)
+            {
+                int existingIndex = Items.IndexOf(item);
+                if (existingIndex >= 0 && existingIndex != index)
+                {
+                    return;
+                }
+            }
             base.SetItem(index, item);
             OnItemOperationCompleted(new ItemOperationCompletedEventArgs<T>(index, item, ItemOperation.Replace, oldItem));
         }
