@@ -250,6 +250,11 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
 			byte[] sessionInfo;
 			lock (_authResultSyncLock)
 			{
+				if (_authenticateResult == null)
+				{
+					return;
+				}
+
 				clientRomNumber = _authenticateResult.Token.ClientRomNumber;
 
 				sessionInfo = new byte[_authenticateResult.Token.SessionInfo.Length];
