@@ -329,7 +329,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
                 _commodityHolidaysByDateTime.Clear();
                 foreach (CommodityHoliday holiday in _commodityHolidays.Values)
                 {
-                    _commodityHolidaysByDateTime.Add(holiday.Holiday.HolidayDate, holiday);
+                    _commodityHolidaysByDateTime[holiday.Holiday.HolidayDate] = holiday;
                 }
             }
             finally
