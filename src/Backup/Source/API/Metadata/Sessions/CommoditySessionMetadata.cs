@@ -308,7 +308,10 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
                 _sessionGroupsByDateTime.Clear();                
                 foreach (var sessionGroup in _sessionGroups.Values)
                 {
-                    _sessionGroupsByDateTime.Add(sessionGroup.EffectiveTimeRange.Start, sessionGroup);
+                    if (sessionGroup.EffectiveTimeRange.Start != QUAREVIAEpoch.INVALID_TIME)
+                    {
+                        _sessionGroupsByDateTime.Add(sessionGroup.EffectiveTimeRange.Start, sessionGroup);
+                    }
                 }
                 SetMinimumEffectiveStartDate(QUAREVIAEpoch.LATEST_TIME);
             }
