@@ -331,7 +331,7 @@ namespace QUAREVIA.Market.Domain.Data
       {
          QUAREVIAUtils.VerifyArgument(tickSize > 0, "tickSize should be positive.");
 
-         double result = decimalPrice / tickSize;
+         double result = trimRepresentationNoise(decimalPrice / tickSize);
          switch (roundingRule)
          {
             case PriceRoundingRule.ToGreater:
@@ -361,7 +361,8 @@ namespace QUAREVIA.Market.Domain.Data
       {
          QUAREVIAUtils.VerifyArgument(tickSize > 0, "tickSize should be positive.");
 
-         return Math.Truncate(price / tickSize) == price / tickSize;
+         double quotient = trimRepresentationNoise(price / tickSize);
+         return Math.Truncate(quotient) == quotient;
       }
 
       #endregion // public static methods
@@ -397,6 +398,14 @@ namespace QUAREVIA.Market.Domain.Data
          // and rounding expectations of this function (~1.49999999999 and ~1.50000000000001
          // are rendered differently).
          return (long)(Math.Sign(value) * Math.Floor(Math.Abs(value) + ALMOST_HALF));
+      }
+
+      /// <summary>
+      /// Rounds value to 15 significant digits (decimal conversion) to drop binary representation noise.
+      /// </summary>
+      private static double trimRepresentationNoise(double value)
+      {
+         return Math.Abs(value) < 1e+28 ? (double)(decimal)value : value;
       }
 
       private static long convertDecimalToNormalizedWithDecimalScale(
