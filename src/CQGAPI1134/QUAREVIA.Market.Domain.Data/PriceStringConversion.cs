@@ -198,9 +198,10 @@ namespace QUAREVIA.Market.Domain.Data
       private static int getFractionalDigitsNumber(double value)
       {
          int digitsNumber = 0;
-         while (value != Math.Truncate(value))
+         decimal decimalValue = (decimal)value;
+         while (decimalValue != decimal.Truncate(decimalValue))
          {
-            value = value * 10;
+            decimalValue = decimalValue * 10;
             ++digitsNumber;
          }
 
