@@ -80,7 +80,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Price
         /// <param name="other">The other (anchor) price.</param>
         /// <param name="offset">The (signed) offset value.</param>
         public ScaledPrice(ScaledPrice other, long offset)
-            : this(other, (ulong) Math.Abs(offset), offset <= 0)
+            : this(other, (ulong) Math.Abs(offset), offset >= 0)
         {
 
         }
