@@ -67,8 +67,9 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
                 return true;
             }
 
-            return _originalCertificateValidationCallback == null ||
-                   _originalCertificateValidationCallback.Invoke(sender, certificate, chain, sslPolicyErrors);
+            return _originalCertificateValidationCallback == null
+                       ? sslPolicyErrors == SslPolicyErrors.None
+                       : _originalCertificateValidationCallback.Invoke(sender, certificate, chain, sslPolicyErrors);
         }
 
         private static bool isQUAREVIACertificate(X509Certificate certificate, string verificatorName)
