@@ -93,6 +93,10 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
                 }
 
                 bool hasNumberOfEntries = isFlagSet(rowFlags, HAS_NUMBER_OF_ENTRIES_MASK);
+                if (hasNumberOfEntries)
+                {
+                    messageReader.ReadVariableLengthField(false);
+                }
 
                 //We need to support removal of entries from lists; entry that contains only absoluteOffset value should be removed
                 bool canBeRemoved = !(hasCombinedVolume | hasImpliedVolume | hasNumberOfEntries | hasNumberOfOrders);
