@@ -53,7 +53,7 @@ namespace QUAREVIA.Framework.Core.Utility
         {
             index = index < 0 ? 0 : index; // index shall be not negative
 
-            return source == null ? null : source.Substring(index, Math.Min(length, source.Length - index));
+            return source == null ? null : source.Substring(Math.Min(index, source.Length), Math.Max(0, Math.Min(length, source.Length - Math.Min(index, source.Length))));
         }
 
         /// <summary>
@@ -339,7 +339,7 @@ namespace QUAREVIA.Framework.Core.Utility
         public static string Join<T>(string separator, List<T> listItems)
         {
             return listItems == null || listItems.Count == 0 ? string.Empty 
-                : string.Join(separator, Array.FindAll(Array.ConvertAll(listItems.ToArray(), delegate(T item) { return item.ToString(); }), delegate(string item) { return !string.IsNullOrEmpty(item); }));
+                : string.Join(separator, Array.FindAll(Array.ConvertAll(listItems.ToArray(), delegate(T item) { return item == null ? null : item.ToString(); }), delegate(string item) { return !string.IsNullOrEmpty(item); }));
         }
 
         /// <summary>
