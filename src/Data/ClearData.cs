@@ -83,6 +83,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
             : base(copy)
         {
             _clearFlags = copy._clearFlags;
+            TradingDate = copy.TradingDate;
         }
 
         #endregion
