@@ -118,8 +118,9 @@ namespace QUAREVIA.Trader.DataAccess.SCWebService {
                 if (response == null) {
                     return;
                 }
+                HttpStatusCode statusCode = response.StatusCode;
                 response.Close();
-                if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired) {
+                if (statusCode == HttpStatusCode.ProxyAuthenticationRequired) {
                     httpProxyAuthenticationFailed(request.Proxy);
                 }
             }
