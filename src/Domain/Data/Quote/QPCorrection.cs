@@ -40,6 +40,7 @@ namespace QUAREVIA.Market.Domain.Data.Quote
             _correctedQuoteTime = copy._correctedQuoteTime;
             _correctionOperationType = copy._correctionOperationType;
             _correctionQuoteType = copy._correctionQuoteType;
+            _exchangeSequenceNumber = copy._exchangeSequenceNumber;
             if (_correctionQuoteType == CorrectionQuoteType.Trade)
             {
                 _correctionData = new Trade((Trade) copy._correctionData);
