@@ -115,7 +115,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
                 tradeData.When, tradeData.FullSymbol, tradeData.LongValue, tradeData.ShortValue, tradeData.TradePrice, tradeData.AccountID, tradeData.TradeID, tradeData.TransactionID, tradeData.OrderID, tradeData.TradeType,
                 tradeData.CurrencySymbol, tradeData.DisplayPrice, tradeData.LegNumber, tradeData.ExchangeContractName, tradeData.TraderFullName,
                 tradeData.StatementDate, tradeData.IsAPS, tradeData.SpeculationType,
-                orderRoutingSettings, _localTradeIdCounter
+                orderRoutingSettings, Interlocked.Increment(ref _localTradeIdCounter)
                 )
         {
         }
@@ -468,7 +468,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
             {
                 if (_instrument == null)
                 {
-                    _displayPrice = _orderRoutingSettings.UseYesterdaySettlementPrice ? null : _initialDisplayPrice;
+                    _displayPrice = _orderRoutingSettings.UseYesterdaySettlementPrice && TradeType != TradeType.Today ? null : _initialDisplayPrice;
                 }
                 else
                 {
