@@ -170,6 +170,12 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 
                 _collectionBracketOrderChainRootsByGuid.Remove(oldGuid);
                 _collectionBracketOrders.Remove(oldGuid);
+
+                foreach (Guid secondLegGuid in _collectionBracketFirstLegBySecondLegGuid
+                    .Where(pair => pair.Value == oldGuid).Select(pair => pair.Key).ToList())
+                {
+                    _collectionBracketFirstLegBySecondLegGuid[secondLegGuid] = newGuid;
+                }
             }
         }
 
