@@ -159,9 +159,11 @@ namespace QUAREVIA.Framework.Domain.Data {
       IList<ITimeRange> resultList = new List<ITimeRange>();
       DateTime currentStart = Start;
       foreach( ITimeRange r in rangesToExclude ) {
-        if( currentStart.CompareTo( r.Start ) < 0 )
-          resultList.Add( new TimeRange( currentStart, r.Start ) );
-        currentStart = r.End;
+        DateTime segmentEnd = r.Start < End ? r.Start : End;
+        if( currentStart.CompareTo( segmentEnd ) < 0 )
+          resultList.Add( new TimeRange( currentStart, segmentEnd ) );
+        if( r.End > currentStart )
+          currentStart = r.End;
       }
       if( currentStart.CompareTo( End ) < 0 )
         resultList.Add( new TimeRange( currentStart, End ) );
