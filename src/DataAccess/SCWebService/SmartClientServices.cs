@@ -63,8 +63,8 @@ namespace QUAREVIA.Trader.DataAccess.SCWebService {
             return ((SmartClientWebServiceError)(results[0]));
         }
 
-        public void RequestDemoLogin_4_1Async(string firstName, string lastName, string email, string labelName) {
-            this.invokeAsync("RequestDemoLogin_4_1", new object[] {firstName, lastName, email, labelName}, null, e => {
+        public void RequestDemoLogin_4_1Async(string firstName, string lastName, string email, string labelName, object userState) {
+            this.invokeAsync("RequestDemoLogin_4_1", new object[] {firstName, lastName, email, labelName}, userState, e => {
                 RequestDemoLogin_4_1CompletedEventHandler handler = this.RequestDemoLogin_4_1Completed;
                 if (handler != null) handler(this, new RequestDemoLogin_4_1CompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             });
@@ -76,8 +76,8 @@ namespace QUAREVIA.Trader.DataAccess.SCWebService {
             return ((OperationResultOfParsedOrdersExtDS)(results[0]));
         }
 
-        public void ParseOrdersExt_4_9Async(string sessionId, string sessionToken, int locationId, string[] orders) {
-            this.invokeAsync("ParseOrdersExt_4_9", new object[] {sessionId, sessionToken, locationId, orders}, null, e => {
+        public void ParseOrdersExt_4_9Async(string sessionId, string sessionToken, int locationId, string[] orders, object userState) {
+            this.invokeAsync("ParseOrdersExt_4_9", new object[] {sessionId, sessionToken, locationId, orders}, userState, e => {
                 ParseOrdersExt_4_9CompletedEventHandler handler = this.ParseOrdersExt_4_9Completed;
                 if (handler != null) handler(this, new ParseOrdersExt_4_9CompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             });

@@ -89,7 +89,10 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
         {
             if (e.Cancelled)
             {
-                _service.ParseOrdersExt_4_9Completed -= processParseBatchOrdersCompleted;
+                if (_featureParseBatchOrdersHandler == null)
+                {
+                    _service.ParseOrdersExt_4_9Completed -= processParseBatchOrdersCompleted;
+                }
                 return;
             }
 
@@ -132,7 +135,10 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
         {
             if (e.Cancelled)
             {
-                _service.RequestDemoLogin_4_1Completed -= processRequestDemoLoginCompleted;
+                if (_featureDemoLoginHandler == null)
+                {
+                    _service.RequestDemoLogin_4_1Completed -= processRequestDemoLoginCompleted;
+                }
                 return;
             }
 
@@ -186,7 +192,10 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
         private void processFeatureEnablementCompleted(object sender, GetFeatureEnablements_2CompletedEventArgs arg)
         {
             _logger.Info("Received Feature Enablements results.");
-            _service.GetFeatureEnablements_2Completed -= processFeatureEnablementCompleted;
+            if (!arg.Cancelled || _featureEnablementHandler == null)
+            {
+                _service.GetFeatureEnablements_2Completed -= processFeatureEnablementCompleted;
+            }
 
             if (arg.Cancelled)
             {
@@ -286,6 +295,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
             }
 
             _featureEnablementHandler = processFeatureEnablement;
+            _service.GetFeatureEnablements_2Completed -= processFeatureEnablementCompleted;
             _service.GetFeatureEnablements_2Completed += processFeatureEnablementCompleted;
             CertificateValidatorsWrapper.UpdateCertificateValidators();
             _service.GetFeatureEnablements_2Async(sessionId,
@@ -316,6 +326,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
 
         public void SendErrorReport(string errorReport)
         {
+            _service.ReportQUAREVIATraderErrorCompleted -= processSendErrorReportCompleted;
             _service.ReportQUAREVIATraderErrorCompleted += processSendErrorReportCompleted;
 
             _errorReportAction = () => _service.ReportQUAREVIATraderErrorAsync(errorReport);
@@ -333,13 +344,15 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
             {
                 _service.CancelAsync(_featureDemoLoginHandler);
             }
+            _service.RequestDemoLogin_4_1Completed -= processRequestDemoLoginCompleted;
             _service.RequestDemoLogin_4_1Completed += processRequestDemoLoginCompleted;
 
             _demoLoginUrlList = _urlsListDemo.GetEnumerator();
             _demoLoginAction = () => _service.RequestDemoLogin_4_1Async(firstName,
                                                              lastName,
                                                              email,
-                                                             BrandInfo.PrivateLabelName
+                                                             BrandInfo.PrivateLabelName,
+                                                             processRequestDemoLogin
                                                              );
 
             _featureDemoLoginHandler = processRequestDemoLogin;
@@ -353,13 +366,15 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
             {
                 _service.CancelAsync(_featureParseBatchOrdersHandler);
             }
+            _service.ParseOrdersExt_4_9Completed -= processParseBatchOrdersCompleted;
             _service.ParseOrdersExt_4_9Completed += processParseBatchOrdersCompleted;
 
             _parseBatchOrdersUrlList = selectUrlList().GetEnumerator();
             _parseBatchOrdersAction = () => _service.ParseOrdersExt_4_9Async(sessionId,
                                                                  sessionToken,
                                                                  locationId,
-                                                                 orders);
+                                                                 orders,
+                                                                 processParseBatchOrders);
 
             _featureParseBatchOrdersHandler = processParseBatchOrders;
 
