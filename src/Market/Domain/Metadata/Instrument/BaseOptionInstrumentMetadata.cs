@@ -76,7 +76,12 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 
         public override bool IsExpired(DateTime currentUtcTime)
         {
-            return ((currentUtcTime.Date > this._optionSeries.ExpirationDate) && !base.CanTransmit);
+            IOptionSeriesMetadata optionSeries = this._optionSeries;
+            if (optionSeries == null)
+            {
+                return base.IsExpired(currentUtcTime);
+            }
+            return ((currentUtcTime.Date > optionSeries.ExpirationDate) && !base.CanTransmit);
         }
 
         public override IBitWriter Serialize(byte version)
@@ -124,6 +129,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
         private void assign(BaseOptionInstrumentMetadata obj)
         {
             this._optionSeriesId = obj._optionSeriesId;
+            this._optionSeries = obj._optionSeries;
         }
 
         public int OptionSeriesId
