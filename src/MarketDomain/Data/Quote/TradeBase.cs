@@ -88,6 +88,8 @@ namespace QUAREVIA.Market.Domain.Data.Quote
             {
                 _contributorId = (int)reader.ReadVarByteULong();
             }
+            else
+                _contributorId = NOT_SET_CONTRIBUTOR_ID;
         }
         #endregion // Implementation of ISerializable
 
