@@ -85,11 +85,11 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages
         {
             if (numBits <= NUM_INT_BITS)
             {
-                return (ulong)ReadBitField(numBits);
+                return (ulong)(uint)ReadBitField(numBits);
             }
-            int hi = ReadBitField(NUM_INT_BITS) << (numBits - NUM_INT_BITS);
-            int lo = ReadBitField(numBits - NUM_INT_BITS);
-            return (ulong)(hi | lo);
+            ulong hi = (ulong)(uint)ReadBitField(NUM_INT_BITS) << (numBits - NUM_INT_BITS);
+            ulong lo = (ulong)(uint)ReadBitField(numBits - NUM_INT_BITS);
+            return hi | lo;
         }
 
         public unsafe int ReadReverseBytes(int nBytes)
