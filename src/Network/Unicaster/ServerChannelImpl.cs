@@ -38,6 +38,8 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
             catch (Exception ex)
             {
                 _logger.Error("Unable to create NETS subsystem or session.", ex);
+                Stop();
+                throw;
             }
         }
 
