@@ -378,7 +378,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers {
             var contractNumber = (uint)_parseMessageData.MessageReader.ReadTripField();
             _priceConverter.InstrumentParseData = _instrumentParser.GetInstrumentByContractNumberWithProcessingUnexpectedQuote(contractNumber);
             if (_priceConverter.InstrumentParseData != null) {
-                var isActive = ((_parseMessageData.MessageReader.ReadByteField() & INDICATIVE_OPEN_NOT_ACTIVE_MASK) == INDICATIVE_OPEN_NOT_ACTIVE_MASK);
+                var isActive = ((_parseMessageData.MessageReader.ReadByteField() & INDICATIVE_OPEN_NOT_ACTIVE_MASK) != INDICATIVE_OPEN_NOT_ACTIVE_MASK);
                 var indicativePrice = setPrice(_parseMessageData.MessageReader.ReadDWordField());
                 ulong indicativeVolumeMatch = _parseMessageData.MessageReader.ReadDWordField();
                 var response = new IndicativeOpen(_priceConverter.InstrumentParseData.InstrumentId,
