@@ -90,6 +90,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
         {
             if( _isTimerActive )
             {
+                _hasPendingChange = true;
                 return;
             }
 
@@ -105,6 +106,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
         private void startTimer( SendOrPostCallback callback, TimeSpan timeout )
         {
             _isTimerActive = true;
+            _hasPendingChange = false;
             _sharedTimer.AddCallback( _pendingCallGuid, callback, null, timeout );
         }
 
@@ -122,7 +124,11 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
             }
 
             _isForcedNextCall = true;
-            unitsConfigurationFileChanged();
+            if( _hasPendingChange )
+            {
+                _hasPendingChange = false;
+                unitsConfigurationFileChanged();
+            }
         }
 
         #endregion
@@ -150,6 +156,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
         private string _fileName;
         private bool _isTimerActive;
         private bool _isForcedNextCall;
+        private bool _hasPendingChange;
 
         private readonly TimeSpan _throttlingTime;
         private readonly FileSystemWatcher _fileSystemWatcher;
