@@ -367,15 +367,15 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
 
 			int bitmapBits	=
                 ((_parseMessageData.MessageReader.ReadBitField(BITMAP_BITMAPSIZE_LEN_BIT) + 1) * DM_INC_BITMAP) / 2;
-            int bidMap      = _parseMessageData.MessageReader.ReadBitField(bitmapBits);
-            int askMap      = _parseMessageData.MessageReader.ReadBitField(bitmapBits);
+            ulong bidMap    = _parseMessageData.MessageReader.ReadULongBitField(bitmapBits);
+            ulong askMap    = _parseMessageData.MessageReader.ReadULongBitField(bitmapBits);
             int bitMapTripLen = _parseMessageData.MessageReader.ReadBitField(BITMAP_VOLUME_LEN_BIT) + 3;
 			int i;
 
 			// Bids
 			for (i = 1 ; i <= bitmapBits ; i++)
 			{
-				int val = (1 << (bitmapBits - i));
+				ulong val = (1UL << (bitmapBits - i));
 				if ((bidMap & val) == val)
 				{
 					long price = instrumentPrice + (((i - 1) * volFactor));
@@ -395,7 +395,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
 			// Asks
 			for (i = 0 ; i <= bitmapBits ; i++)
 			{
-				int val = (1 << (bitmapBits - i));
+				ulong val = (1UL << (bitmapBits - i));
 				if ((askMap & val) == val)
 				{
 					long price = instrumentPrice + (((i - 1 + bitmapBits) * volFactor));
