@@ -143,7 +143,7 @@ namespace QUAREVIA.Framework.Core.Utility
             sequence1.Items.Add(valueSubElement);
             XmlSchemaElement hasValueSubElement = new XmlSchemaElement();
             hasValueSubElement.Name = "hasValue";
-            hasValueSubElement.SchemaTypeName = new XmlQualifiedName("Boolean", "http://www.w3.org/2001/XMLSchema");
+            hasValueSubElement.SchemaTypeName = new XmlQualifiedName("boolean", "http://www.w3.org/2001/XMLSchema");
             sequence1.Items.Add(hasValueSubElement);
             complexType1.Particle = sequence1;
             nullableInt32TypeElement.SchemaType = complexType1;
