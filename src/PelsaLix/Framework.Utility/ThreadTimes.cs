@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using FILETIME = System.Runtime.InteropServices.ComTypes.FILETIME;
 using System.Security;
+using System.Threading;
 
 namespace QUAREVIA.Framework.Core.Utility
 {
@@ -47,6 +48,7 @@ namespace QUAREVIA.Framework.Core.Utility
             // returned as a pseudo-handle! Which is ok because it also identifies
             // the current thread as this is the constructor.
             this._hCurrentThread = GetCurrentThread();
+            this._threadId = Thread.CurrentThread.ManagedThreadId;
 
             // Prefetch the timings
             Refresh();
@@ -55,13 +57,15 @@ namespace QUAREVIA.Framework.Core.Utility
         /// <summary>
         /// Identifies the thread being measured is the current thread
         /// </summary>
-        public bool IsCurrentThreadMeasured { get { return this._hCurrentThread == GetCurrentThread(); } }
+        public bool IsCurrentThreadMeasured { get { return this._threadId == Thread.CurrentThread.ManagedThreadId; } }
 
         /// <summary>
         /// Refresh the timings on demand.
         /// </summary>
         public void Refresh()
         {
+            if (!IsCurrentThreadMeasured)
+                return;     // the pseudo-handle would measure the calling thread
             GetThreadTimes(this._hCurrentThread,
                 ref this._ftCreation,
                 ref this._ftExit,
@@ -95,6 +99,7 @@ namespace QUAREVIA.Framework.Core.Utility
         public long ProcessorTicks { get { return this.KernelTicks + this.UserTicks; } }
 
         private readonly IntPtr _hCurrentThread;     // internal storage fo the current thread handle
+        private readonly int _threadId;              // internal storage for the managed id of the measured thread
         private FILETIME _ftCreation;                // internal storage for the CreationTicks property
         private FILETIME _ftExit;                    // internal storage for the ExitTicks property
         private FILETIME _ftKernel;                  // internal stoage for the KernelTicks property
