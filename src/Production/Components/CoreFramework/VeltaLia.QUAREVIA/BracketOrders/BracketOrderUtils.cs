@@ -483,6 +483,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
         {
             switch (duration)
             {
+                case OrderDuration.GoodTillCancelled:
+                    return duration;
+
                 case OrderDuration.DayOrSession:
                 case OrderDuration.GoodTillDate:
                 case OrderDuration.GoodTillTime:
