@@ -19,7 +19,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
         private bool _shuttingDown;
         private bool _hasFinished;
-        private bool _forceStop;
+        private volatile bool _forceStop;
 
         private bool _logOutputQueueSize;
 
@@ -85,6 +85,8 @@ namespace QUAREVIA.Framework.Core.Utility
             if (!_hasFinished)
             {
                 _forceStop = true;
+                if (_logWriterThread != null)
+                    _logWriterThread.Join(TimeSpan.FromSeconds(_closeWaitTimeSec));
                 try
                 {
                     appendLog(string.Format("Unable to clear out the AsyncRollingFileAppender buffer in the allotted time, forcing a shutdown. The queue have {0} not processed log events.", _eventOutputQueue.Count), Level.Error, 1188);
