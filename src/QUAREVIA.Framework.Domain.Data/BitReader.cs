@@ -327,6 +327,7 @@ namespace QUAREVIA.Framework.Domain.Data
         {
             align();
             int numberOfBytes = (int)readVarByteULong();
+            checkAvailableBytes(numberOfBytes);
             IBitReader result = new BitReader(_dataBytes, _dataBytesOffset, numberOfBytes);
             _dataBytesOffset += numberOfBytes;
 
