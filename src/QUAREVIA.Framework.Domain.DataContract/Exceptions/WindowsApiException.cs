@@ -67,7 +67,7 @@ namespace QUAREVIA.Framework.Domain.DataContract.Exceptions
                     errCode,
                     0,
                     buffer,
-                    buffer.Length,
+                    buffer.Length / 2,
                     0
                     );
                 if (count > 0)
@@ -81,7 +81,7 @@ namespace QUAREVIA.Framework.Domain.DataContract.Exceptions
                         errCode2,
                         0,
                         buffer,
-                        buffer.Length,
+                        buffer.Length / 2,
                         0
                         );
                     if (count > 0)
