@@ -327,7 +327,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 
     private void serialize(IBitWriter writer)
     {
-      int instrumentsCount = _instrumentsCount.Value;
+      int instrumentsCount = _instrumentsCount ?? (_tradeableCalls.Count + _tradeablePuts.Count + _nonTradeableOptions.Count);
 
       writer.WriteVarByteULong((ulong)_optionSeriesId);
       writer.WriteQUAREVIADate(this.ExpirationDate);
