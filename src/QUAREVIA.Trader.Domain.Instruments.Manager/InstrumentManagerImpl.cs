@@ -71,7 +71,12 @@ namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
     {
       _metadataAccess.ClearMetadataCache();
       _subscriptionManager.ReprocessResolutionRequests();
-      foreach (IInstrumentInternal instrument in _instrumentsCollection.Values)
+      IInstrumentInternal[] instruments;
+      lock (_instrumentsCollection.SyncRoot)
+      {
+        instruments = _instrumentsCollection.Values.Cast<IInstrumentInternal>().ToArray();
+      }
+      foreach (IInstrumentInternal instrument in instruments)
       {
         ((Instrument) instrument).ReresolveInstrumentByFullGatewayName();
       }
@@ -130,7 +135,10 @@ namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
     /// </summary>
     public IEnumerable<IInstrument> GetAllInstruments()
     {
-      return _instrumentsCollection.GetAllInstruments().Select(instrument => (IInstrument)instrument);
+      lock (_instrumentsCollection.SyncRoot)
+      {
+        return _instrumentsCollection.GetAllInstruments().Select(instrument => (IInstrument)instrument).ToArray();
+      }
     }
 
     /// <summary>
@@ -140,8 +148,11 @@ namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
     /// <returns><see cref="IInstrument"/> instance corresponding to desired full name</returns>
     public IInstrument GetResolvedByFullNameInstrument(string fullName)
     {
-      return _instrumentsCollection.GetAllInstruments()
-        .FirstOrDefault(instrument => (instrument != null) && (instrument.FullNameInGatewayFormat == fullName)); 
+      lock (_instrumentsCollection.SyncRoot)
+      {
+        return _instrumentsCollection.GetAllInstruments()
+          .FirstOrDefault(instrument => (instrument != null) && (instrument.FullNameInGatewayFormat == fullName)); 
+      }
     }
 
     /// <summary>
@@ -183,32 +194,43 @@ namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
       var parseData = _instrumentParser.GetInstrumentByContractNumber(contractNumber);
       if (parseData != null)
       {
-        return _instrumentsCollection.GetInstrumentByInstrumentID(parseData.InstrumentId);
+        lock (_instrumentsCollection.SyncRoot)
+        {
+          return _instrumentsCollection.GetInstrumentByInstrumentID(parseData.InstrumentId);
+        }
       }
       return null;
     }
 
     private IInstrumentInternal findInstrument(int instrumentId)
     {
-      var instr = _instrumentsCollection.GetInstrumentByInstrumentID(instrumentId);
-      if (instr == null)
+      lock (_instrumentsCollection.SyncRoot)
       {
-        var data = _metadataAccess.GetInstrumentMetadataByInstrumentId(instrumentId);
-        if (data != null)
+        var instr = _instrumentsCollection.GetInstrumentByInstrumentID(instrumentId);
+        if (instr == null)
         {
-          instr = _instrumentsCollection.GetInstrumentByFullName(data.FullNameInGatewayFormat);
-          if (instr != null)
+          var data = _metadataAccess.GetInstrumentMetadataByInstrumentId(instrumentId);
+          if (data != null)
           {
-            _instrumentsCollection.AddInstrument(instr);
+            instr = _instrumentsCollection.GetInstrumentByFullName(data.FullNameInGatewayFormat);
+            if (instr != null)
+            {
+              _instrumentsCollection.AddInstrument(instr);
+            }
           }
         }
+        return instr;
       }
-      return instr;
     }
     
     private void processNeedResubscribe(object sender, EventArgs e)
     {
-      foreach (IInstrumentInternal instrument in _instrumentsCollection.Values)
+      IInstrumentInternal[] instruments;
+      lock (_instrumentsCollection.SyncRoot)
+      {
+        instruments = _instrumentsCollection.Values.Cast<IInstrumentInternal>().ToArray();
+      }
+      foreach (IInstrumentInternal instrument in instruments)
       {
         ((Instrument)instrument).Resubscribe();
       }
@@ -217,7 +239,11 @@ namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
     private void processMetadataChanged(InstrumentMetadata instrumentMetadata)
     {
       QUAREVIAUtils.VerifyArgumentNotNull(instrumentMetadata, "instrumentMetadata");
-      var instrument = _instrumentsCollection.GetInstrumentByInstrumentID(instrumentMetadata.InstrumentID);
+      IInstrumentInternal instrument;
+      lock (_instrumentsCollection.SyncRoot)
+      {
+        instrument = _instrumentsCollection.GetInstrumentByInstrumentID(instrumentMetadata.InstrumentID);
+      }
       if (instrument != null)
       {
         instrument.ProcessMetadataChanged(instrumentMetadata);
