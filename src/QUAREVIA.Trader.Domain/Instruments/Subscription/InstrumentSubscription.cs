@@ -220,6 +220,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
             {
                 ComponentHome<ILogger>.GetComponent().Debug("ST: Abort subscription task for " + _logMessageInstrumentInfo);
             }
+            clearActiveRequestAndTask();
+            _instrument.ContractStatus.IsSubscriptionInProgress = false;
             processNextRequest();
         }
 
