@@ -64,6 +64,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching {
 			ShortValue = trade.ShortValue;
 			TradePrice = trade.InitialTradePrice;
 			StatementDate = trade.StatementDate;
+			SpeculationType = trade.SpeculationType;
 		}
 
 		/// <summary>
