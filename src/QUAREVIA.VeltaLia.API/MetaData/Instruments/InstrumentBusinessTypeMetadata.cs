@@ -503,6 +503,11 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
                 return false;
             return true;
         }
+
+        public override int GetHashCode()
+        {
+            return _instrumentBusinessTypeId.GetHashCode();
+        }
         #endregion
 
         #region Private Fields
