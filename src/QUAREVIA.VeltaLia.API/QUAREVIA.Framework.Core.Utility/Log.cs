@@ -39,7 +39,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
         private static readonly bool _isInitialized;
 
-        private static readonly List<FileAppender> _fileAppenders = new List<FileAppender>();
+        private static List<FileAppender> _fileAppenders = new List<FileAppender>();
         private static string _log4NetConfigurationFilePath = string.Empty;
 
         static Log()
@@ -120,7 +120,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
         private static CustomRollingFileAppender customAppender
         {
-            get { return _fileAppenders[_fileAppenders.Count - 1] as CustomRollingFileAppender; }
+            get { return _fileAppenders.Count == 0 ? null : _fileAppenders[_fileAppenders.Count - 1] as CustomRollingFileAppender; }
         }
 
         private static int maxTotalLogsSizeInBytes
@@ -130,7 +130,7 @@ namespace QUAREVIA.Framework.Core.Utility
                 if (customAppender == null || customAppender.MaxTotalLogsSizeInMegabytes == EMPTY_VALUE)
                     return EMPTY_VALUE;
 
-                return customAppender.MaxTotalLogsSizeInMegabytes * 1024 * 1024;
+                return (int)Math.Min((long)customAppender.MaxTotalLogsSizeInMegabytes * 1024 * 1024, int.MaxValue);
             }
         }
 
@@ -159,7 +159,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
         public static string CurrentLogFileName
         {
-            get { return _fileAppenders[_fileAppenders.Count - 1] == null ? null :  _fileAppenders[_fileAppenders.Count - 1].File; }
+            get { return _fileAppenders.Count == 0 || _fileAppenders[_fileAppenders.Count - 1] == null ? null :  _fileAppenders[_fileAppenders.Count - 1].File; }
         }
 
         internal static string PreviousLogFilename
@@ -242,12 +242,14 @@ namespace QUAREVIA.Framework.Core.Utility
 
             try
             {
+                var fileAppenders = new List<FileAppender>();
                 foreach (var appender in h.Root.Appenders)
                 {
                     var fileAppender = appender as FileAppender;
                     if (fileAppender != null)
-                        _fileAppenders.Add(fileAppender);
+                        fileAppenders.Add(fileAppender);
                 }
+                _fileAppenders = fileAppenders;
             }
             catch (Exception ex)
             {
@@ -459,7 +461,7 @@ namespace QUAREVIA.Framework.Core.Utility
                 {
                     long sum = 0;
                     bool filesWillBeDeleted = false;
-                    long allowedSize = maxTotalLogsSizeInBytes;
+                    long allowedSize = (long)customAppender.MaxTotalLogsSizeInMegabytes * 1024 * 1024;
                     if(File.Exists(CurrentLogFileName))
                         allowedSize = allowedSize - new FileInfo(CurrentLogFileName).Length;
                     foreach (var file in logs)
