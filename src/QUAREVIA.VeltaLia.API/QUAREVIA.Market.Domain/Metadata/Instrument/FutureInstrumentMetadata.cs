@@ -488,7 +488,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             _isSpotMonth = obj._isSpotMonth;
             _finalSettlementDate = obj._finalSettlementDate;
             _lastDeliveryDate = obj._lastDeliveryDate;
-            _deliverableBondInstrumentKeys = obj._deliverableBondInstrumentKeys;
+            _deliverableBondInstrumentKeys = new List<int>(obj._deliverableBondInstrumentKeys);
             assignStrategyLegList(obj._strategyLegsList);
         }
 
@@ -502,7 +502,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             }
             for (int i = min; i < obj.Count; i++)
             {
-                _strategyLegsList.Add(obj[i]);
+                _strategyLegsList.Add((StrategyMetadata)obj[i].Clone());
             }
             if (_strategyLegsList.Count > obj.Count)
                 _strategyLegsList.RemoveRange(min, _strategyLegsList.Count - min);
