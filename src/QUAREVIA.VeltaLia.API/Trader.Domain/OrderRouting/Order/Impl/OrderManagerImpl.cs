@@ -246,7 +246,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         {
             OrderKey key = preProcessPlaceOrderMessage(message, false);
             createChainItemForOrder(position, key.AccountId, key.OrderGuid, false, parentItem);
-            IOrderChain chainItem = parentItem.ChildsByGuid[key] as IOrderChain;
+            IOrderChain chainItem = parentItem.ChildsByGuid[key.OrderGuid] as IOrderChain;
             if (chainItem != null)
             {
                 foreach (IOrder child in chainItem.GetAllOrdersList())
@@ -750,7 +750,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 
         private void placeChainItemInCompound(int position, Guid gwguid, IOrderChain parentChain)
         {
-            CompoundChain chainItem = _allOrderChainRootsByGuid[gwguid] as CompoundChain;
+            IOrderChain rootChain;
+            CompoundChain chainItem = _allOrderChainRootsByGuid.TryGetValue(gwguid, out rootChain) ? rootChain as CompoundChain : null;
             if (chainItem != null)
             {
                 _allOrderChainRootsByGuid.Remove(gwguid);
@@ -1036,7 +1037,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             if (!existingOrderId.Equals(Guid.Empty))
             {
                 OrderKey key = new OrderKey(existingOrderId, placeOrders[0].AccountId);
-                IOrderInternal existingOrder = _allOrdersByKey[key] as IOrderInternal;
+                IOrder foundOrder;
+                IOrderInternal existingOrder = _allOrdersByKey.TryGetValue(key, out foundOrder) ? foundOrder as IOrderInternal : null;
                 if (existingOrder == null)
                 {
                     return false;
