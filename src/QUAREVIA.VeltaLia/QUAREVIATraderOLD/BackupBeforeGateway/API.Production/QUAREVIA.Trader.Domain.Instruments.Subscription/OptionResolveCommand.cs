@@ -80,8 +80,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 
 		private void processStateArrived(IInstrument instrument) {
 			PendingCalls.Remove(_stateArrivedPendingCallKey);
+			_underlyingInstrument.StateArrived -= processStateArrived;
 			if(null != _underlyingInstrument.CurrentPrice) {
-				_underlyingInstrument.StateArrived -= processStateArrived;
 				sendResolveOptionRequest();
 			}else {
 				_originalRequest.Callback(new InstrumentResolutionResponseEventArgs(
@@ -91,6 +91,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription {
 		}
 
 		private void processInstrumentStateArrivedTimeout() {
+			_underlyingInstrument.StateArrived -= processStateArrived;
 			_originalRequest.Callback(new InstrumentResolutionResponseEventArgs(
 					QUAREVIATimeoutException.CreateSymbolResolutionTimeoutException(_originalRequest.ProposedString),
 					_originalRequest.ProposedString, string.Empty, string.Empty));
