@@ -927,7 +927,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 			_instrumentTickerPlantType = obj._instrumentTickerPlantType;
 			_currencyId1 = obj._currencyId1;
 			_currencyId2 = obj._currencyId2;
-			_tradingCurrency = _currencyId2 != Int32.MinValue ? _currencyId2 : (_commodity == null ? Int32.MinValue : _commodity.CurrencyId);
+			_tradingCurrency = _currencyId2 != Int32.MinValue ? _currencyId2 : (_commodity == null ? obj._tradingCurrency : _commodity.CurrencyId);
 
 			_isMarketStatusSupported = obj._isMarketStatusSupported;
 			_marketStatusGroups.Clear();
