@@ -188,6 +188,7 @@ namespace QUAREVIA.Framework.Core.Utility
 				catch
 					{
 					if (zipArchive.IsUpdating) zipArchive.AbortUpdate();
+					throw;
 					}
 
 				return zipArchive.Count;
@@ -337,7 +338,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
 		public static void UnzipToDirectory(string zipFileName, string targetDirectory)
 			{
-			using (var inputStream = new FileStream(zipFileName, FileMode.Open))
+			using (var inputStream = new FileStream(zipFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
 				UnzipToDirectory(inputStream, targetDirectory);
 			}
 
