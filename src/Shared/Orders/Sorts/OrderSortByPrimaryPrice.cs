@@ -27,7 +27,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             ScaledPrice order2Price = order2.GetPrimaryPrice();
 
             if (order1Price == null)
-                return -1;
+                return order2Price == null ? 0 : -1;
             if (order2Price == null)
                 return 1;
             return order1Price.DecimalPrice.CompareTo(order2Price.DecimalPrice);
