@@ -188,6 +188,7 @@ namespace QUAREVIA.Market.Domain.Data.Quote
             _exchangeSequenceNumber = (ushort) reader.ReadUInt(USHORT_BITS);
 
             _salesProperty = (SalesProperty) (byte) reader.ReadUInt(QuoteWidths.SALES_PROPERTY);
+            _marketCondition = DEFAULT_MARKET_CONDITION;
             SerializationFactory.HandleOptionalFields(quoteOptionalFieldHandler, QuoteWidths.FIELD_ID,
                                                       reader.GetCountedReader());
         }

@@ -150,6 +150,9 @@ namespace QUAREVIA.Market.Domain.Data.Quote
         {
             _price = reader.ReadDouble();
             _volume = reader.ReadVarByteULong();
+            _tradeId = 0;
+            _salesSubProperty = default(SalesSubProperty);
+            _cumulativeVolumeOfDay = VolumeNotSet;
 			SerializationFactory.HandleOptionalFields(tradeOptionalFieldHandler, QuoteWidths.FIELD_ID, reader);
         }
 
