@@ -149,7 +149,14 @@ namespace QUAREVIA.Trader.Core.Utility
                         continue;
                     }
 
-                    _pendingCalls.Remove(entry.Key);
+                    lock (_syncRoot)
+                    {
+                        if (!ReferenceEquals(_pendingCalls[entry.Key], pendingCall))
+                        {
+                            continue;
+                        }
+                        _pendingCalls.Remove(entry.Key);
+                    }
                     if (!ComponentHome<IFrameworkLifecycle>.GetComponent().IsWorking)
                     {
                         continue;
