@@ -100,7 +100,7 @@ namespace QUAREVIA.Trader.Core.Utility
         private static string getCustomShortMonthDayTime(DateTime displayTime, DateTimeFormatInfo dateTimeFormatInfo)
         {
             var today = DateTime.Today;
-            if (displayTime <= today)
+            if (displayTime.Date == today)
             {
                 return displayTime.ToString(getCustomTimeFormatPattern(false, dateTimeFormatInfo));
             }
