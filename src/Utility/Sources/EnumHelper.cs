@@ -34,7 +34,7 @@ namespace QUAREVIA.Trader.Core.Utility {
             XmlEnumAttribute attr = (XmlEnumAttribute) fieldInfo.GetCustomAttributes(
                 attributeType, false)[0];
             
-            _xmlValuesDictionary.Add(attr.Name, member);
+            _xmlValuesDictionary[attr.Name] = member;
           }
         }
       }
@@ -115,7 +115,7 @@ namespace QUAREVIA.Trader.Core.Utility {
     /// <returns>true if value belongs to enumeration otherwise false</returns>
     [DebuggerStepThrough]
     public static bool IsValidValue(TBase value) {
-      return value.CompareTo(_enumMinValue) >= 0 && value.CompareTo(_enumMaxValue) <= 0;
+      return Enum.IsDefined(typeof(TEnum), value);
     }
   }
 }
