@@ -289,7 +289,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 
         private void serialize(IBitWriter writer)
         {
-            int? optionSeriesCount = _optionSeriesCount;
+            int? optionSeriesCount = _optionSeriesCount ?? _optionSeries.Count;
 
             writer.WriteUInt((uint)_exerciseType, EXERCISE_TYPE_WIDTH);
             writer.WriteVarByteULong((ulong)optionSeriesCount);
