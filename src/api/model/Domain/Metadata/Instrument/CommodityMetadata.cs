@@ -278,7 +278,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             CountsAreCalculated = false; // we must add instruments to set proper counts value
             _instruments = obj._instruments;
             _instrumentsCount = obj._instrumentsCount;
-            _instrumentsCountByType = obj._instrumentsCountByType;
+            _instrumentsCountByType = obj._instrumentsCountByType == null ? null : new Dictionary<InstrumentType, int>(obj._instrumentsCountByType);
             _commodityId = obj._commodityId;
             assign(obj);
         }
@@ -333,6 +333,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
         private void serialize(byte version, IBitWriter writer)
         {
             var instrumentsCount = _instrumentsCount;
+            var instrumentsCountByType = _instrumentsCountByType ?? new Dictionary<InstrumentType, int>();
             writer.WriteVarByteULong((ulong)_commodityId);
             writer.WriteUInt((uint)_commodityType, COMMODITY_TYPE_WIDTH);
             writer.WriteString(_name);
@@ -348,7 +349,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             writer.WriteVarByteULong((ulong)_exchangeId);
             writer.WriteVarByteULong((ulong)_currencyId);
             writer.WriteVarByteULong((ulong)_foreignCurrencyId);
-            writer.WriteVarByteULong((ulong)instrumentsCount.Value);
+            writer.WriteVarByteULong((ulong)(instrumentsCount ?? _instruments.Count));
             writer.WriteBool(default(bool));
             writer.WriteUInt(default(byte), 8);
             writer.WriteBool(default(bool));
@@ -359,8 +360,8 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             writer.WriteBool(_isDomAllowed);
             writer.WriteBool(_isSendImpliedDom);
 
-            writer.WriteVarByteULong((ulong)_instrumentsCountByType.Count);
-            foreach (var instrumentTypeCountPair in _instrumentsCountByType)
+            writer.WriteVarByteULong((ulong)instrumentsCountByType.Count);
+            foreach (var instrumentTypeCountPair in instrumentsCountByType)
             {
                 writer.WriteUInt((uint)instrumentTypeCountPair.Key, INSTRUMENT_TYPE_WIDTH);
                 writer.WriteVarByteULong((ulong)instrumentTypeCountPair.Value);
@@ -546,6 +547,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
                 _countryCode = reader.ReadString();
             }
 
+            _prefixMetadata.Clear();
             if (reader.AvailableBits > 0)
             {
                 count = (int)reader.ReadVarByteULong();
