@@ -45,7 +45,7 @@ namespace QUAREVIA.Framework.Core.Utility {
             Int64 bytesCopied = 0;
             Byte[] buffer = new Byte[bufferLength];
             Int32 bytesRead;
-            while ((bytesRead = input.Read(buffer, 0, buffer.Length)) != 0) {
+            while (bytesCopied < bytesToCopy && (bytesRead = input.Read(buffer, 0, (Int32)Math.Min(buffer.Length, bytesToCopy - bytesCopied))) != 0) {
                 Int64 bytesCopying;
                 if (bytesCopied + bytesRead <= bytesToCopy) {
                     bytesCopying = bytesRead;
