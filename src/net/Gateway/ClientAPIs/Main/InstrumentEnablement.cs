@@ -73,6 +73,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
 		public void CopyEnabledOrdersFrom(InstrumentEnablement enablement)
 		{
 			this.EnabledOrders = enablement.EnabledOrders;
+			this._contractEnablement = null;
 		}
 		
 		public String Key
@@ -83,6 +84,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
 		public void SetAllOrdersEnabled()
 		{
 			this.EnabledOrders = ContractEnablement.AllowEverything.SupportedOrderEnablementsString;
+			this._contractEnablement = null;
 		}
 
 		public bool IsStub
