@@ -731,6 +731,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Account
                 //even with removal of timer while query was received it looks possible to get timeout before removal of timer: atomicity is broken in case of immediate call of timout delegate.
                 return;
             }
+            _requestedTradingInterfaceEnablements.Remove(queryId);
             ComponentHome<IConnectionStatusMonitor>.GetComponent().HasApplicationLevelCommunicationErrors = true;
             _logger.Warn("AccAuth: Timeout on getting Trading Interface enablements for fcm " + fcmId);
             var enablements = readTradingInterfaceEnablementsFromCache(ComponentHome<ILocalConfigurator>.IsComponentConfigured());
