@@ -168,6 +168,8 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.FailoverStrategy
 
             lock (_syncRoot)
             {
+                if (_disposed)
+                    return;
                 _failoverAttempt++;
                 _scheduler.Change(getTimeoutValue());
             }
@@ -220,7 +222,8 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.FailoverStrategy
             _disposed = true;
             if (disposing)
             {
-                _scheduler.Dispose();
+                lock (_syncRoot)
+                    _scheduler.Dispose();
             }
         }
 
