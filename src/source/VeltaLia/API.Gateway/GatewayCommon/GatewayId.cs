@@ -54,13 +54,13 @@ namespace QUAREVIA.Trader.DataAccess.Gateway {
         }
 
         public override int GetHashCode() {
-            if (_id == null)
+            if (string.IsNullOrEmpty(_id))
                 return 0;
             return _id.GetHashCode();
         }
 
         private bool equals(GatewayId gatewayId) {
-            return _id == gatewayId._id;
+            return ToString() == gatewayId.ToString();
         }
         
         private readonly string _id;
