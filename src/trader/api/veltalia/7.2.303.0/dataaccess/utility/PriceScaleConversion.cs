@@ -558,7 +558,7 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 				16, 32, 64, 128, 256,
 				1, 1, 1, // undefined spacer holders
 				128,
-				1, 128,
+				256, 128,
 				64
 		};
 
@@ -580,9 +580,9 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 		};
 
 		// indexable constants for frac scale <-> decimal conversion, expressed as ticks fractional in its numerator.
-		private static readonly long[] _halvesRounded = { 0, 0, 0, 5, 5, 5, 5, 5, 10, 10 },
+		private static readonly long[] _halvesRounded = { 0, 0, 0, 5, 5, 5, 5, 5, 10, 10, 10 },
 									   _halvesTruncated = { 0, 0, 0, 0, 0, 5, 5, 5, 5, 5 },
-									   _quartersRounded = { 0, 0, 2, 2, 5, 5, 5, 7, 7, 10 },
+									   _quartersRounded = { 0, 0, 2, 2, 5, 5, 5, 7, 7, 10, 10 },
 									   _quartersTruncated = { 0, 0, 2, 2, 2, 5, 5, 7, 7, 7 },
 									   _eightsConverted = { 0, 1, 2, 4, 5, 6, 7, 9 };
 
