@@ -84,6 +84,20 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Empty(_orders.IBrackets.GetPlacedOrderId(first.GuidFromClient));
         }
 
+        [Fact]
+        public void AGoodTillCancelledBracketSendsItsTargetLegGoodTillCancelled()
+        {
+            logon("trader1", "secret1");
+            IOrder first = placeBracket(500101, "F.US.EPZ26", 6000m, 10m, null, OrderDuration.GoodTillCancelled);
+
+            Assert.Equal(1, _logon.Servers.Gateway.SetPrice("F.US.EP", 5999.75m));
+
+            waitFor(first, OrderState.Filled);
+            IOrder target = placedLegs(first, 500101, 1).Single();
+            waitFor(target, OrderState.InOrderBook);
+            Assert.Equal(OrderDuration.GoodTillCancelled, target.Duration);
+        }
+
         private void logon(string user, string password)
         {
             Assert.Null(_logon.Logon(user, password).Exception);
@@ -91,15 +105,16 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         /// <summary>
-        /// Makes the bracket chain of a one-lot buy limit day order (a target leg the distance above, a stop leg the
+        /// Makes the bracket chain of a one-lot buy limit order of the duration (a target leg the distance above, a stop leg the
         /// distance below if given) and places the order, as a caller does; returns it once working.
         /// </summary>
-        private IOrder placeBracket(int account, string symbol, decimal limitPrice, decimal targetDistance, decimal? stopDistance)
+        private IOrder placeBracket(int account, string symbol, decimal limitPrice, decimal targetDistance, decimal? stopDistance,
+            OrderDuration duration = OrderDuration.Day)
         {
             ScaledPrice price = ScaledPrice.CreateScaledPriceSafe(limitPrice);
             var message = new PlaceOrderMessage(account, symbol, 1, OrderSide.Buy, false, false, _metrics, DateTime.UtcNow);
-            message.NewLimitOrder(price, OrderDuration.Day);
-            var firstLeg = new FirstLeg(price, 1, OrderType.Limit, symbol, OrderSide.Buy, account, OrderDuration.Day, default(DateTime), _metrics)
+            message.NewLimitOrder(price, duration);
+            var firstLeg = new FirstLeg(price, 1, OrderType.Limit, symbol, OrderSide.Buy, account, duration, default(DateTime), _metrics)
             {
                 GuidFromClient = message.OrderGuid
             };

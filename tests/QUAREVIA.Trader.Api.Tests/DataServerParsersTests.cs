@@ -103,6 +103,20 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
+        public void AnOrderBookRowWithItsNumberOfEntriesDoesNotShiftTheFollowingRows()
+        {
+            var message = new List<byte>(DataServerMessages.OrderBook(1001, 1, true, new[] { Tuple.Create(false, 499975, 7UL), Tuple.Create(true, 500025, 4UL) }));
+            message[10] |= 0x08;        // the first row's flags: it has a number of entries,
+            message.Insert(15, 0x83);   // after its price (3 bytes) and volume (1 byte): 3 entries
+            message[1]++;               // the message's body length
+            message[3]++;               // the order book's length
+
+            var book = Assert.IsType<DomQuote>(parse(message.ToArray()).Single());
+            Assert.Equal(new[] { "4999.75x7" }, book.Bids.List.Select(l => l.Price + "x" + l.Volume));
+            Assert.Equal(new[] { "5000.25x4" }, book.Asks.List.Select(l => l.Price + "x" + l.Volume));
+        }
+
+        [Fact]
         public void ACorrectionDecodesToTheCorrectedTradeAndItsLineTime()
         {
             var lineTime = new DateTime(2026, 12, 10, 9, 30, 5);

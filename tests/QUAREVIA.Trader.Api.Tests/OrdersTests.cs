@@ -81,6 +81,16 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
+        public void ACompoundOrderAroundAnOrderTheManagerDoesNotHoldIsRefused()
+        {
+            PlaceOrderMessage leg = limitOrder("F.US.EPZ26", OrderSide.Sell, 6050m);
+            bool placed = true;
+            onContext(() => placed = _orders.PlaceCompoundOrder(CompoundOrderType.OrderCancelsOrder, Guid.NewGuid(), new[] { leg }));
+            Assert.False(placed);
+            Assert.Null(_orders.GetOrderBiz(new OrderKey(leg.OrderGuid, ACCOUNT)));
+        }
+
+        [Fact]
         public void TheContingentOrderOfAnOpoOrderWorksOnceThePrimaryFillsAndIsCancelledWithIt()
         {
             PlaceOrderMessage primary = limitOrder("F.US.EPZ26", OrderSide.Buy, 5950m);

@@ -47,6 +47,25 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Theory]
+        [InlineData(0.7, 0.1, PriceRoundingRule.ToLesser)]
+        [InlineData(0.7, 0.1, PriceRoundingRule.ToGreater)]
+        [InlineData(1.15, 0.01, PriceRoundingRule.ToLesser)]
+        public void PricesOnAFractionalTickFitItAndStayWhenRounded(double price, double tickSize, PriceRoundingRule rule)
+        {
+            Assert.True(PriceScaleConversion.CheckDecimalPriceTickSizeFit(price, tickSize));
+            Assert.Equal(price, PriceScaleConversion.RoundPrice(price, tickSize, rule), 10);
+        }
+
+        [Fact]
+        public void ASignedOffsetMovesThePriceToItsSideOfTheAnchor()
+        {
+            var anchor = new ScaledPrice(DecimalPriceScale.TenMinusTwo, 10000);
+
+            Assert.Equal(100.25m, new ScaledPrice(anchor, 25L).DecimalPrice);
+            Assert.Equal(99.75m, new ScaledPrice(anchor, -25L).DecimalPrice);
+        }
+
+        [Theory]
         [InlineData("10125", 2, 101.25)]
         [InlineData("10117", 21, 101.53125)]
         [InlineData("-10117", 21, -101.53125)]
@@ -56,6 +75,13 @@ namespace QUAREVIA.Trader.Api.Tests
 
             Assert.Equal((decimal)price, scaled.DecimalPrice);
             Assert.Equal(display, ServerPrices.ToDisplayPrice(scaled, priceScale, 0.00001m, true));
+        }
+
+        [Fact]
+        public void ServerPricesKeepEighthsOfThirtySecondsAndRoundHalvesIntoTheNextWhole()
+        {
+            Assert.Equal(101.546875m, ServerPrices.ConvDoublePriceToDecimalByScale(101.546875, 29));
+            Assert.Equal("20", ServerPrices.ToDisplayPrice(ScaledPrice.CreateScaledPriceSafe(1.96m), 17, 0.5m, true));
         }
 
         [Fact]
