@@ -11,7 +11,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J16: after a logon to the stand-in servers the account manager lists the trader's accounts with their authorization,
+    /// After a logon to the stand-in servers the account manager lists the trader's accounts with their authorization,
     /// the trading-interface enablements of their FCMs and each account's summary per currency (from the stand-in gateway's
     /// gateway.txt); the currency rates convert between two currencies of the file.
     /// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J20: a bracket order made through the order manager's bracket controller: its first leg is placed, its stop and
+    /// A bracket order made through the order manager's bracket controller: its first leg is placed, its stop and
     /// target legs wait parked on the client and are sent as an OCO pair when the first leg fills; cancelling the first
     /// leg cancels them. Account 500101 may not place stop orders (gateway.txt), so the stop leg is tried on trader2's CL.
     /// </summary>

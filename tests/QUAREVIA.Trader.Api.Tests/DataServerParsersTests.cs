@@ -21,7 +21,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J25: the layouts the QPAdapter and its parsers read: packets encoded as the stand-in data server sends them decode
+    /// The layouts the QPAdapter and its parsers read: packets encoded as the stand-in data server sends them decode
     /// to the values encoded (trades, best bid/ask with volumes, session updates, 2013 order books, answers to requests).
     /// </summary>
     public sealed class DataServerParsersTests : IDisposable

@@ -11,7 +11,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J17: after a logon the enablement provider answers, as the stand-in gateway's gateway.txt says, which instruments and
+    /// After a logon the enablement provider answers, as the stand-in gateway's gateway.txt says, which instruments and
     /// order types an account may trade and whether a symbol is enabled for quotes, DOM and trading.
     /// </summary>
     public sealed class EnablementsTests : IDisposable

@@ -15,7 +15,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J23: an environment change the stand-in gateway sends reaches the registered environment change processors through
+    /// An environment change the stand-in gateway sends reaches the registered environment change processors through
     /// the mediator: the account manager queries the balances again and the margin provider its collateral report; the order
     /// manager drops the orders a statement closes and those of an account whose authorization is taken away.
     /// </summary>

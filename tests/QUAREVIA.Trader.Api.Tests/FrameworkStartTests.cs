@@ -43,7 +43,7 @@ namespace QUAREVIA.Trader.Api.Tests
             try
             {
                 ILogger logger = LoggerHome.GetComponent();
-                string line = "J1 logger line " + System.Guid.NewGuid();
+                string line = "logger line " + System.Guid.NewGuid();
                 logger.Info(line);
 
                 string folder = ComponentManager.Container.Resolve<IPathProvider>("PathProvider").LogFilesFolder;

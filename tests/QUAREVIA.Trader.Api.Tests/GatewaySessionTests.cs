@@ -12,7 +12,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J11: a logon through the session manager asks the providers registered with the gateway authentication manager
+    /// A logon through the session manager asks the providers registered with the gateway authentication manager
     /// (the trading application's dialogs) for the one-time and text passwords, the trader agreement and a password change.
     /// </summary>
     public sealed class GatewaySessionTests : IDisposable

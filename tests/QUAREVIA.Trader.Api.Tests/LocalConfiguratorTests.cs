@@ -9,11 +9,11 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J15: the "LocalConfigurator" component stores settings in the files of the settings folder and reads them back.
+    /// The "LocalConfigurator" component stores settings in the files of the settings folder and reads them back.
     /// </summary>
     public sealed class LocalConfiguratorTests : IDisposable
     {
-        private readonly string _name = "J15 " + Guid.NewGuid().ToString("N");
+        private readonly string _name = "setting " + Guid.NewGuid().ToString("N");
 
         public LocalConfiguratorTests()
         {

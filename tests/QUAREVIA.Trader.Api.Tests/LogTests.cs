@@ -11,7 +11,7 @@ namespace QUAREVIA.Trader.Api.Tests
         [Fact]
         public void StaticLogWritesThroughTheAsyncRollingFileAppender()
         {
-            string line = "J1 static log line " + Guid.NewGuid();
+            string line = "static log line " + Guid.NewGuid();
 
             Log.Info("{0}", line);
 

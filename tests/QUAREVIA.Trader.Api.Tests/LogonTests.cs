@@ -19,7 +19,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J10 and J12: the session manager logs on to and off the stand-in servers (hosted in-process) as a caller asks it,
+    /// The session manager logs on to and off the stand-in servers (hosted in-process) as a caller asks it,
     /// through the SmartClient, the gateway, the AuthService and the IMS; the logon completes when the account manager
     /// reports the accounts ready to the gateway session.
     /// </summary>

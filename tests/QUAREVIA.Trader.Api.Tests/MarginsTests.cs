@@ -10,7 +10,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J22: after a logon the margin provider reports an account's total margin, purchasing power, collateral, OTE and MVO
+    /// After a logon the margin provider reports an account's total margin, purchasing power, collateral, OTE and MVO
     /// from the stand-in gateway's collateral report, and updates them when the stand-in's balance changes.
     /// </summary>
     public sealed class MarginsTests : IDisposable

@@ -17,7 +17,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J26: after a logon to the stand-in servers (in-process), the library's metadata requests sent through the IMS
+    /// After a logon to the stand-in servers (in-process), the library's metadata requests sent through the IMS
     /// session come back with what the stand-in's instruments.txt holds.
     /// </summary>
     public sealed class MetadataRequestsTests : IDisposable

@@ -14,7 +14,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J19: the order manager's filtered and sorted order collections and its transaction collections follow the orders
+    /// The order manager's filtered and sorted order collections and its transaction collections follow the orders
     /// live, its cancel-orders report counts the working orders, and after a fresh logon the current-day order query brings
     /// back the orders placed before from the stand-in gateway's order book, as a historical order query does.
     /// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J18: after a logon to the stand-in servers, orders placed, modified and cancelled through the order manager come back
+    /// After a logon to the stand-in servers, orders placed, modified and cancelled through the order manager come back
     /// from the stand-in gateway's order book with their states and fills; orders the account may not trade are rejected.
     /// </summary>
     public sealed class OrdersTests : IDisposable

@@ -19,7 +19,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J21: after a logon to the stand-in servers, the fills of the orders placed, the previous-day positions and current-day
+    /// After a logon to the stand-in servers, the fills of the orders placed, the previous-day positions and current-day
     /// fills of the stand-in gateway (gateway.txt: account 500102 holds 2 F.US.EPZ26 bought at 6000 yesterday, bought 1 at
     /// 6010 and sold 1 at 6015 today) and the trader's manual fills make the accounts' positions, their trades matched
     /// first in first out as the order-routing settings say, and the realized P/L (the E-mini moves 50 USD a point).

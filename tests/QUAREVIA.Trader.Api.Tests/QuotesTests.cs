@@ -16,7 +16,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J25: adding handlers to the events of a resolved instrument subscribes it at the stand-in data server (filter
+    /// Adding handlers to the events of a resolved instrument subscribes it at the stand-in data server (filter
     /// list, real-time filtering, DOM book); the ticks, best bids/asks with volumes, settlement, DOM levels and the day's
     /// open, high and low of the stand-in's tick file arrive through the QPAdapter parsers; a contract not enabled for
     /// DOM gets no DOM; removing the handlers ends them.

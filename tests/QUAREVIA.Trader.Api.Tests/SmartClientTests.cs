@@ -11,7 +11,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J14: the SmartClient calls besides logon (demo login request, batch order parsing, error report) through the
+    /// The SmartClient calls besides logon (demo login request, batch order parsing, error report) through the
     /// "SCWebService" component, against the stand-in SmartClient web service.
     /// </summary>
     public sealed class SmartClientTests : IDisposable
@@ -100,10 +100,10 @@ namespace QUAREVIA.Trader.Api.Tests
         [Fact]
         public void ErrorReportReachesTheService()
         {
-            smartClient.SendErrorReport("J14 report");
+            smartClient.SendErrorReport("error report");
 
             Assert.True(SpinWait.SpinUntil(() => _standIn.SmartClient.ErrorReports.Length > 0, Wait));
-            Assert.Equal(new[] { "J14 report" }, _standIn.SmartClient.ErrorReports);
+            Assert.Equal(new[] { "error report" }, _standIn.SmartClient.ErrorReports);
         }
 
         private static Tuple<SmartClientWebServiceError, Exception> requestDemoLogin(string firstName, string lastName, string email)

@@ -14,7 +14,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J10: the SmartClient and AuthService calls of a logon, through the library's login services, against the stand-in.
+    /// The SmartClient and AuthService calls of a logon, through the library's login services, against the stand-in.
     /// </summary>
     public sealed class SoapServicesTests : IDisposable
     {

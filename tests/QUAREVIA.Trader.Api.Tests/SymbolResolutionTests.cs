@@ -9,7 +9,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J24: after a logon to the stand-in servers (in-process), the subscription manager resolves symbols through the
+    /// After a logon to the stand-in servers (in-process), the subscription manager resolves symbols through the
     /// IMS session: the instruments it calls back with carry the metadata of the stand-in's instruments.txt.
     /// </summary>
     public sealed class SymbolResolutionTests : IDisposable

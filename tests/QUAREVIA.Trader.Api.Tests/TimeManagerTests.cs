@@ -6,7 +6,7 @@ using Xunit;
 namespace QUAREVIA.Trader.Api.Tests
 {
     /// <summary>
-    /// J27: the time manager has no server time until the data server's logon gives it (the line time update answer
+    /// The time manager has no server time until the data server's logon gives it (the line time update answer
     /// of the stand-in data server, read through the QPAdapter and the data server parser).
     /// </summary>
     public sealed class TimeManagerTests : IDisposable
