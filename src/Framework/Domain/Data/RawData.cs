@@ -76,8 +76,8 @@ namespace QUAREVIA.Framework.Domain.Data {
     public void Deserialize(byte serializationVersion, IBitReader dataReader) {
       deserializeTime(serializationVersion, dataReader);
 
-      long java_time = (long)dataReader.ReadULong(DATE_SIZE);
-      _utcDateTime = TimeUtilities.CreateTime(java_time);
+      long ticks = (long)dataReader.ReadULong(DATE_SIZE);
+      _utcDateTime = TimeUtilities.CreateTime(ticks);
       uint length = dataReader.ReadUInt(ARRAY_LENGTH);
       QUAREVIAUtils.Verify(
           length <= dataReader.AvailableBits / 8,
