@@ -19,7 +19,6 @@ namespace QUAREVIA.Framework.Core.Utility
         /// <returns>Short date string of the date. If the date has a time of day, it is first
         /// converted from UTC to the local display time, so the date returned may be the next or
         /// previous date of the UTC date.
-        /// Ticket #29052
         /// Date Created: 2/24/2007</returns>
         public static string ShortDateStringFromUTCDateWithOptionalTime(DateTime date)
         {
@@ -64,7 +63,6 @@ namespace QUAREVIA.Framework.Core.Utility
 
         /// <summary>
         /// Get formatted transaction time using the short date and the mediumt time pattern.
-        /// Ticket #29544: TimeSales QCD shows long time and short date.
         /// Date Created: 4/3/2007
         /// </summary>
         /// <param name="transactionTime">transactionTime kind must be local, it is an error otherwise.</param>
@@ -82,7 +80,6 @@ namespace QUAREVIA.Framework.Core.Utility
         /// Get formated short month day time using the local time.
         ///    * Months are pattern abbreviated which is language specific but consistent with current .NET framework Thread Culture.
         ///    * Time Formats are language specific and local.
-        /// Ticket #29052: \"DATE: New feature to QDT System Messages view\"
         /// Date Created: 2/24/2007
         ///</summary>
         /// <param name="displayTime">displayTime kind must be Local, it is an error otherwise.</param>
@@ -109,7 +106,6 @@ namespace QUAREVIA.Framework.Core.Utility
 
         /// <summary>
         /// Get formatted time using the a short time-format pattern.
-        /// Ticket #29052: \"DATE: New feature to QDT System Messages view\"
         /// Date Created: 2/24/2007
         /// </summary>
         public static string GetFormattedTime(DateTime displayTime)
@@ -123,7 +119,6 @@ namespace QUAREVIA.Framework.Core.Utility
         /// <summary>
         /// Get formatted local time using a short time-format pattern.
         /// If TimeOfDay of displayTime is zero, return string empty.
-        /// Ticket #29862: In QDT we need to create two columns 'Date/Time' and 'Local Time' in the System Message view.
         ///</summary>
         /// <param name="displayTime">displayTime kind must be either UTC or Unspecified, it is an error otherwise.</param>      
         public static string GetFormattedLocalTime(DateTime displayTime)
@@ -143,7 +138,6 @@ namespace QUAREVIA.Framework.Core.Utility
         /// <summary>
         /// Get formatted short month day without time using the local time.
         ///  * Months are pattern abbreviated which is language specific but consistent with current .NET framework Thread Culture.
-        /// Ticket #29052: "DATE: New feature to QDT System Messages view"
         /// Date Created: 2/24/2007
         /// </summary>
         /// <param name="displayTime"></param>

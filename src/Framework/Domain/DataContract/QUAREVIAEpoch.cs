@@ -5,7 +5,7 @@ namespace QUAREVIA.Framework.Domain.DataContract
     /// <summary>
     /// Converts between <see cref="DateTime"/> and QUAREVIA protocol time representation.
     /// </summary>
-    public static class QUAREVIAEpoch // FB:43010 - must be "static" since generics protobuf-net requires such classes
+    public static class QUAREVIAEpoch // must be "static" since generics protobuf-net requires such classes
     {
         /// <summary>
         /// The minimum supported year. Corresponds <see cref="EARLIEST_TIME"/>.
@@ -46,31 +46,31 @@ namespace QUAREVIA.Framework.Domain.DataContract
         /// <summary>
         /// The number of all bits used for QUAREVIA protocol time representation.
         /// </summary>
-        public static readonly int QUAREVIA_DATETIME_BITS = 48; // FB:43010 - must be "readonly" since generics protobuf-net requires such classes
+        public static readonly int QUAREVIA_DATETIME_BITS = 48; // must be "readonly" since generics protobuf-net requires such classes
 
         /// <summary>
         /// The minimum time supported in the QUAREVIA API (and the beginning of the epoch).
         /// </summary>
-        public static readonly DateTime EPOCH = new DateTime(MINIMUM_YEAR, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc); // FB:43010 - must be "readonly" since generics protobuf-net requires such classes
+        public static readonly DateTime EPOCH = new DateTime(MINIMUM_YEAR, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc); // must be "readonly" since generics protobuf-net requires such classes
 
         /// <summary>
         /// The minimal time supported in the QUAREVIA API.
         /// </summary>
-        public static readonly DateTime EARLIEST_TIME = EPOCH; // FB:43010 - must be "readonly" since generics protobuf-net requires such classes
+        public static readonly DateTime EARLIEST_TIME = EPOCH; // must be "readonly" since generics protobuf-net requires such classes
 
         /// <summary>
         /// The maximum time supported in the QUAREVIA API.
         /// </summary>
-        public static readonly DateTime LATEST_TIME = new DateTime(MAXIMUM_YEAR, 12, 31, 23, 59, 59, 0, DateTimeKind.Utc); // FB:43010 - must be "readonly" since generics protobuf-net requires such classes
+        public static readonly DateTime LATEST_TIME = new DateTime(MAXIMUM_YEAR, 12, 31, 23, 59, 59, 0, DateTimeKind.Utc); // must be "readonly" since generics protobuf-net requires such classes
 
         /// <summary>
         /// An invalid time.
         /// </summary>
-        public static readonly DateTime INVALID_TIME = DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc); // FB:43010 - must be "readonly" since generics protobuf-net requires such classes
+        public static readonly DateTime INVALID_TIME = DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc); // must be "readonly" since generics protobuf-net requires such classes
 
         /// <summary>
         /// The resolution of the QUAREVIA time representation.
         /// </summary>
-        public static readonly TimeSpan RESOLUTION = TimeSpan.FromMilliseconds(1); // FB:43010 - must be "readonly" since generics protobuf-net requires such classes
+        public static readonly TimeSpan RESOLUTION = TimeSpan.FromMilliseconds(1); // must be "readonly" since generics protobuf-net requires such classes
     }
 }
