@@ -580,10 +580,10 @@ namespace QUAREVIA.Framework.Domain.Data
         {
             bool totalSign = readBool();
             byte scale = (byte)readUInt(5);
-            bool isHiary = readBool();
+            bool hasHiPart = readBool();
             ulong loPart = readVarByteULong();
             int hiPart = 0;
-            if (isHiary)
+            if (hasHiPart)
             {
                 hiPart = (int)readVarByteULong();
             }

@@ -463,14 +463,14 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
 
     public static FutureOrOption ConvertFutureOrOptionFromGWFormat(string flag)
     {
-      const string header = "F";
+      const string future = "F";
       const string option = "O";
       const string fixedIncome = "T";
       const string yieldBook = "W";
       const string cashSpot = "X";
 
       FutureOrOption typeOf;
-      if (flag == header)
+      if (flag == future)
         typeOf = FutureOrOption.Future;
       else if (flag == option)
         typeOf = FutureOrOption.Option;

@@ -24,11 +24,11 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
         /// <summary>
         /// Constructor for successful logon
         /// </summary>
-        /// <param name="checkForUpdate">Login information received from the service</param>
-        internal SessionManagerResponseArgs(TraderLoginInfo2 checkForUpdate)
+        /// <param name="traderLoginInfo">Login information received from the service</param>
+        internal SessionManagerResponseArgs(TraderLoginInfo2 traderLoginInfo)
         {
             _success = true;
-            TraderLoginInfo = checkForUpdate;
+            TraderLoginInfo = traderLoginInfo;
         }
 
         /// <summary>

@@ -354,8 +354,8 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 		/// <returns>True if the ratio of the tick size and the divisor has a fractional part of 0.5.</returns>
 		private static bool isMinTickSizeHalvesOfPriceScale(decimal minTickSize, decimal priceScale)
 		{
-			var ricidulousnessOr0dot5 = minTickSize / priceScale;
-			return 0.5m == ricidulousnessOr0dot5 - Math.Floor(ricidulousnessOr0dot5);
+			var tickToScaleRatio = minTickSize / priceScale;
+			return 0.5m == tickToScaleRatio - Math.Floor(tickToScaleRatio);
 		}
 
 		private static decimal lastDigitToHalves(int lastDigit)
@@ -391,13 +391,13 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 			integral = (long)Math.Floor(absolutePrice);
 			// remainder
 			decimal leftover = absolutePrice - integral;
-			const long numberOfEights = 10;
+			const long tenthsPerUnit = 10;
 			switch ((FractionalPriceScale)scale)
 			{
 				case FractionalPriceScale.Halves:
 				case FractionalPriceScale.Quarters:
-					long numerOfHalfOrQuarter = roundOrTruncate(leftover * numberOfEights, isRounding);
-					numerator = getFractionalPartForHalvesOrQuarters(ref integral, numerOfHalfOrQuarter,
+					long leftoverInTenths = roundOrTruncate(leftover * tenthsPerUnit, isRounding);
+					numerator = getFractionalPartForHalvesOrQuarters(ref integral, leftoverInTenths,
 																	 isRounding, scale == (int)FractionalPriceScale.Halves);
 					break;
 				case FractionalPriceScale.HalfSixtyFourths:

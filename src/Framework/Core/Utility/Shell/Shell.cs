@@ -379,9 +379,9 @@ namespace QUAREVIA.Framework.Core.Utility.Shell
                 UnsafeNativeMethods.LOGON32_LOGON_NEW_CREDENTIALS, UnsafeNativeMethods.LOGON32_PROVIDER_WINNT50,
                 ref _tokenHandle) == 0)
             {
-                int logonException = Marshal.GetLastWin32Error();
-                Log.Warn("Logon failed with error code: {0}", logonException);
-                throw new System.ComponentModel.Win32Exception(logonException);
+                int logonErrorCode = Marshal.GetLastWin32Error();
+                Log.Warn("Logon failed with error code: {0}", logonErrorCode);
+                throw new System.ComponentModel.Win32Exception(logonErrorCode);
             }
 
             WindowsIdentity identity = new WindowsIdentity(_tokenHandle);

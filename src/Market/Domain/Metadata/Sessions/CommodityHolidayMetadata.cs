@@ -163,12 +163,12 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
                     }
                     for (int i = holidayIndex; i < _commodityHolidaysByDateTime.Values.Count; i++)
                     {
-                        CommodityHoliday sg = _commodityHolidaysByDateTime.Values[i];
-                        if (timeRange.End < sg.Holiday.HolidayDate)
+                        CommodityHoliday holiday = _commodityHolidaysByDateTime.Values[i];
+                        if (timeRange.End < holiday.Holiday.HolidayDate)
                         {
                             break;
                         }
-                        commodityMetadata.AddCommodityHoliday(sg.Clone() as CommodityHoliday);
+                        commodityMetadata.AddCommodityHoliday(holiday.Clone() as CommodityHoliday);
                     }
                 }
                 return commodityMetadata;
@@ -238,15 +238,15 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
         {
             _commodityId = (int) reader.ReadVarByteULong();
 
-            int commoditySessionsCount = (int) reader.ReadVarByteULong();
-            _commodityHolidays = new SortedList<int, CommodityHoliday>(commoditySessionsCount);
-            _commodityHolidaysByDateTime = new SortedList<DateTime, CommodityHoliday>(commoditySessionsCount);
-            for (int i = 0; i < commoditySessionsCount; i++)
+            int commodityHolidaysCount = (int) reader.ReadVarByteULong();
+            _commodityHolidays = new SortedList<int, CommodityHoliday>(commodityHolidaysCount);
+            _commodityHolidaysByDateTime = new SortedList<DateTime, CommodityHoliday>(commodityHolidaysCount);
+            for (int i = 0; i < commodityHolidaysCount; i++)
             {
-                var session = new CommodityHoliday(version, reader.GetCountedReader());
-                session.CommodityId = _commodityId;
-                session.CommodityHolidayId = session.HolidayId;
-                addCommodityHoliday(session);                
+                var holiday = new CommodityHoliday(version, reader.GetCountedReader());
+                holiday.CommodityId = _commodityId;
+                holiday.CommodityHolidayId = holiday.HolidayId;
+                addCommodityHoliday(holiday);                
             }
         }
         #endregion

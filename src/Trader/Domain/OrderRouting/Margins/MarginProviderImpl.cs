@@ -56,12 +56,12 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
             return getMarginInfoProxyByAccountId(accountId);
         }
 
-        public void RequestMarginInfo(IEnumerable<IAccount> accountIdList, ICurrencyRates currencyRates)
+        public void RequestMarginInfo(IEnumerable<IAccount> accounts, ICurrencyRates currencyRates)
         {
-            QUAREVIAUtils.VerifyArgumentNotNull(accountIdList, "accountIdList");
+            QUAREVIAUtils.VerifyArgumentNotNull(accounts, "accounts");
             QUAREVIAUtils.VerifyArgumentNotNull(currencyRates, "currencyRates");
             _currencyRates = currencyRates;
-            foreach (IAccount account in accountIdList)
+            foreach (IAccount account in accounts)
             {
                 _requestedAccounts[account.AccountId] = account;
             }

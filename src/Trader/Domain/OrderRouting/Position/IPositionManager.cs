@@ -59,7 +59,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
         void ProcessLoadingFromGatewayCompleted(IAccountInternal account);
 
         void SaveManualFills();
-        void LoadManualFillsForAccount(IAccount accountId);
+        void LoadManualFillsForAccount(IAccount account);
         void RevokeAuthorization(IAccountInternal account);
     }
 }

@@ -80,8 +80,8 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
                 }
 
                 bool hasImpliedVolume = isFlagSet(rowFlags, HAS_IMPLIED_VOLUME_MASK);
-                bool isImpliedVolumeSet = isFlagSet(rowFlags, PRICE_BOOK_CHANGED_HEADER_FLAG);
-                if (hasImpliedVolume && !isImpliedVolumeSet)
+                bool isImpliedVolumeZero = isFlagSet(rowFlags, IMPLIED_VOLUME_IS_ZERO_MASK);
+                if (hasImpliedVolume && !isImpliedVolumeZero)
                 {
                     messageReader.ReadVariableLengthField(false);
                 }

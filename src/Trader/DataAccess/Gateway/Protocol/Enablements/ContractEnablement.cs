@@ -277,8 +277,8 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
 		{
 			Group orderBlocks = parsedEnablement.Groups["OrderBlock"];
 			Group orderIndexes = parsedEnablement.Groups["OrderIndex"];
-			Group durations = parsedEnablement.Groups["Enablement"];
-			Group executionInstructions = parsedEnablement.Groups["Duration"];
+			Group enablements = parsedEnablement.Groups["Enablement"];
+			Group durations = parsedEnablement.Groups["Duration"];
 			Group executionInstructionValues = parsedEnablement.Groups["ExecInst"];
 			int currentIndex = 0;
 			int currentEnablementIndex = 0;
@@ -292,20 +292,20 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
 				// For each order must be entirely fit in one block.
 				OrderTypeEnablement typeEnablement = new OrderTypeEnablement();
 				this._orderTypeToEnablement.Add((EnablementsOrderType)orderId, typeEnablement);
-				while (currentEnablementIndex < durations.Captures.Count)
+				while (currentEnablementIndex < enablements.Captures.Count)
 				{
-					Capture currentDuration = durations.Captures[currentEnablementIndex];
-					// Break if duration is outside the block.
-					if (currentDuration.Index < blocksStartPos || currentDuration.Index > blocksStopPos)
+					Capture currentEnablement = enablements.Captures[currentEnablementIndex];
+					// Break if enablement is outside the block.
+					if (currentEnablement.Index < blocksStartPos || currentEnablement.Index > blocksStopPos)
 					{
 						break;
 					}
 
-					int currentDurationStart = currentDuration.Index;
-					int currentDurationStop = currentDuration.Index + currentDuration.Length;
+					int currentEnablementStart = currentEnablement.Index;
+					int currentEnablementStop = currentEnablement.Index + currentEnablement.Length;
 
-					string duration = findInnerCapture(executionInstructions, currentDurationStart, currentDurationStop, ref currentDurationIndex);
-					string excInst = findInnerCapture(executionInstructionValues, currentDurationStart, currentDurationStop, ref currentExecutionInstructionIndex);
+					string duration = findInnerCapture(durations, currentEnablementStart, currentEnablementStop, ref currentDurationIndex);
+					string excInst = findInnerCapture(executionInstructionValues, currentEnablementStart, currentEnablementStop, ref currentExecutionInstructionIndex);
 
 					currentEnablementIndex++;
 
@@ -349,10 +349,10 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
 			string currentElement = null;
 			if (searchIndex < captures.Captures.Count)
 			{
-				Capture currentDuration = captures.Captures[searchIndex];
-				if ((currentDuration.Index >= startPosition) && (currentDuration.Index <= stopPosition))
+				Capture capture = captures.Captures[searchIndex];
+				if ((capture.Index >= startPosition) && (capture.Index <= stopPosition))
 				{
-					currentElement = currentDuration.Value;
+					currentElement = capture.Value;
 					searchIndex++;
 				}
 			}

@@ -50,10 +50,10 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
             string res = error.Message;
             if (_resources != null)
             {
-                var filter = _resources.GetString(WEB_SERVICE_ERROR_ID_PREFIX + error.Number);
-                if (filter != null)
+                var localizedMessage = _resources.GetString(WEB_SERVICE_ERROR_ID_PREFIX + error.Number);
+                if (localizedMessage != null)
                 {
-                    res = filter;
+                    res = localizedMessage;
                 }
 
             }
