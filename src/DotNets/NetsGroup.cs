@@ -14,6 +14,8 @@ namespace QUAREVIA.DotNets
         private readonly IntPtr _handle;
         private readonly List<NetsSubsystem> _subsystems = new List<NetsSubsystem>();
         private Int32 _closed;
+        // kept for the native side's log callback to stay alive as long as the group
+        private readonly Action<LogSeverity, String> _logCallback;
 
         /// <summary>
         /// Initialize a NETS group.
@@ -25,7 +27,8 @@ namespace QUAREVIA.DotNets
         public NetsGroup(String groupName, NetsGroupOptions options, UInt32 securityId, IDictionary<String, String> parameters)
         {
             NetsErrorCode errorCode;
-            _handle = UnsafeNativeMethods.NETSCS_InitGroup(groupName, options, securityId, parameters, LogString, out errorCode);
+            _logCallback = LogString;
+            _handle = UnsafeNativeMethods.NETSCS_InitGroup(groupName, options, securityId, parameters, _logCallback, out errorCode);
             if (errorCode != NetsErrorCode.Success)
                 throw new NetsException(string.Format("Group initialization failed. GroupName: {0}, Options: {1}", groupName, options), errorCode);
             _groupName = groupName;

@@ -27,6 +27,8 @@ namespace QUAREVIA.DotNets
         private readonly String _subsystemName;
         private readonly NetsSubsystemHandle _handle;
         private readonly INetsSessionEventSink _eventSink;
+        // kept for the native side's callback to stay alive as long as the subsystem
+        private readonly Func<UInt32, NetsMessage, bool> _rawMessageCallback;
         
         #endregion
 
@@ -48,7 +50,8 @@ namespace QUAREVIA.DotNets
             _sessions.Add(GetSystemSessionId(), NetsSession.Attach(this, GetSystemSessionId(), null));
 
             NetsErrorCode errorCode;
-            _handle = UnsafeNativeMethods.NETSCS_StartSubsystem(netsGroup.Handle, subsystemId, subsystemName, options, processRawMessage, out errorCode);
+            _rawMessageCallback = processRawMessage;
+            _handle = UnsafeNativeMethods.NETSCS_StartSubsystem(netsGroup.Handle, subsystemId, subsystemName, options, _rawMessageCallback, out errorCode);
             if (errorCode != NetsErrorCode.NETS_SUCCESSFULL_COMPLETION)
                 throw new NetsException(string.Format("Subsystem start failed. SubsystemId: {0}, SubsystemName: {1}, Options: {2}", 
                     subsystemId, subsystemName, options),

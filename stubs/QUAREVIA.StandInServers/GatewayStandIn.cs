@@ -29,6 +29,8 @@ namespace QUAREVIA.StandInServers
         public const string Version = "5.0";
         /// <summary>Name of the collateral inquiries for <see cref="LeaveUnanswered"/>.</summary>
         public const string CollateralInquiry = "collateral";
+        /// <summary>Name of the current-day order queries for <see cref="FailQueries"/>.</summary>
+        public const string CurrentDayOrderQuery = "currentdayorder";
 
         private const int LOCATION_ID = 1;
         private const string STATIC_REQUEST = "1";
@@ -64,6 +66,7 @@ namespace QUAREVIA.StandInServers
         private readonly GatewayOrderBook _orderBook;
         private readonly Dictionary<NetsSession, Session> _sessions = new Dictionary<NetsSession, Session>();
         private readonly HashSet<string> _unanswered = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> _failing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private int _lastSessionId;
         private int _unansweredCount;
 
@@ -108,15 +111,29 @@ namespace QUAREVIA.StandInServers
         /// </summary>
         public void LeaveUnanswered(string request, bool unanswered = true)
         {
+            include(_unanswered, request, unanswered);
+        }
+
+        /// <summary>
+        /// Answers the queries of the list type, or the current-day order queries (<see cref="CurrentDayOrderQuery"/>),
+        /// with an error from now on; or answers them again.
+        /// </summary>
+        public void FailQueries(string request, bool fail = true)
+        {
+            include(_failing, request, fail);
+        }
+
+        private void include(HashSet<string> requests, string request, bool included)
+        {
             lock (_sessions)
             {
-                if (unanswered)
+                if (included)
                 {
-                    _unanswered.Add(request);
+                    requests.Add(request);
                 }
                 else
                 {
-                    _unanswered.Remove(request);
+                    requests.Remove(request);
                 }
             }
         }
@@ -256,10 +273,19 @@ namespace QUAREVIA.StandInServers
                 }
                 else if (request.Item is GatewayQuery && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired)
                 {
-                    var list = ((GatewayQuery)request.Item).Item as QLISTType;
-                    if (!leftUnanswered(list == null ? null : list.qtype))
+                    var query = (GatewayQuery)request.Item;
+                    var list = query.Item as QLISTType;
+                    string name = list != null ? list.qtype : query.Item is GatewayQueryCurrentDayOrder ? CurrentDayOrderQuery : null;
+                    if (name != null && _failing.Contains(name))
                     {
-                        send(session, answer(session, (GatewayQuery)request.Item));
+                        send(session, new GatewayQueryResponse
+                        {
+                            QueryId = query.QueryId, ErrorCode = "1", IsLastChunk = GatewayBoolean.Item1, Message = new GatewayMessageText { Text = "The query failed." }
+                        });
+                    }
+                    else if (!leftUnanswered(list == null ? null : list.qtype))
+                    {
+                        send(session, answer(session, query));
                     }
                 }
                 else if (request.Item is GatewayCollateralInquiry && session.Stage == Stage.LoggedOn && !session.Trader.PasswordExpired

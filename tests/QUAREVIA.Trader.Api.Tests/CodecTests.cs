@@ -6,6 +6,10 @@ using QUAREVIA.Framework.Domain.Data.Communication;
 using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Framework.Domain.DataContract.Communication;
 using QUAREVIA.Framework.Domain.DataContract.Exceptions;
+using QUAREVIA.Market.Domain.Data;
+using QUAREVIA.Market.Domain.Data.Quote;
+using QUAREVIA.Market.Domain.Metadata.Instrument;
+using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 using Xunit;
 
 namespace QUAREVIA.Trader.Api.Tests
@@ -212,6 +216,32 @@ namespace QUAREVIA.Trader.Api.Tests
             IList<byte[]> messages = Payload.GetMessages(PayloadDataType.PackedBinary, payload.Data, 0, payload.Size - 1);
             Assert.Equal(new[] { new byte[] { 1, 2 } }, messages);
             Assert.Equal(new[] { payload.Data }, Payload.GetMessages(PayloadDataType.String, payload.Data));
+        }
+
+        [Fact]
+        public void ACorrectionWithoutQuoteAndTheSpotMonthFlagsOfMetadataSurviveARoundTrip()
+        {
+            var correction = new QPCorrection(new DateTime(2026, 12, 10, 15, 30, 5, DateTimeKind.Utc))
+            {
+                ExchangeSequenceNumber = 7, CorrectionOperationType = CorrectionOperationType.InsertAtEnd
+            };
+            var correctionBack = new QPCorrection(0, new BitReader(correction.Serialize(0).Bytes));
+            Assert.Null(correctionBack.CorrectionData);
+            Assert.Equal(new object[] { correction.UtcDateTime, (ushort)7, CorrectionOperationType.InsertAtEnd },
+                new object[] { correctionBack.UtcDateTime, correctionBack.ExchangeSequenceNumber, correctionBack.CorrectionOperationType });
+
+            var tickSize = new TickSizeByDTE(12, 0.25, 0.25, 12.5, 0, 5, true);
+            Assert.Equal(tickSize, new TickSizeByDTE(0, new BitReader(tickSize.Serialize(0).Bytes)));
+
+            DateTime expiration = new DateTime(2026, 12, 18);
+            var future = new FutureInstrumentMetadata(1001, "F.US.EPZ26", "EPZ26", "E-mini Z26", HighLowRule.TradesOnly, InstrumentType.Future, "EPZ26",
+                true, "EP", 12, 1001, 1001, DisplayScale.TenMinusTwo, "F.US.EPZ26", string.Empty, CSpecType.Futures, string.Empty, int.MinValue,
+                expiration, expiration, 2026, 12, true, 0.25, 0.25, PeriodType.Month, null, null, null, null, 0, null, false,
+                InstrumentTickerPlantType.Future, null, null, new byte[0], false, true, DateTime.MinValue, expiration, 0, string.Empty,
+                expiration, expiration, string.Empty, string.Empty, null, null);
+            var futureBack = new FutureInstrumentMetadata(0, new BitReader(future.Serialize(0).Bytes));
+            Assert.True(futureBack.IsSpotMonth);
+            Assert.Equal(future, futureBack);
         }
 
         private static byte[] readCompressed(int uncompressedSize, byte[] zlibData)

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using QUAREVIA.StandInServers;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
@@ -8,6 +9,7 @@ using Protocol = QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
+using QUAREVIA.Trader.Domain.OrderRouting.Queries;
 using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
 using Xunit;
 
@@ -16,7 +18,8 @@ namespace QUAREVIA.Trader.Api.Tests
     /// <summary>
     /// The order manager's filtered and sorted order collections and its transaction collections follow the orders
     /// live, its cancel-orders report counts the working orders, and after a fresh logon the current-day order query brings
-    /// back the orders placed before from the stand-in gateway's order book, as a historical order query does.
+    /// back the orders placed before from the stand-in gateway's order book, as a historical order query does; a query the
+    /// gateway fails is sent again when the orders are asked for again.
     /// </summary>
     public sealed class OrderCollectionsTests : IDisposable
     {
@@ -79,12 +82,7 @@ namespace QUAREVIA.Trader.Api.Tests
             _logon.Logoff();
             logon();
             Assert.Null(_orders.GetOrderBiz(new OrderKey(limit.GuidFromClient, ACCOUNT)));
-            IActiveCollection<IOrder> all = onContext(() =>
-            {
-                IActiveCollection<IOrder> orders = _orders.GetOrderBizCollection(new AccountIdOrderFilter(ACCOUNT));
-                orders.RetrieveDataFromGateway();
-                return orders;
-            });
+            IActiveCollection<IOrder> all = onContext(() => retrieve(new AccountIdOrderFilter(ACCOUNT)));
 
             waitFor(() => all.Count == 2 && all.DataComplete, "the orders did not come back");
             IOrder working = _orders.GetOrderBiz(new OrderKey(limit.GuidFromClient, ACCOUNT));
@@ -105,16 +103,27 @@ namespace QUAREVIA.Trader.Api.Tests
 
             _logon.Logoff();
             logon();
-            IActiveCollection<IOrder> working = onContext(() =>
-            {
-                IActiveCollection<IOrder> orders = _orders.GetOrderBizCollection(new AccountIdOrderFilter(ACCOUNT) & new GatewayCurrentDayOrderStateFilter(GatewayOrderState.NotFinal));
-                orders.RetrieveDataFromGateway();
-                return orders;
-            });
+            IActiveCollection<IOrder> working = onContext(() => retrieve(new AccountIdOrderFilter(ACCOUNT) & new GatewayCurrentDayOrderStateFilter(GatewayOrderState.NotFinal)));
 
             waitFor(() => working.DataComplete, "the query did not complete");
             Assert.Equal(limit.GuidFromClient, Assert.Single(onContext(() => working.ToArray())).GuidFromClient);
             Assert.Null(onContext(() => _orders.GetOrderBiz(new OrderKey(market.GuidFromClient, ACCOUNT))));
+        }
+
+        [Fact]
+        public void AnOrderQueryTheGatewayFailsIsSentAgainWhenTheOrdersAreAskedForAgain()
+        {
+            var answered = new ManualResetEventSlim();
+            ComponentHome<IQueryManager>.GetComponent().OrderQueryResponseArrived += orders => answered.Set();
+            _logon.Servers.Gateway.FailQueries(GatewayStandIn.CurrentDayOrderQuery);
+            IActiveCollection<IOrder> failed = onContext(() => retrieve(new AccountIdOrderFilter(ACCOUNT)));
+            Assert.True(answered.Wait(StandInLogon.Wait), "the query was not answered");
+            Assert.False(failed.DataComplete);
+
+            _logon.Servers.Gateway.FailQueries(GatewayStandIn.CurrentDayOrderQuery, false);
+            IActiveCollection<IOrder> again = onContext(() => retrieve(new AccountIdOrderFilter(ACCOUNT)));
+
+            waitFor(() => again.DataComplete, "the query was not sent again");
         }
 
         [Fact]
@@ -141,6 +150,14 @@ namespace QUAREVIA.Trader.Api.Tests
             _logon.Context.Send(_ => ComponentHome<IGatewaySession>.GetComponent().Query(query, r => { response = r; done.Set(); }), null);
             Assert.True(done.Wait(StandInLogon.Wait), "the query was not answered");
             return (response.OSList ?? new Protocol.GatewayOrderStatus[0]).Select(order => order.GuidFromClient).ToArray();
+        }
+
+        /// <summary>The order manager's collection of the orders the filter selects, with its current-day order query sent.</summary>
+        private IActiveCollection<IOrder> retrieve(IFilter<IOrder> filter)
+        {
+            IActiveCollection<IOrder> orders = _orders.GetOrderBizCollection(filter);
+            orders.RetrieveDataFromGateway();
+            return orders;
         }
 
         private void logon()

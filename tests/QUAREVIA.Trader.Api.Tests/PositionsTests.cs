@@ -3,12 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Core.Logger;
+using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
+using QUAREVIA.Trader.Domain.Instruments.Subscription;
 using QUAREVIA.Trader.Domain.OrderRouting.InstrumentPosition;
+using QUAREVIA.Trader.Domain.OrderRouting.Margins;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
 using QUAREVIA.Trader.Domain.OrderRouting.Position;
 using QUAREVIA.Trader.Domain.OrderRouting.Position.Interfaces;
@@ -88,6 +92,19 @@ namespace QUAREVIA.Trader.Api.Tests
             Assert.Equal(new decimal?[] { 6100m }, call(() => positions.GetManualFillsForAccount(ACCOUNT_WITH_HISTORY).Select(t => t.TradePrice).ToList()));
             call(() => positions.RemoveManualTrade(ACCOUNT_WITH_HISTORY, positions.GetManualFillsForAccount(ACCOUNT_WITH_HISTORY).Single().LocalTradeId));
             Assert.Equal(0, call(() => position.NetPosition));
+        }
+
+        [Fact]
+        public void APositionManagerMadeAfterTheFillsCameTakesThem()
+        {
+            loadedPosition(ACCOUNT);
+            fill(OrderSide.Buy, 2);
+
+            IPositionManager positions = call(() => new PositionManagerImpl(ComponentHome<IOrderRoutingSettings>.GetComponent(),
+                ComponentHome<IManualFillsAdapter>.GetComponent(), OrderManagerHome.GetComponent(), ComponentHome<ISubscriptionManager>.GetComponent(),
+                ComponentHome<IMarginProvider>.GetComponent(), ComponentHome<IThrottleTimerFactory>.GetComponent(), ComponentHome<ILogger>.GetComponent()));
+
+            Assert.Equal(2, call(() => positions.GetInstrumentPosition(_accounts.GetAccount(ACCOUNT), SYMBOL).NetPosition));
         }
 
         [Fact]

@@ -85,6 +85,16 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
+        public void ADecimalServerPriceScaleOverTenGivesItsBase()
+        {
+            uint fraction;
+            ulong scaleBase;
+            ServerPrices.ScaleToFractional(12, out fraction, out scaleBase);
+
+            Assert.Equal(new object[] { 1u, 1000000000000ul }, new object[] { fraction, scaleBase });
+        }
+
+        [Fact]
         public void ServerPriceOffTheTickIsRefused()
         {
             Assert.Throws<QUAREVIA.Trader.DataAccess.Utility.InvalidPriceInputException>(

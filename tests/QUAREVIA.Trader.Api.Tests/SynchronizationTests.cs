@@ -64,6 +64,24 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
+        public void SubscribersOfAKeyRemovedInTurnCanBeAddedAgain()
+        {
+            var delegates = new SynchronizedDelegates();
+            int firstCalls = 0, secondCalls = 0;
+            Action<int> first = step => firstCalls += step;
+            Action<int> second = step => secondCalls += step;
+
+            delegates.Add("Tick", null, first);
+            delegates.Add("Tick", null, second);
+            delegates.Remove("Tick", first);
+            delegates.Remove("Tick", second);
+            delegates.Add("Tick", null, first);
+            delegates.Invoke("Tick", 1);
+
+            Assert.Equal(new[] { 1, 0 }, new[] { firstCalls, secondCalls });
+        }
+
+        [Fact]
         public void WaitForAsyncChangeToTruePumpsTheMessagesOfTheUiThread()
         {
             object changed = _syncControl.Invoke(new Func<bool>(() =>

@@ -84,6 +84,17 @@ namespace QUAREVIA.Trader.Api.Tests
         }
 
         [Fact]
+        public void AChannelConfiguredWithoutASecurityTokenConnects()
+        {
+            ComponentManager.LoadDefault();
+            int port = startServer();
+
+            connect(UnicasterChannels.Gateway, new LoginFailoverStrategyFactory(), (byte[])null, port);
+
+            Assert.Equal(ConnectionStatus.Connected, take(_failovers).Status);
+        }
+
+        [Fact]
         public void ClosingTheInboundChannelIsReportedToTheClientAndReloginReconnects()
         {
             ComponentManager.LoadDefault();

@@ -139,12 +139,12 @@ namespace QUAREVIA.Framework.Core.Utility
                             if (item.Delegate == null)
                             {
                                 this._removeFromCrossList(key, item.Synchronizer);
-                                items.Remove(synchronizationKey);
+                            }
+                            items.Remove(synchronizationKey);
 
-                                if (items.Count == 0)
-                                {
-                                    this._delegates.Remove(subscriberToRemove);
-                                }
+                            if (items.Count == 0)
+                            {
+                                this._delegates.Remove(subscriberToRemove);
                             }
                         }
                     }

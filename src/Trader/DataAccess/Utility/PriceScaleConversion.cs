@@ -143,7 +143,7 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 		/// <param name="priceScale">Price scale. Range is 0-31.</param>
 		/// <param name="scaleFraction">The fraction value of the scale; 1 for decimal or invalid scales.</param>
 		/// <param name="scaleBase">The base value of the scale; 1 for invalid scales.</param>
-		public static void ScaleToFractional(int priceScale, out uint scaleFraction, out uint scaleBase)
+		public static void ScaleToFractional(int priceScale, out uint scaleFraction, out ulong scaleBase)
 		{
 			if (priceScale < 0 || priceScale > 31)
 			{
@@ -166,7 +166,7 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 			}
 			decimal priceScaleDivisor = _decimalDivisors[priceScale];
 			scaleFraction = 1;
-			scaleBase = (uint)(Decimal.One / priceScaleDivisor);
+			scaleBase = (ulong)(Decimal.One / priceScaleDivisor);
 		}
 
 		/// <summary>

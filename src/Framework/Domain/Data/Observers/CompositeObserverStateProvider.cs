@@ -83,6 +83,7 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
         private void onObserverStateChanged(object sender, DataEventArgs<ObserverState> e)
         {
             ObserverState compositeState;
+            bool stateChanged;
             lock (_syncRoot)
             {
                 if (_released)
@@ -91,22 +92,24 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
                 Log.Debug("[CompositeObserverStateProvider.onObserverStateChanged] A some Observer changed its state. Corresponded state provider '{0}'", sender);
 
                 compositeState = _stateAggregator.GetCompositeState(_stateProviders);
+                stateChanged = compositeState.Status != _state.Status;
+                if (stateChanged)
+                    _state = compositeState;
             }
 
-            if (compositeState.Status != _state.Status)
+            if (stateChanged)
             {
-                _state = compositeState;
-                onStateChanged();
-                Log.Debug("[CompositeObserverStateProvider.onObserverStateChanged] The composite state changed. New state is '{0}'", _state);
+                onStateChanged(compositeState);
+                Log.Debug("[CompositeObserverStateProvider.onObserverStateChanged] The composite state changed. New state is '{0}'", compositeState);
             }
         }
 
-        private void onStateChanged()
+        private void onStateChanged(ObserverState state)
         {
             var handler = StateChanged;
             if (handler != null)
             {
-                handler(this, new DataEventArgs<ObserverState>(_state));
+                handler(this, new DataEventArgs<ObserverState>(state));
             }
         }
 

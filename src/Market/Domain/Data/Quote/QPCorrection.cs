@@ -15,6 +15,7 @@ namespace QUAREVIA.Market.Domain.Data.Quote
 
         private const ushort USHORT_BITS = 16;
         private const ushort CORRECTIONOPERATIONTYPE_BITS = 3;
+        private const byte NO_CORRECTION_DATA = byte.MaxValue;
 
         #endregion
 
@@ -98,6 +99,10 @@ namespace QUAREVIA.Market.Domain.Data.Quote
             {
                 targetWriter.WriteByte((byte) _correctionQuoteType);
                 targetWriter.WriteCountedByteArray(_correctionData.Serialize(version).Bytes);
+            }
+            else
+            {
+                targetWriter.WriteByte(NO_CORRECTION_DATA);
             }
             targetWriter.WriteUInt((uint) _correctionOperationType, CORRECTIONOPERATIONTYPE_BITS);
             return targetWriter;

@@ -421,6 +421,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             {
                 writer.WriteCountedByteArray(item.Serialize(version).Bytes);
             }
+            writer.WriteBool(_isSpotMonth);
         }
 
         private void deserialize(byte version, IBitReader reader)
@@ -465,6 +466,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
                     _strategyLegsList.Add(new StrategyMetadata(version, reader.GetCountedReader()));
                 }
             }
+            _isSpotMonth = reader.AvailableBits > 0 ? reader.ReadBool() : false;
         }
 
         public override void Assign(object obj)

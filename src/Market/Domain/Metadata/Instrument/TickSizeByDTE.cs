@@ -59,6 +59,10 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             {
                 this._dailySettlementTickSize = reader.ReadDouble();
             }
+            if (reader.AvailableBits > 0)
+            {
+                this._includeSpotMonths = reader.ReadBool();
+            }
         }
 
         public override bool Equals(object obj)
@@ -115,6 +119,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             writer.WriteVarByteULong((ulong) this._rollPriorToExpirationDays);
             writer.Align();
             writer.WriteDouble(this._dailySettlementTickSize);
+            writer.WriteBool(this._includeSpotMonths);
         }
 
         public override string ToString()

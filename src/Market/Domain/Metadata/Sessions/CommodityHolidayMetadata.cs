@@ -139,6 +139,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
             catch (Exception ex)
             {
                 Log.Error(ex, "Error occured during applying commodity holidays");
+                throw;
             }
             finally
             {

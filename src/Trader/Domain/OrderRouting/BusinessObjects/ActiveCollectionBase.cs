@@ -151,6 +151,10 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects
 
         void ICollectionBridgeCallback<T>.ProcessChangedEvent(T item)
         {
+            if (item == null)
+            {
+                return; // an answer without items (an empty order query) changes no item
+            }
             var key = item.UniqueIdentifier;
             if (!matches(item))
             {

@@ -61,8 +61,6 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
             _manualFillsAdapter = manualFillsAdapter;
             _logger = logger;
             _orderManager = orderManager;
-            loadTransactions();
-            _orderManager.TransactionReceived += processTransactionReceived;
             _positionCollection =
                 new PositionCollection(
                     _orderRoutingSettings,
@@ -73,6 +71,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
                     _realtimePositionThrottler,
                     onPositionCreated
                 );
+            loadTransactions();
+            _orderManager.TransactionReceived += processTransactionReceived;
         }
 
         public event Action<IRealtimeInstrumentPosition> PositionCreated;

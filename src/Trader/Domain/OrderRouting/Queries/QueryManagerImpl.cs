@@ -97,6 +97,20 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Queries
             if(_collection.TryGetValue(queryResponseMessage.MessageId, out query))
             {
                 query.ApplyQueryResponse(queryResponseMessage);
+                if(!query.ResponseSuccessful)
+                {
+                    // a failed query leaves the cache, so that the next request for its accounts is sent again
+                    removeFromCache(query, _notFinalRequestedQueries);
+                    removeFromCache(query, _finalRequestedQueries);
+                }
+            }
+        }
+
+        private static void removeFromCache(CurrentDayOrderQuery query, Dictionary<int, CurrentDayOrderQuery> cache)
+        {
+            foreach(var accountId in cache.Where(pair => pair.Value == query).Select(pair => pair.Key).ToList())
+            {
+                cache.Remove(accountId);
             }
         }
 

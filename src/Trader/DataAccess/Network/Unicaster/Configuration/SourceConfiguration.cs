@@ -22,7 +22,7 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration
         
         public SourceConfiguration(int subsystemId, uint securityId, byte[] securityToken, string groupName)
         {
-            _groupName = string.IsNullOrEmpty(groupName) ? new Guid(securityToken).ToString("D") : groupName;
+            _groupName = string.IsNullOrEmpty(groupName) ? (securityToken == null ? Guid.Empty : new Guid(securityToken)).ToString("D") : groupName;
             _subsystemId = subsystemId;
             _securityId = securityId;
             _securityToken = securityToken ?? _emptySecurityToken;

@@ -8,7 +8,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
 {
     /// <summary>
     /// Wrapper class for ICertificatePolicy and RemoteCertificateValidationCallback.
-    /// Answers true if the certificate subject belongs to QUAREVIA, uses pre-existing implementation otherwise.
+    /// Answers true if the certificate subject belongs to QUAREVIA and the certificate passed the chain and name checks, uses pre-existing implementation otherwise.
     /// </summary>
     internal sealed class CertificateValidatorsWrapper : ICertificatePolicy
     {
@@ -48,7 +48,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
 
         bool ICertificatePolicy.CheckValidationResult(ServicePoint srvPoint, X509Certificate certificate, WebRequest request, int certificateProblem)
         {
-            if (isQUAREVIACertificate(certificate, "CertificatePolicy"))
+            if (certificateProblem == 0 && isQUAREVIACertificate(certificate, "CertificatePolicy"))
             {
                 return true;
             }
@@ -62,7 +62,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
                                                       X509Chain chain,
                                                       SslPolicyErrors sslPolicyErrors)
         {
-            if (isQUAREVIACertificate(certificate, "ServerCertificateValidationCallback"))
+            if (sslPolicyErrors == SslPolicyErrors.None && isQUAREVIACertificate(certificate, "ServerCertificateValidationCallback"))
             {
                 return true;
             }
